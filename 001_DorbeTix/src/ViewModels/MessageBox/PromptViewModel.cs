@@ -1,0 +1,38 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using DorbeTix.Helpers;
+using System;
+using System.Threading.Tasks;
+
+namespace DorbeTix.ViewModels.MessageBox
+{
+    public partial class PromptViewModel : ViewModelBase
+    {
+        private readonly IGlobalEvent _globalEvent;
+        private string _message;
+        /// <summary>
+        /// A null value is ignored, so the previous message stays shown.
+        /// </summary>
+        public string Message { get => _message; set { if (value == null) return; SetProperty(ref _message, value); } }
+
+        public PromptViewModel(IGlobalEvent globalEvent) { _globalEvent = globalEvent; }
+
+        [RelayCommand]
+        public async Task Confirm()
+        {
+            // Confirm is signalled before the prompt closes. Cancel only closes and sends no
+            // confirm result.
+            await _globalEvent.Exec_PromptConfirm(true); await _globalEvent.Exec_PromptSwitch(false);
+
+        }
+
+        [RelayCommand]
+        public async Task Cancel()
+        {
+            await _globalEvent.Exec_PromptSwitch(false);
+        }
+
+        private Func<bool, Task> PromptConfirmCalk;
+
+    }
+}

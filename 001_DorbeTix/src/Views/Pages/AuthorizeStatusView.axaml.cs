@@ -1,0 +1,15 @@
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+using DorbeTix.Utils;
+using DorbeTix.ViewModels.AutoInstallPage.CloudPrinterPages.AuthorizeCertificationPages;
+
+namespace DorbeTix.Views.Pages;
+
+public partial class AuthorizeStatusView : UserControl
+{
+    public AuthorizeStatusView()
+    {
+        // Loads the paired axaml markup; named controls exist only after this call.
+        InitializeComponent();
+    }
+}
