@@ -98,6 +98,16 @@ namespace DorbeTix.Helpers
 
         private static readonly object _lock = new object();
 
+        /// <summary>
+        /// url as it is, or with its scheme and host swapped for AppConfig.Server when that is set, so
+        /// every server call can be pointed at another machine.
+        /// </summary>
+        public static string ServerUrl(string url)
+        {
+            if (string.IsNullOrEmpty(AppConfig.Server)) return url;
+            return AppConfig.Server.TrimEnd('/') + new Uri(url).PathAndQuery;
+        }
+
 
     }
 }

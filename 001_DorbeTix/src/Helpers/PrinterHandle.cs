@@ -224,11 +224,11 @@ namespace DorbeTix.Helpers
 
                         // The offset is the packet index times 2016, e.g. packet 2 starts at 4032.
                         // This assumes every earlier packet was full.
-                        CoverUtils.Int32ToByteArray(i * (int)intPacketSize, bytesSend, 7);
-                        CoverUtils.Int32ToByteArray(j, bytesSend, 11);
+                        Int32ToByteArray(i * (int)intPacketSize, bytesSend, 7);
+                        Int32ToByteArray(j, bytesSend, 11);
                         // The checksum covers only the j data bytes that start at index 19, not
                         // the header.
-                        CoverUtils.Int32ToByteArray(CoverUtils.his083nhuws(bytesSend, 19, (uint)j), bytesSend, 15);
+                        Int32ToByteArray((int)CheckCrc.GetCrc32_1(bytesSend, 19, (uint)j), bytesSend, 15);
 
                         int k = 0;
                         do

@@ -56,21 +56,21 @@ namespace DorbeTix.Helpers.HttpHelpers
                 // 忽略错误，不让影响业务
             }
         }
-        private static readonly string _sevenCowCloudTokenRegistration = "https://upgrade-test.example/api/apiservice/apiroute";
-        private static readonly string _userKeyList = "https://upgrade-test.example/user/v1/user/userKeyList";
-        private static readonly string _authorizedLogin = "https://upgrade.example/api/apiservice/apiroute";
+        private static string _sevenCowCloudTokenRegistration => GlobalData.ServerUrl("https://upgrade-test.example/api/apiservice/apiroute");
+        private static string _userKeyList => GlobalData.ServerUrl("https://upgrade-test.example/user/v1/user/userKeyList");
+        private static string _authorizedLogin => GlobalData.ServerUrl("https://upgrade.example/api/apiservice/apiroute");
         /// <summary>
         /// 区域数据
         /// </summary>
-        private static readonly string _getRegions = "https://openapi.cloud.example/user/v1/getRegions";
+        private static string _getRegions => GlobalData.ServerUrl("https://openapi.cloud.example/user/v1/getRegions");
         /// <summary>
         /// 修改实名认证信息
         /// </summary>
-        private static readonly string _updateAuthentication = "https://developer.cloud.example/apiAdmin/user/v1/user/updateAuthentication";
+        private static string _updateAuthentication => GlobalData.ServerUrl("https://developer.cloud.example/apiAdmin/user/v1/user/updateAuthentication");
         /// <summary>
         /// 获取用户信息
         /// </summary>
-        public static readonly string _userInformation = "https://openapi.cloud.example/user/v1/user/userInfo";
+        public static string _userInformation => GlobalData.ServerUrl("https://openapi.cloud.example/user/v1/user/userInfo");
 
         public class UpdateAuthenticationRegistrationReturn
         {
@@ -634,6 +634,19 @@ namespace DorbeTix.Helpers.HttpHelpers
             public string userId;
             public string token;
             public int platform;
+        }
+
+        /// <summary>
+        /// The upload-token request (fun permanentQnToken); field names become the form keys.
+        /// </summary>
+        public struct SevenCowCloudTokenRegister
+        {
+            public string signature;
+            public long timestamp;
+            public string fun;
+            public string requestType;
+            public string appId;
+            public int type;
         }
 
         public class QiniuResult

@@ -1,4 +1,4 @@
-using DorbeTix.Helpers.PostRequest;
+using static DorbeTix.Helpers.PostRequest;
 
 namespace DorbeTix.Models.BaseConfigs
 {
@@ -31,6 +31,11 @@ namespace DorbeTix.Models.BaseConfigs
         /// Msgserver（消息服务器）
         /// </summary>
         public string Msgserver { get; set; }
+
+        /// <summary>
+        /// The server every server URL goes to instead of the host it names (GlobalData.ServerUrl); empty keeps the URLs as written.
+        /// </summary>
+        public string Server { get; set; } = "";
 
         /// <summary>
         /// AppKey

@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using DorbeTix.Helpers;
+using DorbeTix.ViewModels.Pages;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.ExceptionServices;

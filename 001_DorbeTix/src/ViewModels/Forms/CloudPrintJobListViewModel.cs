@@ -1,6 +1,7 @@
 using Avalonia.Controls;
 using CommunityToolkit.Mvvm.Input;
 using DorbeTix.Helpers;
+using DorbeTix.ViewModels.Pages;
 using DorbeTix.Helpers.HttpHelpers;
 using DorbeTix.Models.Enums;
 using DorbeTix.ViewModels.Controls;

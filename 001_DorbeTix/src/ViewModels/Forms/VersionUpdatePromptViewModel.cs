@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Input;
 using DorbeTix.Helpers;
+using DorbeTix.ViewModels.Pages;
 using DorbeTix.Helpers.Extensions;
 using DorbeTix.Logs;
 

@@ -7,7 +7,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using DorbeTix.Helpers.NetworkScanHelper;
 using DorbeTix.Logs;
 using DorbeTix.Models;
 using DorbeTix.ViewModels.Controls;

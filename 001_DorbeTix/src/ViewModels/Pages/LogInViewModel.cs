@@ -3,7 +3,6 @@ using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DorbeTix.Helpers;
-using DorbeTix.ViewModels.Employee;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -14,7 +13,7 @@ using System.Net;
 using Newtonsoft.Json;
 using System.Collections.Specialized;
 using System.IO;
-using DorbeTix.Helpers.SignInJson;
+using static DorbeTix.Helpers.SignInJson;
 using DorbeTix.Helpers.Extensions;
 
 namespace DorbeTix.ViewModels.Pages
@@ -329,7 +328,7 @@ namespace DorbeTix.ViewModels.Pages
         {
             try
             {
-                string _urlLogin = SignInPublic.urlRegister;
+                string _urlLogin = SignInPublic.GeturlRegister;
 
                 // 设置为true将强制HttpWebRequest实例调用Microsoft.Net.HttpContinueDelegate的值
                 // 在Expect-Continue头的接收端

@@ -3,11 +3,6 @@ using CommunityToolkit.Mvvm.Input;
 using DorbeTix.Helpers;
 using DorbeTix.Helpers.Extensions;
 using DorbeTix.Helpers.Lib.Win;
-using DorbeTix.Helpers.Loger;
-using DorbeTix.Helpers.Printers.LPAPI;
-using DorbeTix.Helpers.Printers.LPAPI.Helper;
-using DorbeTix.Helpers.Printers.LPAPI.Modles;
-using DorbeTix.Helpers.Printers.Usb.Win;
 using DorbeTix.Logs;
 using DorbeTix.Models.Enums;
 using DorbeTix.ViewModels.Controls;
@@ -20,7 +15,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using static DorbeTix.Helpers.Lib.Win.MonitorPortChange;
 
 namespace DorbeTix.ViewModels.Pages;
 
@@ -43,7 +37,7 @@ public class UsbDeviceInfo
     public string USB { get; set; }
 }
 
-public class NetworkPrinterViewModel : ViewModelBase
+public partial class NetworkPrinterViewModel : ViewModelBase
 {
     #region Private Members
 

@@ -1,7 +1,6 @@
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.Input;
 using DorbeTix.Helpers;
-using DorbeTix.Helpers.Account_Verification;
 using DorbeTix.Helpers.Extensions;
 using DorbeTix.Logs;
 using Newtonsoft.Json;

@@ -11,7 +11,6 @@ using System.Security.AccessControl;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using DorbeTix.Models;
-using DorbeTix.Services;
 using Avalonia.Controls.Primitives;
 using DynamicData;
 using Avalonia.Animation;
@@ -21,7 +20,7 @@ using Serilog;
 
 namespace DorbeTix.Views.Controls
 {
-  public class LocalPrinterFunctionView : UserControl
+  public partial class LocalPrinterFunctionView : UserControl
   {
 
 
@@ -37,14 +36,6 @@ namespace DorbeTix.Views.Controls
       // loaded. The lookup may still yield null, which the handler checks.
       _searchPopup = this.FindControl<Popup>("SearchPopup");
       _mainWindow = App.Host.Services.GetRequiredService<MainWindow>();
-    }
-
-    public void InitializeComponent(bool loadXaml = true)
-    {
-      if (loadXaml)
-      {
-        AvaloniaXamlLoader.Load(this);
-      }
     }
 
     private Task MainWindow_PointerPressed(object? sender, PointerPressedEventArgs e)

@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 using DorbeTix.Helpers.Converters;
-using DorbeTix.Models.Models;
 
 namespace DorbeTix.Views.Controls;
 

@@ -4,7 +4,6 @@ using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.Input;
 using DorbeTix.ViewModels.Pages;
-using DorbeTix.Views.Room;
 
 namespace DorbeTix.Views.Pages;
 

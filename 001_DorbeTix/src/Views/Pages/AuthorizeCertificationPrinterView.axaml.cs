@@ -1,17 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
-using DorbeTix.Core.AsyncWork;
-using DorbeTix.Core.Sockets.Print.Encoded;
-using DorbeTix.Core.Sockets.Print.model;
-using DorbeTix.Core.Sockets.Through;
-using DorbeTix.MessageBoxs;
-using DorbeTix.Models.System;
-using DorbeTix.ViewModels.AutoInstallPage.CloudPrinterPages.AuthorizeCertificationPages;
 using Avalonia.Interactivity;
-using DorbeTix.Core.Sockets.Print;
-using DorbeTix.Tcp;
-using DorbeTix.Tcp.Action.CloudPrinterRennoBexAction;
-using DorbeTix.Utils;
 using DorbeTix.Views.Controls;
 using Nito.AsyncEx;
 using Serilog;

@@ -1,7 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
-using DorbeTix.Utils;
-using DorbeTix.ViewModels.AutoInstallPage.CloudPrinterPages.AuthorizeCertificationPages;
 
 namespace DorbeTix.Views.Pages;
 

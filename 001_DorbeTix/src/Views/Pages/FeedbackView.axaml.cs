@@ -9,7 +9,6 @@ using Avalonia.Data.Converters;
 using Avalonia.Media.Imaging;
 using Avalonia.Layout;
 using DorbeTix.Helpers.Converters;
-using DorbeTix.Helpers.Controls;
 using DorbeTix.ViewModels.Pages;
 using DorbeTix.Views.Controls;
 using DorbeTix.Helpers;

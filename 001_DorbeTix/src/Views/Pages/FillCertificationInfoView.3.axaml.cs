@@ -6,14 +6,6 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
-using DorbeTix.Core;
-using DorbeTix.Core.AsyncWork;
-using DorbeTix.Core.Sockets.Through;
-using DorbeTix.MessageBoxs;
-using DorbeTix.Models.System;
-using DorbeTix.Tcp;
-using DorbeTix.Tcp.Action.CloudPrinterRennoBexAction;
-using DorbeTix.ViewModels.AutoInstallPage.CloudPrinterPages.AuthorizeCertificationPages;
 using Serilog;
 
 namespace DorbeTix.Views.Pages;

@@ -13,7 +13,6 @@ using Avalonia.Media.Immutable;
 using Avalonia.Styling;
 using Avalonia.Xaml.Interactions.Core;
 using Avalonia.Xaml.Interactivity;
-using DorbeTix.Helpers.MessageBoxHelpers;
 using DorbeTix.ViewModels.Pages;
 using DorbeTix.Helpers.Localizer;
 

@@ -4,8 +4,6 @@ using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
-using DorbeTix.Dtos.Databases;
-using DorbeTix.Framework.Attributes;
 using System.Net.Http;
 using System.Text.Json;
 using System.Threading.Channels;

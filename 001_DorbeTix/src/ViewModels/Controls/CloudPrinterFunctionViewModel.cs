@@ -1,0 +1,7 @@
+namespace DorbeTix.ViewModels.Controls
+{
+    // PENDING: skeleton so the app builds.
+    public partial class CloudPrinterFunctionViewModel : ViewModelBase
+    {
+    }
+}
