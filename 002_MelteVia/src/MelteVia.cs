@@ -31,10 +31,21 @@ namespace MelteVia
                 })
                 .ConfigureServices((hostContext, services) =>
                 {
+                    ServerInterface.Server = hostContext.Configuration["MELTEVIA_SERVER"];
                     services.AddHostedService<Worker>();
                 })
                 .Build()
                 .Run();
+        }
+
+        /// <summary>
+        /// MELTEVIA_DIR (environment): when set, C:\MelteVia\A\B is read and written as
+        /// $MELTEVIA_DIR/A/B (token file, images, logs); unset keeps the path as written.
+        /// </summary>
+        public static string LocalPath(string path)
+        {
+            string dir = Environment.GetEnvironmentVariable("MELTEVIA_DIR");
+            return string.IsNullOrEmpty(dir) ? path : Path.Combine(new[] { dir }.Concat(path.Substring(@"C:\MelteVia\".Length).Split('\\')).ToArray());
         }
     }
 
@@ -43,7 +54,7 @@ namespace MelteVia
         private readonly Log _logger;
         private readonly ServerInterface _serverInterface;
         private const int TcpPort = 9119;
-        private static readonly string StoragePath = @"C:\MelteVia\CloudToken\CloudToken.txt";
+        private static readonly string StoragePath = Program.LocalPath(@"C:\MelteVia\CloudToken\CloudToken.txt");
         private TcpListener _listener;
 
         public Worker()
@@ -197,7 +208,7 @@ namespace MelteVia
                 _logger.LogHelper($"解析元数据成功：图片大小={imageSize}, SN={sn}");
 
                 // 保存图像到本地
-                string localDir = @"C:\MelteVia\ServiceImages";
+                string localDir = Program.LocalPath(@"C:\MelteVia\ServiceImages");
                 if (!Directory.Exists(localDir))
                     Directory.CreateDirectory(localDir);
 

@@ -18,6 +18,14 @@ namespace MelteVia.Interfaces
         private readonly Log _logger;
         private static readonly string _getCloudPrinterList = "http://developer.hprtcloud.com/apiAdmin/user/v1/equipment/list";
 
+        /// <summary>
+        /// MELTEVIA_SERVER (environment or appsettings): when set, it replaces scheme and host of the
+        /// three URLs below, e.g. "http://127.0.0.1:5080"; empty keeps them as written.
+        /// </summary>
+        public static string Server;
+
+        private static string ServerUrl(string url) => string.IsNullOrEmpty(Server) ? url : Server.TrimEnd('/') + new Uri(url).PathAndQuery;
+
         public ServerInterface()
         {
             _logger = new Log();
@@ -64,7 +72,7 @@ namespace MelteVia.Interfaces
                 {
                     var json = System.Text.Json.JsonSerializer.Serialize(data);
                     var content = new StringContent(json, Encoding.UTF8, "application/json");
-                    var response = await httpClient.PostAsync("https://openapi.hprtcloud.com/api/v1/printTask", content);
+                    var response = await httpClient.PostAsync(ServerUrl("https://openapi.hprtcloud.com/api/v1/printTask"), content);
                     return response.IsSuccessStatusCode;
                 }
             }
@@ -83,7 +91,7 @@ namespace MelteVia.Interfaces
                 {
                     httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
-                    var response = await httpClient.GetAsync("http://developer.hprtcloud.com/apiAdmin/user/v1/equipment/getPushVerifyInfo");
+                    var response = await httpClient.GetAsync(ServerUrl("http://developer.hprtcloud.com/apiAdmin/user/v1/equipment/getPushVerifyInfo"));
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -129,7 +137,7 @@ namespace MelteVia.Interfaces
                     //设置Bearer 授权进行访问 
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Authorization);
                     // 发送POST请求获取云打印机列表
-                    var request = new HttpRequestMessage(HttpMethod.Post, _getCloudPrinterList)
+                    var request = new HttpRequestMessage(HttpMethod.Post, ServerUrl(_getCloudPrinterList))
                     {
                         Content = content
                     };

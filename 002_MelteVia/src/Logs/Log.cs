@@ -6,7 +6,7 @@ namespace MelteVia.Logs
     public class Log
     {
         private readonly string _logFileName;
-        private readonly string _logDirectoryPath = Path.Combine(@"C:\MelteVia\ServiceLogs");
+        private readonly string _logDirectoryPath = Path.Combine(Program.LocalPath(@"C:\MelteVia\ServiceLogs"));
 
         public Log()
         {
