@@ -84,7 +84,8 @@ namespace DorbeTix.Helpers.HttpHelpers
         /// Holds no value until a caller assigns it; nothing in this class sets it.
         /// </summary>
         public static Data AuthorizeStatus { get; set; }
-        private static readonly string StoragePath = @"C:\MelteVia\CloudToken\CloudToken.txt";
+        // MELTEVIA_DIR (environment), the same rule as MelteVia's: set, the token file is $MELTEVIA_DIR/CloudToken/CloudToken.txt.
+        private static readonly string StoragePath = string.IsNullOrEmpty(Environment.GetEnvironmentVariable("MELTEVIA_DIR")) ? @"C:\MelteVia\CloudToken\CloudToken.txt" : Path.Combine(Environment.GetEnvironmentVariable("MELTEVIA_DIR"), "CloudToken", "CloudToken.txt");
 
         /// <summary>
         /// Returns null when the token is empty, the request fails or the body has no data.
