@@ -276,12 +276,15 @@ namespace MelteVia
             // BITMAPFILEHEADER 的 "BM" 标志
             List<int> bmIndices = new List<int>();
 
-            // 查找所有 BM
+            // 查找每张图片开头的 BM
             for (int i = 0; i < allData.Length - 1; i++)
             {
                 if (allData[i] == 0x42 && allData[i + 1] == 0x4D) // "BM"
                 {
                     bmIndices.Add(i);
+                    // When bfSize (offset 2) ends at the ';' of the trailer, skip the whole image, so a "BM" in its pixel data starts no new image.
+                    int bfSize = i + 6 <= allData.Length ? BitConverter.ToInt32(allData, i + 2) : 0;
+                    if (bfSize > 2 && bfSize < allData.Length - i && allData[i + bfSize] == (byte)';') i += bfSize - 1;
                 }
             }
 
