@@ -21,5 +21,6 @@ app.MapGet("/_state/{name}", (string name) =>
 
 app.MapApiRoute();
 app.MapAccount();
+app.MapAuthorize();
 
 app.Run();
