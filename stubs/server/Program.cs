@@ -22,5 +22,6 @@ app.MapGet("/_state/{name}", (string name) =>
 app.MapApiRoute();
 app.MapAccount();
 app.MapAuthorize();
+app.MapUpload();
 
 app.Run();
