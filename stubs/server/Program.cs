@@ -23,5 +23,6 @@ app.MapApiRoute();
 app.MapAccount();
 app.MapAuthorize();
 app.MapUpload();
+app.MapCloud();
 
 app.Run();
