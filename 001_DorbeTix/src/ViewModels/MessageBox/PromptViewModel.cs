@@ -20,8 +20,7 @@ namespace DorbeTix.ViewModels.MessageBox
         [RelayCommand]
         public async Task Confirm()
         {
-            // Confirm is signalled before the prompt closes. Cancel only closes and sends no
-            // confirm result.
+            // Confirm is signalled before the prompt closes; Cancel answers false the same way.
             await _globalEvent.Exec_PromptConfirm(true); await _globalEvent.Exec_PromptSwitch(false);
 
         }
@@ -29,7 +28,7 @@ namespace DorbeTix.ViewModels.MessageBox
         [RelayCommand]
         public async Task Cancel()
         {
-            await _globalEvent.Exec_PromptSwitch(false);
+            await _globalEvent.Exec_PromptConfirm(false); await _globalEvent.Exec_PromptSwitch(false);
         }
 
         private Func<bool, Task> PromptConfirmCalk;
