@@ -3,7 +3,8 @@
 # stand-in (stubs/server) and one stand-in printer (stubs/printer), points the app's server setting
 # at the server, puts the Windows-host stand-in (stubs/winhost) on PATH with its state folder, and
 # starts the app. Stand-ins stop when the app ends.
-# Usage: stubs/run.sh            (env: PORT server port, default 5080; RUN state folder, default .run)
+# Usage: stubs/run.sh   (env: PORT server port, default 5080; PRINTER_TCP/PRINTER_UDP the printer's ports,
+#        default 9100/3290; RUN state folder, default .run)
 # Try:   stubs/winhost/winhost plug "DALNERIX N41" SN0001 127.0.0.1:9100   (plug the printer by USB)
 set -e
 root="$(cd "$(dirname "$0")/.." && pwd)"
@@ -14,7 +15,7 @@ dotnet build "$root/DorbeTix.sln" -v q -nologo
 export WINHOST_DIR="$run/winhost" MELTEVIA_DIR="$run/meltevia" PATH="$root/stubs/winhost/bin:$PATH"
 dotnet "$root/stubs/server/bin/Debug/net10.0/Server.dll" --urls "http://127.0.0.1:$port" --state "$run/server" > "$run/server.log" 2>&1 &
 server=$!
-dotnet "$root/stubs/printer/bin/Debug/net10.0/Printer.dll" --tcp 9100 --udp 3290 --model "DALNERIX N41" --serial SN0001 \
+dotnet "$root/stubs/printer/bin/Debug/net10.0/Printer.dll" --tcp "${PRINTER_TCP:-9100}" --udp "${PRINTER_UDP:-3290}" --model "DALNERIX N41" --serial SN0001 \
     --machine-code MC0001 --version V1.0 --firmware-file "$run/firmware.bin" --state-file "$run/printer.state" > "$run/printer.log" 2>&1 &
 printer=$!
 trap 'kill $server $printer 2>/dev/null' EXIT
