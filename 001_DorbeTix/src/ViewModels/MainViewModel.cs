@@ -519,7 +519,7 @@ public partial class MainViewModel : ViewModelBase
             _usbDeviceWatcher.Dispose();
             var processes = Process.GetProcessesByName("汉印管家");
             var processes2 = Process.GetProcessesByName("DorbeTix");
-            foreach (var process in processes.Concat(processes2).ToArray())
+            foreach (var process in processes.Concat(processes2).Append(Process.GetCurrentProcess()).ToArray())
             {
                 process.Kill();
             }

@@ -91,11 +91,11 @@ public partial class VersionUpdatePromptViewModel : ViewModelBase
                     // Device watching is stopped before the processes are killed so no watcher
                     // callback runs while the tool is shutting down.
                     _usbDeviceWatcher.Dispose();
-                    // Closes running copies under both the localized and the English process name;
-                    // if this process matches one of them, it is killed here too.
+                    // Closes running copies under both the localized and the English process name,
+                    // and this process last, whatever its name.
                     var localizedProcesses = Process.GetProcessesByName("汉印管家");
                     var englishProcesses = Process.GetProcessesByName("DorbeTix");
-                    var processes = localizedProcesses.Concat(englishProcesses).ToArray();
+                    var processes = localizedProcesses.Concat(englishProcesses).Append(Process.GetCurrentProcess()).ToArray();
                     foreach (var process in processes)
                     {
                         process.Kill();

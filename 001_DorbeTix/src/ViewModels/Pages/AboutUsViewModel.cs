@@ -145,7 +145,7 @@ namespace DorbeTix.ViewModels.Pages
                             _usbDeviceWatcher.Dispose();//监听事件释放
                             // Matches both process names, so every running instance of the helper,
                             // this one included, is ended.
-                            var list = Process.GetProcessesByName("汉印管家").Concat(Process.GetProcessesByName("DorbeTix"));
+                            var list = Process.GetProcessesByName("汉印管家").Concat(Process.GetProcessesByName("DorbeTix")).Append(Process.GetCurrentProcess());
                             foreach (Process process in list.ToArray())
                             {
                                 process.Kill();
