@@ -43,12 +43,12 @@ public class ShellTests
         try
         {
             about.LanguageType = about.LanguageTypes.First(l => l.Name == "en-US");
-            for (int i = 0; i < 100 && main.TopTabItems![0].Header != "Auto Install Driver"; i++) await Task.Delay(50);
+            for (int i = 0; i < 100 && main.CurrentContent != about; i++) await Task.Delay(50);
 
+            Assert.Equal("Auto Install Driver", main.TopTabItems![0].Header);
             Assert.Equal("About Us", main.BottomTabItems![2].Header);
             Assert.False(main.TopTabItems![5].IsVisible);
             Assert.Contains("\"Language\": \"en-US\"", File.ReadAllText(Models.BaseConfigs.AppConfig.SavePath));
-            Assert.Same(about, main.CurrentContent);
         }
         finally
         {
