@@ -11,7 +11,7 @@ root="$(cd "$(dirname "$0")/.." && pwd)"
 run="${RUN:-$root/.run}"
 port="${PORT:-5080}"
 mkdir -p "$run/winhost" "$run/server" "$run/meltevia"
-dotnet build "$root/DorbeTix.sln" -v q -nologo
+dotnet build "$root/DorbeTix.sln" -v q -nologo -clp:ErrorsOnly
 export WINHOST_DIR="$run/winhost" MELTEVIA_DIR="$run/meltevia" PATH="$root/stubs/winhost/bin:$PATH"
 dotnet "$root/stubs/server/bin/Debug/net10.0/Server.dll" --urls "http://127.0.0.1:$port" --state "$run/server" > "$run/server.log" 2>&1 &
 server=$!
