@@ -39,7 +39,7 @@ public record DeviceQuery(int page, int size, string? equipment_sn, string? mode
 public record PrintTaskRequest(string? user_key, long timestamp, string? signature, string? equipment_sn, string? content, string? print_type, string? orderNo);
 
 public record PrintTask(int id, string user_id, string equipment_sn, string print_type, string content, string orderNo,
-    long timestamp, bool signature_ok, long received);
+    long timestamp, bool signature_ok, long received, int status = 0, long print_time = 0);
 
 public static class CloudApi
 {
