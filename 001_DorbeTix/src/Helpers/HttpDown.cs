@@ -10,7 +10,25 @@ namespace DorbeTix.Helpers
         public static bool HttpDownloadUpdate(string url) => throw new NotImplementedException();
         public static Task<string> HttpDownloadAsync(string url, string dir) => throw new NotImplementedException();
         public static string GetPosFilePath(string dir) => throw new NotImplementedException();
-        public Task RunDriverSetupAsAdminAsync(string dir, string driver, string printer, string ip, string port) => throw new NotImplementedException();
-        public Task UninstallDriverAsAdminAsync(string dir, string name) => throw new NotImplementedException();
+        public Task RunDriverSetupAsAdminAsync(string dir, string driver, string printer, string ip, string port) =>
+            RunDriverSetupAsync(dir, $"INSTALL NET \"{driver?.Replace("\"", "")}\" \"{printer?.Replace("\"", "")}\" \"{printer?.Replace("\"", "")} TCP/IP Port\" {ip} {port}");
+        public Task UninstallDriverAsAdminAsync(string dir, string name) => RunDriverSetupAsync(dir, $"UNINSTALL \"{name?.Replace("\"", "")}\"");
+
+        /// <summary>
+        /// Runs dir/DriverSetup.exe elevated (runas exists on Windows only) and waits for it to end.
+        /// The folder may be written with Windows separators.
+        /// </summary>
+        private static async Task RunDriverSetupAsync(string dir, string arguments)
+        {
+            dir = dir.Replace('\\', Path.DirectorySeparatorChar);
+            using var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Path.Combine(dir, "DriverSetup.exe"), arguments)
+            {
+                UseShellExecute = true,
+                Verb = OperatingSystem.IsWindows() ? "runas" : "",
+                WorkingDirectory = dir,
+                WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden
+            });
+            await process!.WaitForExitAsync();
+        }
     }
 }

@@ -1,6 +1,8 @@
 namespace DorbeTix.ViewModels.Controls
 {
-    // PENDING: skeleton so the app builds.
+    /// <summary>
+    /// Function bar of the cloud-printer tab; its view holds no controls.
+    /// </summary>
     public partial class CloudPrinterFunctionViewModel : ViewModelBase
     {
     }

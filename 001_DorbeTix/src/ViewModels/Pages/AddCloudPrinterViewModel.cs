@@ -254,7 +254,7 @@ namespace DorbeTix.ViewModels.Pages
                 {
                     FileName = "cmd.exe",
                     Arguments = command,
-                    Verb = "runas",
+                    Verb = OperatingSystem.IsWindows() ? "runas" : "",
                     UseShellExecute = true,
                     WindowStyle = ProcessWindowStyle.Hidden
                 };
@@ -304,7 +304,7 @@ namespace DorbeTix.ViewModels.Pages
         {
             try
             {
-                string fullPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, relativePath);
+                string fullPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, relativePath.Replace('\\', Path.DirectorySeparatorChar));
                 // A missing script file is skipped without any error.
                 if (File.Exists(fullPath))
                 {
