@@ -32,6 +32,12 @@ public sealed class StandIns
         Setenv("PATH", Path.Combine(Root, "stubs/winhost/bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
         Setenv("MELTEVIA_DIR", Path.Combine(Work, "meltevia"));
         AppDomain.CurrentDomain.ProcessExit += (_, _) => Started.ForEach(p => { try { p.Kill(true); } catch { } });
+        // The app reads its settings at start: the whole run talks to the server stand-in, in Chinese,
+        // with the account file as shipped (no saved login).
+        var config = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Models.BaseConfigs.AppConfig.SavePath));
+        (config["Server"], config["Language"]) = (LazyServer.Value, "zh-CN");
+        File.WriteAllText(Models.BaseConfigs.AppConfig.SavePath, config.ToString());
+        File.Copy(Path.Combine(Root, "001_DorbeTix/src/AccountPassword.xml"), "AccountPassword.xml", true);
         return AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
     }
 
