@@ -20,11 +20,13 @@ dotnet "$root/stubs/printer/bin/Debug/net10.0/Printer.dll" --tcp "${PRINTER_TCP:
 printer=$!
 trap 'kill $server $printer 2>/dev/null' EXIT
 app="$root/003_DorbeTixDesktop/bin/Debug/net10.0"
-python3 - "$app/Configs/AppConfig.json" "http://127.0.0.1:$port" <<'PY'
+python3 - "$app/Configs/AppConfig.json" "http://127.0.0.1:$port" "127.0.0.1:${PRINTER_UDP:-3290}" <<'PY'
 import json, sys
-path, server = sys.argv[1], sys.argv[2]
+path, server, target = sys.argv[1], sys.argv[2], sys.argv[3]
 config = json.load(open(path, encoding="utf-8-sig"))
 config["Server"] = server
+# The LAN search asks the run printer, and any other target already listed (e.g. a second printer).
+config["PrinterSearchTargets"] = [t for t in config.get("PrinterSearchTargets") or [] if t != target] + [target]
 json.dump(config, open(path, "w", encoding="utf-8"), ensure_ascii=False, indent=2)
 PY
 echo "server log: $run/server.log (verification codes), printer log: $run/printer.log, host state: $WINHOST_DIR" >&2

@@ -38,6 +38,11 @@ namespace DorbeTix.Models.BaseConfigs
         public string Server { get; set; } = "";
 
         /// <summary>
+        /// Where the LAN search (UDPPrinterSearchService) sends its request, each "host:port".
+        /// </summary>
+        public string[] PrinterSearchTargets { get; set; } = { "255.255.255.255:3289" };
+
+        /// <summary>
         /// AppKey
         /// </summary>
         public string AppKey = "YOUR_APP_KEY";

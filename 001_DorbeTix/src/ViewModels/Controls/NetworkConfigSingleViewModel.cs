@@ -55,6 +55,17 @@ public class NetworkConfigSingleViewModel : ViewModelBase
         }
     }
 
+    private string _port;
+
+    public string Port
+    {
+        get => _port;
+        set
+        {
+            SetProperty(ref _port, value);
+        }
+    }
+
     private string _sn;
 
     public string Sn

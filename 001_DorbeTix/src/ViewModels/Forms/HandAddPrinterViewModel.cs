@@ -46,9 +46,18 @@ namespace DorbeTix.ViewModels.Forms
         public async Task Confirm()
         {
             await Task.Delay(1);
-            // The connection string has the form "TCP,<ip>,<port>", so both fields are passed
-            // through unchecked.
-            PrinterObject po = PrinterObject.CreatePrinterObject("TCP," + IpAddress + "," + Port);
+            // The connection string has the form "TCP,<ip>,<port>"; an empty or malformed field
+            // throws here and gets the not-found message.
+            PrinterObject po;
+            try
+            {
+                po = PrinterObject.CreatePrinterObject("TCP," + IpAddress + "," + Port);
+            }
+            catch (Exception)
+            {
+                _publicHelper.Tipsshow("Printer_Not_Found".GetLanguage(_globalVariable));
+                return;
+            }
             _printerhandle.SetPrinter(po);
             if (!po.IsOpen)
             {
@@ -72,6 +81,7 @@ namespace DorbeTix.ViewModels.Forms
                     model = result.Replace("_", "");
                 }
             });
+            _printerhandle.Dispose();
             try
             {
                 bool Find = false;
@@ -150,14 +160,17 @@ namespace DorbeTix.ViewModels.Forms
                             }
                             else
                             {
-                                _publicHelper.Tipsshow("UnpluggingUSB".GetLanguage(_globalVariable));
+                                await _globalEvent.Exec_AddNetWorkPrinterCompleteCheck();
+                                _publicHelper.Tipsshow("Add_Success".GetLanguage(_globalVariable));
                                 return;
                             }
                         }
                         catch (Exception ex)
                         {
-                            // Any failure while downloading or installing ends the command without
-                            // a message.
+                            // Any failure while downloading or installing ends the command with
+                            // the install-failed message.
+                            _logHelper.WriteDebug("HandAddPrinterViewModel", "驱动安装 " + ex.Message + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                            _publicHelper.Tipsshow("Driver_Install_Failed".GetLanguage(_globalVariable));
                             return;
                         }
                     }
@@ -175,8 +188,9 @@ namespace DorbeTix.ViewModels.Forms
         }
 
         /// <summary>
-        /// Starts DriverSetup.exe elevated and does not wait for it to finish. A declined elevation
-        /// prompt throws, and that exception is caught below.
+        /// Starts DriverSetup.exe (elevated on Windows) and waits for it to finish, so the printer is
+        /// there when the list is refreshed. A declined elevation prompt throws, and that exception is
+        /// caught below.
         /// </summary>
         public static void RunDriverSetupAsAdmin(string exeDirectory, string driverName, string printerName, string portName, string ipAddress, string port)
         {
@@ -190,14 +204,14 @@ namespace DorbeTix.ViewModels.Forms
                 FileName = driverFilePath,
                 Arguments = arguments,
                 UseShellExecute = true,
-                Verb = "runas", // 指示应用程序以管理员身份运行
+                Verb = OperatingSystem.IsWindows() ? "runas" : "", // 指示应用程序以管理员身份运行
                 WorkingDirectory = exeDirectory,
                 WindowStyle = ProcessWindowStyle.Hidden
             };
             try
             {
                 // 使用Process.Start来执行文件
-                Process.Start(startInfo);
+                Process.Start(startInfo)?.WaitForExit();
             }
             catch (Exception ex)
             {
