@@ -184,8 +184,8 @@ public partial class NetworkPrinterViewModel : ViewModelBase
         try
         {
             await Task.Delay(1);
-            // On platforms other than Windows, nothing happens and the user gets no message.
-            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            // printui prints the test page wherever rundll32.exe runs; elsewhere Process.Start
+            // throws and the catch logs it.
             {
                 // Runs printui with /k to print a test page on the queue named by model. The
                 // quotes around the name keep names with spaces as a single argument.
