@@ -1,15 +1,134 @@
+using System.Diagnostics;
+using System.IO.Compression;
+using System.Text;
+
 namespace DorbeTix.Helpers
 {
     // PENDING(local printers): skeleton so the app builds; replaced by the real driver download and install.
     public class HttpDown
     {
-        public bool HttpDownloadBluetooth(string silentUrl, string com, ref string model) => throw new NotImplementedException();
-        public bool HttpDownloadSilent(string silentUrl, string model) => throw new NotImplementedException();
-        public Task<bool> HttpDownload(string url) => throw new NotImplementedException();
-        public Task<bool> HttpDownloadExe(string url) => throw new NotImplementedException();
+        /// <summary>
+        /// Installs the silent package for model on the Bluetooth printer's COM port, as HttpDownloadSilent does on USB.
+        /// </summary>
+        public bool HttpDownloadBluetooth(string silentUrl, string com, ref string model)
+        {
+            return RunSetup(silentUrl, $"INSTALL USB \"{model}\" \"{model}\" {com}");
+        }
+
+        /// <summary>
+        /// Installs the silent package for model on the USB port its printer is plugged into (the native list), or on
+        /// USB001, Windows' first USB port, when none of that model is plugged. Driver and printer take the model's name.
+        /// </summary>
+        public bool HttpDownloadSilent(string silentUrl, string model)
+        {
+            var buffer = new byte[2000];
+            DALNERIXPrinter.GetUsbDescList(buffer, buffer.Length);
+            string port = Encoding.UTF8.GetString(buffer).Split('|').Select(r => r.Split(','))
+                .FirstOrDefault(r => r.Length > 2 && PublicHelper.DriverMatch(model) == PublicHelper.ModelMatch(r[0]))?[2] ?? "USB001";
+            return RunSetup(silentUrl, $"INSTALL USB \"{model}\" \"{model}\" {port}");
+        }
+
+        /// <summary>
+        /// A zip package without silent install: its DriverSetup.exe is started with no arguments, for the user to go
+        /// through; true when it ends with 0.
+        /// </summary>
+        public async Task<bool> HttpDownload(string url)
+        {
+            return await Task.Run(() => RunSetup(url, ""));
+        }
+
+        /// <summary>
+        /// An installer program: downloaded and run as the user would open it; true when it ends with 0.
+        /// </summary>
+        public async Task<bool> HttpDownloadExe(string url)
+        {
+            return await Task.Run(() =>
+            {
+                try
+                {
+                    string file = Download(url);
+                    if (!OperatingSystem.IsWindows())
+                    {
+                        // A downloaded file carries no mode; the installer must be executable to start.
+                        File.SetUnixFileMode(file, File.GetUnixFileMode(file) | UnixFileMode.UserExecute);
+                    }
+                    return Run(file, "");
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            });
+        }
         public static bool HttpDownloadUpdate(string url) => throw new NotImplementedException();
         public static Task<string> HttpDownloadAsync(string url, string dir) => throw new NotImplementedException();
-        public static string GetPosFilePath(string dir) => throw new NotImplementedException();
+        /// <summary>
+        /// The folder holding DriverSetup.exe among the packages unpacked under dir, the one unpacked last; null when
+        /// there is none.
+        /// </summary>
+        public static string GetPosFilePath(string dir)
+        {
+            return Directory.Exists(dir)
+                ? Directory.GetFiles(dir, "DriverSetup.exe", SearchOption.AllDirectories).Select(Path.GetDirectoryName)
+                    .OrderByDescending(Directory.GetLastWriteTimeUtc).FirstOrDefault()
+                : null;
+        }
+
+        /// <summary>
+        /// Saves url into BaseDirectory\Test and returns the file; a zip is unpacked into the folder of its name, emptied
+        /// first, and that folder is returned.
+        /// </summary>
+        private static string Download(string url)
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory + "Test";
+            Directory.CreateDirectory(dir);
+            string file = Path.Combine(dir, Path.GetFileName(new Uri(url).LocalPath));
+            using (var client = new HttpClient())
+            {
+                File.WriteAllBytes(file, client.GetByteArrayAsync(GlobalData.ServerUrl(url)).GetAwaiter().GetResult());
+            }
+            if (!file.EndsWith(".zip", StringComparison.OrdinalIgnoreCase))
+            {
+                return file;
+            }
+            string folder = Path.Combine(dir, Path.GetFileNameWithoutExtension(file));
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+            // System.IO.Compression keeps the entries' Unix modes, so DriverSetup.exe stays executable.
+            ZipFile.ExtractToDirectory(file, folder);
+            return folder;
+        }
+
+        /// <summary>
+        /// Downloads and unpacks the zip package at url and runs its DriverSetup.exe; false when any step fails.
+        /// </summary>
+        private static bool RunSetup(string url, string arguments)
+        {
+            try
+            {
+                return Run(Path.Combine(GetPosFilePath(Download(url)), "DriverSetup.exe"), arguments);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        private static bool Run(string file, string arguments)
+        {
+            using var process = Process.Start(new ProcessStartInfo
+            {
+                FileName = file,
+                Arguments = arguments,
+                WorkingDirectory = Path.GetDirectoryName(file),
+                UseShellExecute = true,
+                CreateNoWindow = true,
+            });
+            process.WaitForExit();
+            return process.ExitCode == 0;
+        }
         public Task RunDriverSetupAsAdminAsync(string dir, string driver, string printer, string ip, string port) => throw new NotImplementedException();
         public Task UninstallDriverAsAdminAsync(string dir, string name) => throw new NotImplementedException();
     }
