@@ -468,9 +468,9 @@ public partial class LocalPrinterViewModel : ViewModelBase
                             SilentUrl = printerInfo.SilentUrl,
                             SystemName = printerInfo.SystemName, //系统区分
                         };
-                        // The row is added from the background task, not through the UI
-                        // dispatcher, and without _printerManagementLock.
-                        PrinterManagements.Add(singleViewModel);
+                        // The row is added through the UI dispatcher: this runs on a background
+                        // task, and the list may be on screen.
+                        await Dispatcher.UIThread.InvokeAsync(() => PrinterManagements.Add(singleViewModel));
                         _logHelper.WriteInfo(nameof(LocalPrinterViewModel), "驱动一键安装 " + printerInfo.Model);
                         _logHelper.WriteInfo(nameof(LocalPrinterViewModel), "驱动一键安装 " + printerInfo?.Version);
                         bool result;
@@ -676,9 +676,9 @@ public partial class LocalPrinterViewModel : ViewModelBase
             // events cannot interleave their rows.
             using (await _asyncLock.LockAsync())
             {
-                // Clear runs on the calling thread, while the adds below go through the
-                // dispatcher.
-                PrinterManagements.Clear();
+                // Clear goes through the dispatcher like the adds below, since USB events and
+                // installs call this from background threads.
+                await Dispatcher.UIThread.InvokeAsync(() => PrinterManagements.Clear());
                 var connectDevices = await GetAllUsbDevices();
                 var InitLocalprinter = LocalPrinter.GetLocalPrinters();
                 _logHelper.WriteInfo(nameof(LocalPrinterViewModel),
@@ -738,10 +738,11 @@ public partial class LocalPrinterViewModel : ViewModelBase
                 for (int i = 0; i < connectDevices.Count; i++)
                 {
                     // A connected device is linked to an installed row by matching the driver name
-                    // and a USB id that contains the row's. The Contains call assumes every row
-                    // has a non-null USB.
+                    // and a USB id that contains the row's. Rows without a USB port (network or COM
+                    // queues) are never linked.
                     var findAlreadyLoad = PrinterManagements.Where(r => PublicHelper.DriverMatch(r.DriverName) ==
                                                                         PublicHelper.ModelMatch(connectDevices[i].Name) &&
+                                                                        r.USB != null &&
                                                                         connectDevices[i].USB.ToUpper()
                                                                             .Contains(r.USB.ToUpper()))
                         .FirstOrDefault();
@@ -1360,7 +1361,8 @@ public partial class LocalPrinterViewModel : ViewModelBase
         {
             await Task.Delay(1);
 
-            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            // printui prints the test page wherever rundll32.exe runs; elsewhere Process.Start
+            // throws and the catch logs it.
             {
                 var cmd = new ProcessStartInfo
                 {
