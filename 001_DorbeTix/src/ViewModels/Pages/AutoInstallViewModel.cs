@@ -84,6 +84,12 @@ public partial class AutoInstallViewModel : ViewModelBase
                 Header = "Network_Printer".GetLanguage(_globalVariable),
                 Content = App.Host.Services.GetRequiredService<NetworkPrinterViewModel>(),
                 FunctionButton = App.Host.Services.GetRequiredService<NetworkPrinterFunctionViewModel>()
+            },
+            new TabItemViewModel
+            {
+                Header = "Manual_Install_Driver".GetLanguage(_globalVariable),
+                Content = new ManualInstallViewModel(_logHelper, _globalVariable, GlobalData.AppConfig.DicModelInfo, _httpDown,
+                    App.Host.Services.GetRequiredService<PublicHelper>())
             }
         ];
 
