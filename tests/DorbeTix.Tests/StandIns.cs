@@ -32,7 +32,8 @@ public sealed class StandIns
         Setenv("PATH", Path.Combine(Root, "stubs/winhost/bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
         Setenv("MELTEVIA_DIR", Path.Combine(Work, "meltevia"));
         AppDomain.CurrentDomain.ProcessExit += (_, _) => Started.ForEach(p => { try { p.Kill(true); } catch { } });
-        return AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        // The server is set once the app has read its configuration, before any view model asks it for the catalogue.
+        return AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions()).AfterSetup(_ => GlobalData.AppConfig.Server = LazyServer.Value);
     }
 
     /// <summary>The server stand-in's root URL; the app's server setting points at it.</summary>
