@@ -15,16 +15,12 @@ public class NetworkPrinterTests
 {
     private static T Get<T>() where T : notnull => App.Host!.Services.GetRequiredService<T>();
 
-    /// <summary>The app with its catalogue from the server stand-in (loaded by the main view model, or here
-    /// if it was built before the server ran), and the LAN search pointed at the given printers.</summary>
+    /// <summary>The app (its catalogue from the server stand-in) with the LAN search pointed at the given printers.
+    /// The printers call themselves "(LAN)" models: queue names of their own that the catalogue still matches.</summary>
     private static MainViewModel App_searching(params (int Tcp, int Udp)[] printers)
     {
-        _ = StandIns.Server;
         var main = Get<MainViewModel>();
         Get<AutoInstallViewModel>();
-        if (GlobalData.AppConfig.DicModelInfo.Count == 0)
-            foreach (var m in Get<PostRequest>().GetModelInfo()!)
-                foreach (var name in m.Key.Split('、')) GlobalData.AppConfig.DicModelInfo[name] = m.Value;
         GlobalData.AppConfig.PrinterSearchTargets = printers.Select(p => $"127.0.0.1:{p.Udp}").ToArray();
         return main;
     }
@@ -47,8 +43,8 @@ public class NetworkPrinterTests
     [AvaloniaFact]
     public async Task Search_lists_both_printers_and_Install_on_a_row_adds_it_to_the_network_page()
     {
-        var n31 = StandIns.StartPrinter("DALNERIX N31", "NETS31");
-        var n32 = StandIns.StartPrinter("DALNERIX N32", "NETS32");
+        var n31 = StandIns.StartPrinter("DALNERIX N31 (LAN)", "NETS31");
+        var n32 = StandIns.StartPrinter("DALNERIX N32 (LAN)", "NETS32");
         var main = App_searching(n31, n32);
         var page = Get<NetworkPrinterViewModel>();
         var search = Get<UDPSearchPrinterViewModel>();
@@ -59,14 +55,14 @@ public class NetworkPrinterTests
         await Until(() => !search.IsSearching);
 
         Assert.True(search.HasSearchResult);
-        Assert.Equal(["DALNERIX N31 127.0.0.1:" + n31.Tcp, "DALNERIX N32 127.0.0.1:" + n32.Tcp],
+        Assert.Equal(["DALNERIX N31 (LAN) 127.0.0.1:" + n31.Tcp, "DALNERIX N32 (LAN) 127.0.0.1:" + n32.Tcp],
             search.ETHDrivers.Select(d => $"{d.Model} {d.IP}:{d.Port}").Order());
-        var row = search.ETHDrivers.First(d => d.Model == "DALNERIX N31");
+        var row = search.ETHDrivers.First(d => d.Model == "DALNERIX N31 (LAN)");
         await search.DownloadInstallCommand.ExecuteAsync(row);
 
         Assert.Equal(InstallStatusEnum.Installed, row.InstallStatus);
-        Assert.Contains($"DALNERIX N31 TCP/IP Port\t127.0.0.1\t{n31.Tcp}", StandIns.WinhostState("ports"));
-        Assert.Contains(page.PrinterManagements, p => p.Model == "DALNERIX N31" && p.IP == "127.0.0.1");
+        Assert.Contains($"DALNERIX N31 (LAN) TCP/IP Port\t127.0.0.1\t{n31.Tcp}", StandIns.WinhostState("ports"));
+        Assert.Contains(page.PrinterManagements, p => p.Model == "DALNERIX N31 (LAN)" && p.IP == "127.0.0.1");
         Assert.Equal(Text("Add_Success"), await Prompt(main));
         await search.CancelCommand.ExecuteAsync(null);
     }
@@ -74,7 +70,7 @@ public class NetworkPrinterTests
     [AvaloniaFact]
     public async Task Hand_add_by_IP_and_port_installs_it_and_its_row_prints_a_test_page_and_uninstalls()
     {
-        var n32 = StandIns.StartPrinter("DALNERIX N32", "NETH32");
+        var n32 = StandIns.StartPrinter("DALNERIX N32 (LAN)", "NETH32");
         var main = App_searching(n32);
         var page = Get<NetworkPrinterViewModel>();
         var hand = Get<HandAddPrinterViewModel>();
@@ -85,18 +81,18 @@ public class NetworkPrinterTests
         await hand.ConfirmCommand.ExecuteAsync(null);
 
         Assert.Equal(Text("Add_Success"), await Prompt(main));
-        Assert.Contains($"DALNERIX N32\tDALNERIX N32\tDALNERIX N32 TCP/IP Port", StandIns.WinhostState("printers"));
-        Assert.Contains(page.PrinterManagements, p => p.Model == "DALNERIX N32" && p.IP == "127.0.0.1");
+        Assert.Contains("DALNERIX N32 (LAN)\tDALNERIX N32 (LAN)\tDALNERIX N32 (LAN) TCP/IP Port", StandIns.WinhostState("printers"));
+        Assert.Contains(page.PrinterManagements, p => p.Model == "DALNERIX N32 (LAN)" && p.IP == "127.0.0.1");
 
-        await page.PrintTestPageCommand.ExecuteAsync("DALNERIX N32");
-        await Until(() => StandIns.WinhostState("jobs").Contains("DALNERIX N32\t"));
+        await page.PrintTestPageCommand.ExecuteAsync("DALNERIX N32 (LAN)");
+        await Until(() => StandIns.WinhostState("jobs").Contains("DALNERIX N32 (LAN)\t"));
         Assert.Contains("Test Page", StandIns.WinhostState("jobs"));
 
-        await page.UnloadDriverCommand.ExecuteAsync("DALNERIX N32");
+        await page.UnloadDriverCommand.ExecuteAsync("DALNERIX N32 (LAN)");
         Assert.Equal(Text("Uninstall_Success"), await Prompt(main));
-        Assert.DoesNotContain("DALNERIX N32\t", StandIns.WinhostState("printers"));
-        await Until(() => page.PrinterManagements.All(p => p.Model != "DALNERIX N32"));
-        Assert.DoesNotContain(page.PrinterManagements, p => p.Model == "DALNERIX N32");
+        Assert.DoesNotContain("DALNERIX N32 (LAN)\t", StandIns.WinhostState("printers"));
+        await Until(() => page.PrinterManagements.All(p => p.Model != "DALNERIX N32 (LAN)"));
+        Assert.DoesNotContain(page.PrinterManagements, p => p.Model == "DALNERIX N32 (LAN)");
         await hand.CancelCommand.ExecuteAsync(null);
     }
 
@@ -120,7 +116,7 @@ public class NetworkPrinterTests
     [AvaloniaFact]
     public async Task LAN_settings_go_to_the_printer_by_setkey_and_a_refused_value_fails()
     {
-        var printer = StandIns.StartPrinter("DALNERIX N31", "NETL31");
+        var printer = StandIns.StartPrinter("DALNERIX N31 (LAN)", "NETL31");
         var main = App_searching(printer);
         var lan = Get<LANNetworkConfigurationViewModel>();
 
