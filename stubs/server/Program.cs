@@ -24,5 +24,7 @@ app.MapAccount();
 app.MapAuthorize();
 app.MapUpload();
 app.MapCloud();
+app.MapSdk();
+app.MapAfterSales();
 
 app.Run();

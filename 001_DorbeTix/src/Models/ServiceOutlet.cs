@@ -1,6 +1,8 @@
 namespace DorbeTix.Models
 {
-    // PENDING(after-sales): skeleton so the app builds.
+    /// <summary>
+    /// One after-sales service outlet as the outlet list (HttpHelper.GetWXList) answers it.
+    /// </summary>
     public class ServiceOutlet
     {
         public string id { get; set; }

@@ -375,23 +375,24 @@ public partial class FeedbackViewModel : ViewModelBase
                     if (token == null) return;
                     // 上传到七牛云
                     var ret = AuthorizeHelper.ImageUpload($"cloud_developer/image/{DateTime.Today.ToString("yyyy_MM_dd")}/{DateTimeOffset.UtcNow.ToUnixTimeSeconds()}_{SelfCheckPageImageName}", SelfCheckPageImagePath, token.token);
-                    // The stored URL is the token's base URL with the returned key appended
-                    // directly, with no separator added.
-                    imageUrl = token.url + ret.key;
+                    // The stored URL is the token's base URL and the returned key, joined by "/".
+                    imageUrl = token.url + "/" + ret.key;
                 }
 
                 if (HasFaultVideo)
                 {
+                    if (token == null) return;
                     // 上传到七牛云
                     var retVideo = AuthorizeHelper.ImageUpload($"hanyinguanjia/feedback/{DateTime.Today.ToString("yyyy_MM_dd")}/{DateTimeOffset.UtcNow.ToUnixTimeSeconds()}_{FaultVideoName}", FaultVideoPath, token.token);
-                    videoUrl = token.url + retVideo.key;
+                    videoUrl = token.url + "/" + retVideo.key;
                 }
 
                 if (HasAttachment)
                 {
+                    if (token == null) return;
                     // 上传到七牛云
                     var retAttachment = AuthorizeHelper.ImageUpload($"hanyinguanjia/feedback/{DateTime.Today.ToString("yyyy_MM_dd")}/{DateTimeOffset.UtcNow.ToUnixTimeSeconds()}_{AttachmentName}", AttachmentPath, token.token);
-                    attachmentUrl = token.url + retAttachment.key;
+                    attachmentUrl = token.url + "/" + retAttachment.key;
                 }
 
                 // An empty or non-numeric project count is sent as 0, because TryParse leaves cc

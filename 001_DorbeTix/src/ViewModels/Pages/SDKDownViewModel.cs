@@ -543,15 +543,15 @@ namespace DorbeTix.ViewModels.Pages
                 string? selectedPath = null;
                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 {
-                    selectedPath = folder.Path.AbsolutePath;
+                    selectedPath = folder.TryGetLocalPath();
                 }
                 else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
                 {
-                    selectedPath = folder.Path.AbsolutePath;
+                    selectedPath = folder.TryGetLocalPath();
                 }
                 else
                 {
-                    selectedPath = folder.Path.AbsolutePath;
+                    selectedPath = folder.TryGetLocalPath();
                 }
                 
                 // This flag stops a second download from starting while one is running. It is

@@ -173,6 +173,28 @@ namespace DorbeTix.ViewModels.Pages
         /// </summary>
         public async Task SearchByModelsAsync()
         {
+            // A newer search (the setters start one on each change) stops the running one from
+            // adding outlets, and only the newest sets the loading and no-result states.
+            _searchCancellationTokenSource.Cancel();
+            var search = _searchCancellationTokenSource = new CancellationTokenSource();
+            IsLoading = !string.IsNullOrEmpty(SelectedModel) && SelectedProvince != null;
+            HasNoResults = false;
+            try
+            {
+                await SearchOutletsAsync(search.Token);
+            }
+            finally
+            {
+                if (search == _searchCancellationTokenSource)
+                {
+                    IsLoading = false;
+                    HasNoResults = !string.IsNullOrEmpty(SelectedModel) && SelectedProvince != null && ServiceOutlets.Count == 0;
+                }
+            }
+        }
+
+        private async Task SearchOutletsAsync(CancellationToken token)
+        {
             // Clearing comes first, so every early return below leaves an empty result list.
             ServiceOutlets.Clear();//清空列表
             if (string.IsNullOrEmpty(SelectedModel) || SelectedProvince == null)
@@ -181,6 +203,7 @@ namespace DorbeTix.ViewModels.Pages
             }
 
             var models = await HttpHelper.GetMiddleClassByModel(SelectedModel);
+            if (token.IsCancellationRequested) return;
 
             if (models == null || models.Count == 0)
             {
@@ -188,13 +211,13 @@ namespace DorbeTix.ViewModels.Pages
             }
             // Only the first middle class returned for the model is used for the outlet lookup.
             var list = await HttpHelper.GetWXList(models[0]);
+            if (token.IsCancellationRequested) return;
             if (list == null || list.Count == 0)
             {
                 return;
             }
-            // The "all" entry is detected by comparing against the localized text, so it only
-            // matches in the language that was active when the list was built.
-            if (SelectedProvince.Name == StringEx.GetLanguage("All_Provinces_Regions", _globalVariable))
+            // The "all" entry is the first one, whatever language its text was built in.
+            if (SelectedProvince == Provinces.FirstOrDefault())
             {
                 var temp = list?.ToList();
                 if (temp == null || temp.Count == 0)
@@ -217,7 +240,7 @@ namespace DorbeTix.ViewModels.Pages
                 if (SelectedProvince.Name == "福建省" && (temp == null || temp.Count == 0))
                 {
                     list = await HttpHelper.GetWXList("04001002");//按福建
-                    // A null result here is not checked before the loop.
+                    if (token.IsCancellationRequested) return;
                     foreach (var outlet in list)
                     {
                         if (!ServiceOutlets.Any(o => o.id == outlet.id)) // 防止重复
