@@ -26,5 +26,7 @@ app.MapUpload();
 app.MapCloud();
 app.MapCloudPrinter();
 app.MapCatalogue();
+app.MapSdk();
+app.MapAfterSales();
 
 app.Run();
