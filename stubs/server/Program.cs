@@ -24,5 +24,6 @@ app.MapAccount();
 app.MapAuthorize();
 app.MapUpload();
 app.MapCloud();
+app.MapFirmware();
 
 app.Run();
