@@ -29,6 +29,12 @@ namespace PrinterStandIn
         /// </summary>
         private MemoryStream blocks;
 
+        /// <summary>
+        /// The length that do "update_firmware" NAME,LEN announced (-1 when it gave none): the image
+        /// is cut to it at ^END, since the last block is sent whole.
+        /// </summary>
+        private long imageLength = -1;
+
         public Connection(Printer printer, NetworkStream stream, string who)
         {
             this.printer = printer;
@@ -285,6 +291,7 @@ namespace PrinterStandIn
                     }
 
                     blocks = new MemoryStream();
+                    imageLength = long.TryParse(line.Substring(line.LastIndexOf(',') + 1), out long announced) ? announced : -1;
                     Reply(line, Encoding.ASCII.GetBytes("OK"));
                     return end;
             }
@@ -298,8 +305,9 @@ namespace PrinterStandIn
             int end = Starts(b, End);
             if (end == 1)
             {
-                printer.WriteImage(blocks.ToArray());
-                Log("^END: update_firmware image of " + blocks.Length + " bytes written");
+                byte[] image = blocks.ToArray();
+                printer.WriteImage(imageLength >= 0 && imageLength <= image.Length ? image[..(int)imageLength] : image);
+                Log("^END: update_firmware image of " + Math.Min(imageLength >= 0 ? imageLength : image.Length, image.Length) + " bytes written");
                 blocks = null;
                 return End.Length;
             }

@@ -8,7 +8,8 @@
 //     [--update-firmware] [--font-file <path>]
 // --state-file: keys and values it was set, read back at start. --pack-length: its getval
 // "pack_length" (default 1024). --stop-ack-after N: firmware packets after the first N of an image
-// get a refusing ack. --update-firmware: it answers do "update_firmware" with OK (block upgrade).
+// get a refusing ack. --update-firmware: it answers do "update_firmware" NAME,LEN with OK (block
+// upgrade; the image is cut to LEN).
 // --font-file: where font_download packets go.
 using System.Net;
 using System.Net.Sockets;
