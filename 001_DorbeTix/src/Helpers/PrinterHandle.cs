@@ -610,6 +610,7 @@ namespace DorbeTix.Helpers
                 }
 
                 byte[] bytesOTA = { 0x1B, 0x1c, 0x26, 0x20, 0x56, 0x31, 0x20, 0x64, 0x6F, 0x20, 0x22, 0x75, 0x70, 0x64, 0x61, 0x74, 0x65, 0x5F, 0x66, 0x69, 0x72, 0x6D, 0x77, 0x61, 0x72, 0x65, 0x22, 0x20, 0x4E, 0x41, 0x4D, 0x45, 0x2c, 0x4c, 0x45, 0x4E, 0x0D, 0x0A };
+                bytesOTA = UpdateFirmwareCommand(bytesOTA, strFilePath);
                 //发送升级指令
                 printer.WriteData(bytesOTA, 0, bytesOTA.Length);
                 //延时500ms
@@ -642,9 +643,8 @@ namespace DorbeTix.Helpers
                         {
                             //发送数据
                             printer.WriteData(dataSend, 0, dataSend.Length);
-                            // Progress reuses the Start status, with the packet count and the
-                            // 1-based block number.
-                            this.DownloadAction(DownloadStatusEnum.Start, new object[] { string.Format("{0}KB/{1}KB", 0, Math.Ceiling(fs.Length / (1024.0))), packageNo + 1 });
+                            // Progress counts the 1-based block number against the Start count.
+                            this.DownloadAction(DownloadStatusEnum.Progress, new object[] { string.Format("{0}KB/{1}KB", 0, Math.Ceiling(fs.Length / (1024.0))), packageNo + 1 });
                             packageNo++;
 
 
@@ -674,7 +674,7 @@ namespace DorbeTix.Helpers
 
 
         //判断打印机是否响应升级指令
-        public bool JudgmentUpgradeMethods()
+        public bool JudgmentUpgradeMethods(string strFilePath)
         {
             try
             {
@@ -684,6 +684,7 @@ namespace DorbeTix.Helpers
                 }
 
                 byte[] bytesOTA = { 0x1B, 0x1c, 0x26, 0x20, 0x56, 0x31, 0x20, 0x64, 0x6F, 0x20, 0x22, 0x75, 0x70, 0x64, 0x61, 0x74, 0x65, 0x5F, 0x66, 0x69, 0x72, 0x6D, 0x77, 0x61, 0x72, 0x65, 0x22, 0x20, 0x4E, 0x41, 0x4D, 0x45, 0x2c, 0x4c, 0x45, 0x4E, 0x0D, 0x0A };
+                bytesOTA = UpdateFirmwareCommand(bytesOTA, strFilePath);
                 //发送升级指令
                 printer.WriteData(bytesOTA, 0, bytesOTA.Length);
                 //延时500ms
@@ -1269,6 +1270,15 @@ namespace DorbeTix.Helpers
         #endregion
 
         #region 功能函数
+        /// <summary>
+        /// The update_firmware command with the file's name and length in place of NAME,LEN, e.g.
+        /// do "update_firmware" fw.bin,4096.
+        /// </summary>
+        private static byte[] UpdateFirmwareCommand(byte[] bytesOTA, string strFilePath)
+        {
+            return bytesOTA.Take(28).Concat(Encoding.UTF8.GetBytes(Path.GetFileName(strFilePath) + "," + new FileInfo(strFilePath).Length + "\r\n")).ToArray();
+        }
+
         /// <summary>
         /// Writes i as 4 little-endian bytes from start. For example 0x12345678 becomes 78 56 34
         /// 12. start + 3 must be inside data.

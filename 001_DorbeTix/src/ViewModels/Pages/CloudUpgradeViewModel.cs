@@ -1,4 +1,5 @@
 using Avalonia.Media.Imaging;
+using Avalonia.Threading;
 using CommunityToolkit.Mvvm.Input;
 using DorbeTix.Helpers;
 using DorbeTix.Helpers.Extensions;
@@ -12,7 +13,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Numerics;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -67,6 +70,7 @@ namespace DorbeTix.ViewModels.Pages
         }
 
         private string _strFilePath = "";
+        private string _portSetting = "USB";
         
         public UpdateItemModel UpdateItem { get => _updateItem; set => SetProperty(ref _updateItem, value); }
 
@@ -101,6 +105,7 @@ namespace DorbeTix.ViewModels.Pages
             SelectFileName = "";
             CurrenVersion = "";
             OnlineVersion = "";
+            CanUpdated = false;
             if (UpdateItem != null) UpdateItem.Progress = 0;
         }
         #endregion
@@ -112,6 +117,7 @@ namespace DorbeTix.ViewModels.Pages
         {
             await Task.Delay(1);
             Initialization();
+            _portSetting = "USB";
             PrinterObject printerObj = PrinterObject.CreatePrinterObject("USB");
 
             _printerhandle.SetPrinter(printerObj);
@@ -158,6 +164,8 @@ namespace DorbeTix.ViewModels.Pages
         async Task GetPrinterInfo(string str)
         {
             await Task.Delay(1);
+            Initialization();
+            _portSetting = str;
             PrinterObject printerObj = PrinterObject.CreatePrinterObject(str);
 
             _printerhandle.SetPrinter(printerObj);
@@ -256,14 +264,9 @@ namespace DorbeTix.ViewModels.Pages
                         IsUpdating = true;
                         OnlineVersion = respModel1.data.firm_printer_v;
                         _logHelper.WriteDebug("CloudUpgradeViewModel", "固件升级-线上版本:" + respModel1.data.firm_printer_v + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-                        if (respModel1.data.firm_printer_v.CompareTo(printerVersion) > 0)
+                        if (CompareVersion(respModel1.data.firm_printer_v, printerVersion) > 0)
                         {
-                            CanUpdated = true;
-                            Task t1 = new Task(() =>
-                            {
-                                DownloadInstall(respModel1.data);
-                            });
-                            t1.Start();
+                            Task t1 = DownloadInstall(respModel1.data);
                         }
                         else
                         {
@@ -294,12 +297,12 @@ namespace DorbeTix.ViewModels.Pages
         /// 下载固件文件（线上匹配）
         /// </summary>
         /// <param name="data"></param>
-        void DownloadInstall(PostRequest.RevDownloadData data)
+        async Task DownloadInstall(PostRequest.RevDownloadData data)
         {
             try
             {
                 string BaseDirAddress = AppDomain.CurrentDomain.BaseDirectory + "Firmware\\";
-                string path1 = HttpDown.HttpDownloadAsync(data.file_url, BaseDirAddress).GetAwaiter().GetResult();
+                string path1 = await HttpDown.HttpDownloadAsync(data.file_url, BaseDirAddress);
                 if (string.IsNullOrEmpty(path1))
                 {
                     _strFilePath = "";
@@ -310,12 +313,29 @@ namespace DorbeTix.ViewModels.Pages
                 {
                     _strFilePath = BaseDirAddress + path1;
                     SelectFileName = path1;
+                    CanUpdated = true;
                 }
             }
             catch (Exception ex)
             {
                 _logHelper.WriteDebug("CloudUpgradeViewModel", "DownloadInstall:" + ex.Message + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             }
+        }
+
+        /// <summary>
+        /// Compares two firmware versions by their numbers in turn, so "V1.10" is newer than "V1.9";
+        /// a missing number counts as 0.
+        /// </summary>
+        static int CompareVersion(string version, string other)
+        {
+            var x = Regex.Matches(version ?? "", @"\d+").Select(m => BigInteger.Parse(m.Value)).ToList();
+            var y = Regex.Matches(other ?? "", @"\d+").Select(m => BigInteger.Parse(m.Value)).ToList();
+            for (int i = 0; i < Math.Max(x.Count, y.Count); i++)
+            {
+                int c = (i < x.Count ? x[i] : 0).CompareTo(i < y.Count ? y[i] : 0);
+                if (c != 0) return c;
+            }
+            return 0;
         }
         #endregion
 
@@ -336,7 +356,7 @@ namespace DorbeTix.ViewModels.Pages
                 string[] s;
                 s = Encoding.UTF8.GetString(listbuffer).Split('|');
                 string[] strPrint = s.ToArray();
-                if (strPrint.Length <= 1)
+                if (strPrint.Length <= 1 && _portSetting == "USB")
                 {
                     _publicHelper.Tipsshow("ErrorMsg2".GetLanguage(_globalVariable));
                     return;
@@ -375,6 +395,11 @@ namespace DorbeTix.ViewModels.Pages
 
         public void DownloadAction_Printer(DownloadStatusEnum ActionType, object ActionParam)
         {
+            if (!Dispatcher.UIThread.CheckAccess())
+            {
+                Dispatcher.UIThread.Post(() => DownloadAction_Printer(ActionType, ActionParam));
+                return;
+            }
             object[] ActionParamEX = ActionParam as object[];
             if (UpdateItem == null)
             {

@@ -12,6 +12,7 @@ using Avalonia.Platform.Storage;
 using Avalonia;
 using System.IO;
 using Avalonia.Controls;
+using Avalonia.Threading;
 namespace DorbeTix.ViewModels.Pages;
 /// <summary>
 /// 本地升级
@@ -217,6 +218,11 @@ public partial class LocalUpgradeViewModel : ViewModelBase
     /// </summary>
     public void DownloadAction_Printer(DownloadStatusEnum ActionType, object ActionParam)
     {
+        if (!Dispatcher.UIThread.CheckAccess())
+        {
+            Dispatcher.UIThread.Post(() => DownloadAction_Printer(ActionType, ActionParam));
+            return;
+        }
         // Start passes the maximum and Progress the current count at index 1 of an object array;
         // Success uses index 0 in its message.
         object[]? paramList = ActionParam as object[];
@@ -297,14 +303,15 @@ public partial class LocalUpgradeViewModel : ViewModelBase
                 return;
             }
             // The transfer runs on a background thread so it does not block the UI;
-            // JudgmentUpgradeMethods picks PrinterUpdate_Bin (0) or PrinterUpdate_Bin_R42P (1).
-            if (!_printerhandle.JudgmentUpgradeMethods())
+            // JudgmentUpgradeMethods asks for update_firmware: PrinterUpdate_Bin (0) when the printer
+            // is silent, PrinterUpdate_Industry (2) when it answers OK.
+            if (!_printerhandle.JudgmentUpgradeMethods(SelectFilePath))
             {
                 new Thread(() => { DownloadFile_Printer(0); }) { IsBackground = true }.Start();
             }
             else
             {
-                new Thread(() => { DownloadFile_Printer(1); }) { IsBackground = true }.Start();
+                new Thread(() => { DownloadFile_Printer(2); }) { IsBackground = true }.Start();
             }
         }
         catch (Exception ex)
