@@ -25,5 +25,6 @@ app.MapAuthorize();
 app.MapUpload();
 app.MapCloud();
 app.MapFirmware();
+app.MapCatalogue();
 
 app.Run();
