@@ -25,6 +25,7 @@ app.MapAuthorize();
 app.MapUpload();
 app.MapCloud();
 app.MapCloudPrinter();
+app.MapFirmware();
 app.MapCatalogue();
 app.MapSdk();
 app.MapAfterSales();

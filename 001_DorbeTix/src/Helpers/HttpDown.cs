@@ -68,11 +68,10 @@ namespace DorbeTix.Helpers
         {
             try
             {
-                var dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Update");
-                Directory.CreateDirectory(dir);
-                var path = Path.Combine(dir, Path.GetFileName(new Uri(url).LocalPath));
-                new System.Net.WebClient().DownloadFile(url, path);
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo { FileName = path, UseShellExecute = true });
+                var dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Update") + Path.DirectorySeparatorChar;
+                var name = Task.Run(() => HttpDownloadAsync(url, dir)).GetAwaiter().GetResult();
+                if (name == "") return false;
+                Process.Start(new ProcessStartInfo { FileName = dir + name, UseShellExecute = true });
                 return true;
             }
             catch
@@ -80,7 +79,26 @@ namespace DorbeTix.Helpers
                 return false;
             }
         }
-        public static Task<string> HttpDownloadAsync(string url, string dir) => throw new NotImplementedException();
+        /// <summary>
+        /// Downloads url into dir (created when missing) under the file name of the URL's path and
+        /// returns that name, or "" when the download fails.
+        /// </summary>
+        public static async Task<string> HttpDownloadAsync(string url, string dir)
+        {
+            try
+            {
+                using HttpClient client = new HttpClient();
+                byte[] data = await client.GetByteArrayAsync(url);
+                string name = Path.GetFileName(Uri.UnescapeDataString(new Uri(url).AbsolutePath));
+                Directory.CreateDirectory(dir);
+                await File.WriteAllBytesAsync(dir + name, data);
+                return name;
+            }
+            catch (Exception)
+            {
+                return "";
+            }
+        }
         /// <summary>
         /// The folder holding DriverSetup.exe among the packages unpacked under dir, the one unpacked last; null when
         /// there is none.
