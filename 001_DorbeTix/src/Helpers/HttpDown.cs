@@ -4,7 +4,6 @@ using System.Text;
 
 namespace DorbeTix.Helpers
 {
-    // PENDING(local printers): skeleton so the app builds; replaced by the real driver download and install.
     public class HttpDown
     {
         /// <summary>

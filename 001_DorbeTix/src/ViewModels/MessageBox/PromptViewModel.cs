@@ -20,15 +20,16 @@ namespace DorbeTix.ViewModels.MessageBox
         [RelayCommand]
         public async Task Confirm()
         {
-            // Confirm is signalled before the prompt closes; Cancel answers false the same way.
-            await _globalEvent.Exec_PromptConfirm(true); await _globalEvent.Exec_PromptSwitch(false);
+            // The prompt closes before the answer goes out, so a message the answer brings shows; Cancel
+            // answers false the same way.
+            await _globalEvent.Exec_PromptSwitch(false); await _globalEvent.Exec_PromptConfirm(true);
 
         }
 
         [RelayCommand]
         public async Task Cancel()
         {
-            await _globalEvent.Exec_PromptConfirm(false); await _globalEvent.Exec_PromptSwitch(false);
+            await _globalEvent.Exec_PromptSwitch(false); await _globalEvent.Exec_PromptConfirm(false);
         }
 
         private Func<bool, Task> PromptConfirmCalk;
