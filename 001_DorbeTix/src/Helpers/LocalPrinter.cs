@@ -3,7 +3,6 @@ using System.Management;
 
 namespace DorbeTix.Helpers
 {
-    // PENDING(local printers): skeleton so the app builds.
     public class LocalPrinter
     {
         /// <summary>
