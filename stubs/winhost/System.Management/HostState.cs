@@ -7,7 +7,7 @@ namespace System.Management
 {
     internal static class HostState
     {
-        static readonly string[] Classes = { "Win32_Printer", "Win32_PrintJob", "Win32_TCPIPPrinterPort", "Win32_USBHub" };
+        static readonly string[] Classes = { "Win32_Printer", "Win32_PrintJob", "Win32_TCPIPPrinterPort", "Win32_USBHub", "Win32_SerialPort" };
         const uint JobPaused = 1, JobSpooling = 8, JobErrors = 2 | 32 | 64 | 1024;
         static readonly string[] JobBits = { "Paused", "Error", "Deleting", "Spooling", "Printing", "Offline", "Paper Out",
             "Printed", "Deleted", "Blocked", "User Intervention Required", "Restarting" };
@@ -47,7 +47,7 @@ namespace System.Management
             Classes.FirstOrDefault(c => c.Equals(name, StringComparison.OrdinalIgnoreCase))
             ?? throw new ManagementException(ManagementStatus.InvalidClass, "Invalid class " + name);
 
-        internal static string KeyOf(string cls) => cls is "Win32_Printer" or "Win32_USBHub" ? "DeviceID" : "Name";
+        internal static string KeyOf(string cls) => cls is "Win32_Printer" or "Win32_USBHub" or "Win32_SerialPort" ? "DeviceID" : "Name";
 
         static string JobName(string[] job) => job[0] + ", " + job[1];
 
@@ -98,6 +98,16 @@ namespace System.Management
                     {
                         string id = $@"USB\{Field(row, 4)}\{Field(row, 1)}";
                         Add(("DeviceID", id), ("PNPDeviceID", id), ("Name", row[0]), ("Description", row[0]));
+                    }
+                    break;
+                case "Win32_SerialPort":
+                    // Windows gives the serial (SPP) service of a paired Bluetooth device a COM port; its
+                    // device id carries the device's address.
+                    foreach (var row in Read("bluetooth").Where(r => Field(r, 4) is "paired" or "connected"))
+                    {
+                        string com = Field(row, 3);
+                        Add(("DeviceID", com), ("PNPDeviceID", $@"BTHENUM\{{00001101-0000-1000-8000-00805F9B34FB}}_LOCALMFG&0002\7&0&0&{Field(row, 1)}_C00000000"),
+                            ("Name", $"Standard Serial over Bluetooth link ({com})"), ("Description", "Standard Serial over Bluetooth link"));
                     }
                     break;
             }

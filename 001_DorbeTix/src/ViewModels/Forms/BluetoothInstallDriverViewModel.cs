@@ -1,6 +1,7 @@
 using Avalonia.Collections;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DynamicData;
@@ -12,6 +13,7 @@ using DorbeTix.Models;
 using DorbeTix.ViewModels;
 using DorbeTix.ViewModels.Controls;
 using DorbeTix.ViewModels.Forms;
+using DorbeTix.Views.Bluetooth;
 using InTheHand.Net.Sockets;
 using log4net;
 using Microsoft.Extensions.DependencyInjection;
@@ -92,14 +94,15 @@ namespace DorbeTix.ViewModels.Forms
             _logHelper.Init(Path.Combine("", "Logs/BluetoothInstallDriver"), "BluetoothInstallDriverViewModel", ".log");
         }
         /// <summary>
-        /// Skips starting a second search while one is running; the search runs on the thread pool
-        /// so the caller returns at once.
+        /// Skips starting a second search while one is running; the search is queued on the UI thread
+        /// (it fills the bound list) so the caller returns at once. Each opening starts at the device list.
         /// </summary>
         public override void InitBinding()
         {
+            IsInputPassword = false;
             if (!IsSearching)
             {
-                Task.Run(async () =>
+                Dispatcher.UIThread.InvokeAsync(async () =>
                 {
                     await SearchBluetooth();
                 });
@@ -314,17 +317,16 @@ namespace DorbeTix.ViewModels.Forms
                 InputPasswordContent.OnPasswordEntered +=async (password) =>
                 {
                     // The port is looked up with the password before it is checked. An empty
-                    // password, which Cancel sends, only shows a tip and leaves IsInputPassword
-                    // set.
-                    Com = BluetoothHelper.GetBluetoothDeviecCOMInfo(BluetoothDriverSelectedModel, password);
-                    if (!string.IsNullOrEmpty(password))
+                    // password only shows a tip; a refused one (no port) fails.
+                    Com = BluetoothHelper.GetBluetoothDeviecCOMInfo(BluetoothDriverSelected.Model, password);
+                    if (!string.IsNullOrEmpty(password) && Com != "")
                     {
                         await InstallDriver(BluetoothDriverSelectedModel);
                         IsInputPassword = false;
                     }
                     else
                     {
-                        _publicHelper.Tipsshow("Please_Enter_Bluetooth_Password".GetLanguage(_globalVariable));
+                        _publicHelper.Tipsshow((password == "" ? "Please_Enter_Bluetooth_Password" : "Driver_Install_Failed").GetLanguage(_globalVariable));
                     }
                 };
                 IsInstalling = false;

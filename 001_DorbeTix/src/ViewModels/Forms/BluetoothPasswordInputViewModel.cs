@@ -41,8 +41,7 @@ namespace DorbeTix.ViewModels.Forms
         }
 
         /// <summary>
-        /// Set by the install view. It receives the typed password on Confirm and an empty string
-        /// on Cancel, which the receiver treats as no password.
+        /// Set by the install view. It receives the typed password on Confirm; Cancel only closes.
         /// </summary>
         public Action<string> OnPasswordEntered { get; set; }
 
@@ -66,7 +65,6 @@ namespace DorbeTix.ViewModels.Forms
         [RelayCommand]
         public async Task Cancel()
         {
-            OnPasswordEntered?.Invoke("");
             await _globalEvent.Exec_ViewSwitch(null, nameof(AutoInstallViewModel));
         }
     }
