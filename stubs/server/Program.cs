@@ -24,5 +24,7 @@ app.MapAccount();
 app.MapAuthorize();
 app.MapUpload();
 app.MapCloud();
+app.MapCloudPrinter();
+app.MapCatalogue();
 
 app.Run();
