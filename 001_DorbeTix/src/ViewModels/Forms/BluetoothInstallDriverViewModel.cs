@@ -1,7 +1,6 @@
 using Avalonia.Collections;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
-using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DynamicData;
@@ -94,15 +93,15 @@ namespace DorbeTix.ViewModels.Forms
             _logHelper.Init(Path.Combine("", "Logs/BluetoothInstallDriver"), "BluetoothInstallDriverViewModel", ".log");
         }
         /// <summary>
-        /// Skips starting a second search while one is running; the search is queued on the UI thread
-        /// (it fills the bound list) so the caller returns at once. Each opening starts at the device list.
+        /// Skips starting a second search while one is running; the search runs on the thread pool
+        /// so the caller returns at once. Each opening starts at the device list.
         /// </summary>
         public override void InitBinding()
         {
             IsInputPassword = false;
             if (!IsSearching)
             {
-                Dispatcher.UIThread.InvokeAsync(async () =>
+                Task.Run(async () =>
                 {
                     await SearchBluetooth();
                 });
