@@ -137,7 +137,7 @@ public partial class MainViewModel : ViewModelBase
     private async Task AutoLogin(SignInLanguageAdmin _signInLanguageAdmin, SignInPublic _signInPublic)
     {
         var admin = "AccountPassword.xml";
-        if (bool.Parse(_signInLanguageAdmin.Read(admin, "/AccountPassword/AutomaticLogon", "")))
+        if (bool.TryParse(_signInLanguageAdmin.Read(admin, "/AccountPassword/AutomaticLogon", ""), out var automaticLogon) && automaticLogon)
         {
             var PhoneNumber = _signInLanguageAdmin.Read(admin, "/AccountPassword/Account", "");
             var Password = _signInLanguageAdmin.Read(admin, "/AccountPassword/Password", "");

@@ -94,8 +94,8 @@ namespace DorbeTix.ViewModels.Pages
             RememberPassword = false;
             //靠蓝色打勾记住账号密码,反显
             string check = _signInLanguageAdmin.Read(AccountPassword, $"/AccountPassword/AutomaticLogon", "");
-            RememberPassword = Convert.ToBoolean(_signInLanguageAdmin.Read(AccountPassword, $"/AccountPassword/AutoLogon", ""));
-            if (bool.Parse(check))
+            RememberPassword = bool.TryParse(_signInLanguageAdmin.Read(AccountPassword, $"/AccountPassword/AutoLogon", ""), out var autoLogon) && autoLogon;
+            if (bool.TryParse(check, out var automaticLogon) && automaticLogon)
             {
                 RememberPassword = true;
                 TxtPhoneNumber = _signInLanguageAdmin.Read(AccountPassword, $"/AccountPassword/Account", "");

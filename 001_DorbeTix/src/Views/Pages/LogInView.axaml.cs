@@ -79,8 +79,8 @@ public partial class LogInView : UserControl
         }
     }
     /// <summary>
-    /// This filters by physical key, not by the text produced: any key outside the digits and the
-    /// listed editing and navigation keys is marked handled, including letters, Space and Enter.
+    /// Only Ctrl with C, V or X is blocked: the account may be an e-mail address, so letters, '.',
+    /// '@' and Enter (the login key binding) reach the box.
     /// </summary>
     private void OnUserNameTextBoxKeyDown(object sender, KeyEventArgs e)
     {
@@ -95,9 +95,6 @@ public partial class LogInView : UserControl
                                      e.Key == Key.Right ||
                                      e.Key == Key.Home ||
                                      e.Key == Key.End;
-        
-        if (!isNumeric && !isNonModifierKeys)
-            e.Handled = true; // بلاک کاراکترهای غیر عددی
 
         // غیرفعال کردن کلیدهای ترکیبی برای کپی، برش و چسباندن
         if (e.KeyModifiers.HasFlag(KeyModifiers.Control))

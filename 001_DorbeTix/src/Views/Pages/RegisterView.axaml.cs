@@ -71,13 +71,6 @@ namespace DorbeTix.Views.Pages
             bool isAllowedKey = e.Key == Key.Delete || e.Key == Key.Back || e.Key == Key.Tab ||
                                 e.Key == Key.Left || e.Key == Key.Right || e.Key == Key.Home || e.Key == Key.End;
 
-            // Any key outside the digit and editing sets, such as letters or Enter, is swallowed
-            // here.
-            if (!isAlphaNumeric && !isAllowedKey)
-            {
-                e.Handled = true;
-            }
-
             // 禁止 Ctrl + C, Ctrl + V, Ctrl + X
             if (e.KeyModifiers.HasFlag(KeyModifiers.Control))
             {

@@ -76,20 +76,13 @@ namespace DorbeTix.Views.Pages
             // Accepts both top-row and numeric-keypad digits.
             bool isNumber = e.Key >= Key.D0 && e.Key <= Key.D9 || e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9;
 
-            // Editing and navigation keys stay usable; any other key, including Enter and Up/Down,
-            // is swallowed.
+            // Digits and editing keys, like every other key (the account may be an e-mail
+            // address), reach the box; only Ctrl+C/X/V is swallowed below.
             bool isAllowed = e.Key == Key.Back                    // 允许Back删除
                              || e.Key == Key.Delete              // 允许Delete删除
                              || e.Key == Key.Left || e.Key == Key.Right // 允许左右箭头键
                              || e.Key == Key.Home || e.Key == Key.End   // 允许Home和End键
                              || e.Key == Key.Tab; // 允许Tab键
-
-
-            // 如果按键不是数字、Back、Left或Right箭头键，则设置事件为已处理
-            if (!isNumber && !isAllowed)
-            {
-                e.Handled = true;
-            }
 
             if (e.KeyModifiers.HasFlag(KeyModifiers.Control))
             {
