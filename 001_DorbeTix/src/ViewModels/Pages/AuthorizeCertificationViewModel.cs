@@ -239,13 +239,13 @@ namespace DorbeTix.ViewModels.Pages
                     var msg = "";
                     if (_fillCertificationInfoViewModel.IsIndividualUser)
                     {
-                        var idCardEmblem = AuthorizeHelper.ImageUpload($"cloud_developer/image/{DateTime.Today.ToString("yyyy_MM_dd")}/{DateTimeOffset.UtcNow.ToUnixTimeSeconds()}_{_fillCertificationInfoViewModel.IdCardEmblemImageName}", _fillCertificationInfoViewModel.IdCardEmblemImagePath, cloudToken.token);
+                        var idCardEmblem = AuthorizeHelper.ImageUpload($"cloud_developer/image/{DateTime.Today.ToString("yyyy_MM_dd")}/{DateTimeOffset.UtcNow.ToUnixTimeSeconds()}_{_fillCertificationInfoViewModel.IdCardEmblemImageName}", _fillCertificationInfoViewModel.IdCardEmblemImagePath, cloudToken?.token);
                         // The stored URL is the base URL, a slash, and the key the upload
                         // returned.
-                        string url2 = cloudToken.url + "/" + idCardEmblem.key;
+                        string url2 = cloudToken?.url + "/" + idCardEmblem?.key;
 
-                        var idCardPortrait = AuthorizeHelper.ImageUpload($"cloud_developer/image/{DateTime.Today.ToString("yyyy_MM_dd")}/{DateTimeOffset.UtcNow.ToUnixTimeSeconds()}_{_fillCertificationInfoViewModel.IdCardPortraitImageName}", _fillCertificationInfoViewModel.IdCardPortraitImagePath, cloudToken.token);
-                        string url3 = cloudToken.url + "/" + idCardPortrait.key;
+                        var idCardPortrait = AuthorizeHelper.ImageUpload($"cloud_developer/image/{DateTime.Today.ToString("yyyy_MM_dd")}/{DateTimeOffset.UtcNow.ToUnixTimeSeconds()}_{_fillCertificationInfoViewModel.IdCardPortraitImageName}", _fillCertificationInfoViewModel.IdCardPortraitImagePath, cloudToken?.token);
+                        string url3 = cloudToken?.url + "/" + idCardPortrait?.key;
 
                         // The null-forgiving operators rely on ValidateCurrentStep having rejected
                         // a missing province, city or district.
@@ -262,14 +262,16 @@ namespace DorbeTix.ViewModels.Pages
                         };
                         // Type 1 is individual and 2 is enterprise. The model for the other type
                         // is passed as null.
-                        msg = await AuthorizeHelper.UpdateAuthenticationAsync(1, individual, null, AuthorizeHelper.CloudToken ?? "");
+                        // A failed upload (null, also without an upload token) is not submitted; it ends as a
+                        // failed submission.
+                        msg = idCardEmblem == null || idCardPortrait == null ? "upload failed" : await AuthorizeHelper.UpdateAuthenticationAsync(1, individual, null, AuthorizeHelper.CloudToken ?? "");
                     }
                     else
                     {
                         // The licence is always stored under the same fixed file name, whatever
                         // the source file was called.
-                        var businessLicense = AuthorizeHelper.ImageUpload($"cloud_developer/image/{DateTime.Today.ToString("yyyy_MM_dd")}/{DateTimeOffset.UtcNow.ToUnixTimeSeconds()}_营业执照.jpg", _fillCertificationInfoViewModel.BusinessLicenseImagePath, cloudToken.token);
-                        string url1 = cloudToken.url + "/" + businessLicense.key;
+                        var businessLicense = AuthorizeHelper.ImageUpload($"cloud_developer/image/{DateTime.Today.ToString("yyyy_MM_dd")}/{DateTimeOffset.UtcNow.ToUnixTimeSeconds()}_营业执照.jpg", _fillCertificationInfoViewModel.BusinessLicenseImagePath, cloudToken?.token);
+                        string url1 = cloudToken?.url + "/" + businessLicense?.key;
 
                         EnterpriseModel enterprise = new EnterpriseModel
                         {
@@ -283,7 +285,7 @@ namespace DorbeTix.ViewModels.Pages
                             Name = _fillCertificationInfoViewModel.EnterpriseName,
                             ShortName = _fillCertificationInfoViewModel.EnterpriseShortName
                         };
-                        msg = await AuthorizeHelper.UpdateAuthenticationAsync(2, null, enterprise, AuthorizeHelper.CloudToken ?? "");
+                        msg = businessLicense == null ? "upload failed" : await AuthorizeHelper.UpdateAuthenticationAsync(2, null, enterprise, AuthorizeHelper.CloudToken ?? "");
                     }
                     IsSubmit = false;
                     // An empty reply means the submission was accepted. Any other text only shows

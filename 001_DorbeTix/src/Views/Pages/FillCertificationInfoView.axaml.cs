@@ -164,10 +164,11 @@ namespace DorbeTix.Views.Pages
             licenseGrid.Children.Add(licensePicker);
             enterpriseGrid.Children.Add(licenseGrid);
 
-            Content = new Grid
+            // The two field columns need about 1500 wide: scroll where the window is narrower.
+            Content = new ScrollViewer { HorizontalScrollBarVisibility = ScrollBarVisibility.Auto, Content = new Grid
             {
                 Children = { individualGrid, enterpriseGrid }
-            };
+            } };
 
             NameScope.SetNameScope(this, new NameScope());
         }
