@@ -197,7 +197,6 @@ public class SignInTests
         Assert.Equal(Text("Please_Enter_Required"), Prompt);
         Assert.Equal(2, auth.CurrentStep);
 
-        if (fill.EnterpriseProvinces.Count == 0) fill.InitRegions(); // built before the server setting pointed here
         await Until(() => fill.EnterpriseProvinces.Count > 0);
         fill.EnterpriseName = "Acme Printing Ltd";
         fill.EnterpriseShortName = "Acme";
