@@ -15,9 +15,17 @@ using Microsoft.Extensions.DependencyInjection;
 namespace DorbeTix.Tests;
 
 /// <summary>
+/// Runs alone: other classes install printers of the same catalogue models (e.g. "DALNERIX N31 (LAN)", Bluetooth
+/// "SP410BT"), which the app counts as that model's driver, so a plug would then install nothing.
+/// </summary>
+[CollectionDefinition(nameof(LocalPrinterTests), DisableParallelization = true)]
+public class LocalPrinterCollection { }
+
+/// <summary>
 /// The Local_Printer tab through its view models, with USB printers plugged into the Windows-host stand-in and the
 /// driver packages of the server stand-in's catalogue. Each test uses its own catalogue model and serials.
 /// </summary>
+[Collection(nameof(LocalPrinterTests))]
 public class LocalPrinterTests
 {
     private static T Get<T>() where T : notnull => App.Host!.Services.GetRequiredService<T>();
@@ -42,6 +50,13 @@ public class LocalPrinterTests
 
     private static bool Installed(string name) => StandIns.WinhostState("printers").Split('\n').Any(l => l.StartsWith(name + "\t"));
 
+    /// <summary>Uninstalls every printer the app matches to model, whatever its name (as other classes leave them).</summary>
+    private static void Uninstalled(string model)
+    {
+        foreach (var p in LocalPrinter.GetLocalPrinters().Where(p => PublicHelper.DriverMatch(p.DriverName) == PublicHelper.ModelMatch(model)))
+            Uninstall.UnInstallDriver(p.DriverName);
+    }
+
     private static string Plug(string model, string serial, params string[] port) => StandIns.Winhost(["plug", model, serial, "127.0.0.1:9", .. port]);
 
     [Fact]
@@ -57,7 +72,7 @@ public class LocalPrinterTests
     public async Task Plugging_installs_the_driver_one_click_reinstalls_it_and_unplugging_disconnects()
     {
         var list = await ShownList();
-        Uninstall.UnInstallDriver("DALNERIX N31");
+        Uninstalled("DALNERIX N31");
         Plug("DALNERIX N31", "LPT-N31");
         try
         {
@@ -110,7 +125,7 @@ public class LocalPrinterTests
         var list = await ShownList();
         var prompt = Get<PromptViewModel>();
         var confirm = "Uninstall_Bluetooth_And_Normal_Driver_Confirm".GetLanguage(Get<GlobalVariable>());
-        Uninstall.UnInstallDriver("DALNERIX SP410BT");
+        Uninstalled("DALNERIX SP410BT");
         string port = Plug("DALNERIX SP410BT", "LPT-SP410");
         try
         {
@@ -152,7 +167,7 @@ public class LocalPrinterTests
     public async Task Settings_test_page_and_the_print_queue_pause_resume_and_cancel()
     {
         var list = await ShownList();
-        Uninstall.UnInstallDriver("DALNERIX N32");
+        Uninstalled("DALNERIX N32");
         Plug("DALNERIX N32", "LPT-N32");
         try
         {
