@@ -9,6 +9,8 @@ using DorbeTix.Helpers;
 [assembly: Avalonia.Headless.AvaloniaTestApplication(typeof(DorbeTix.Tests.StandIns))]
 // One app (and one DI host) for the whole run, as the program has.
 [assembly: Avalonia.Headless.AvaloniaTestIsolation(Avalonia.Headless.AvaloniaTestIsolationLevel.PerAssembly)]
+// The tests share that app, the host state and the printers: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace DorbeTix.Tests;
 
@@ -96,7 +98,7 @@ public sealed class StandIns
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
         Started.Add(process);
-        for (int i = 0; i < 100; i++)
+        for (int i = 0; i < 300; i++)
         {
             try { using var c = new TcpClient("127.0.0.1", int.Parse(port)); return; }
             catch { Thread.Sleep(100); }
