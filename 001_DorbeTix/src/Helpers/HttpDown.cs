@@ -154,36 +154,38 @@ namespace DorbeTix.Helpers
 
         private static bool Run(string file, string arguments)
         {
-            using var process = Process.Start(new ProcessStartInfo
+            using var process = Start(file, arguments, false);
+            process.WaitForExit();
+            return process.ExitCode == 0;
+        }
+
+        /// <summary>
+        /// Starts file in its own folder; as admin it runs elevated (runas exists on Windows only) and hidden.
+        /// </summary>
+        private static Process Start(string file, string arguments, bool admin)
+        {
+            return Process.Start(new ProcessStartInfo
             {
                 FileName = file,
                 Arguments = arguments,
                 WorkingDirectory = Path.GetDirectoryName(file),
                 UseShellExecute = true,
                 CreateNoWindow = true,
-            });
-            process.WaitForExit();
-            return process.ExitCode == 0;
+                Verb = admin && OperatingSystem.IsWindows() ? "runas" : "",
+                WindowStyle = admin ? ProcessWindowStyle.Hidden : ProcessWindowStyle.Normal,
+            })!;
         }
         public Task RunDriverSetupAsAdminAsync(string dir, string driver, string printer, string ip, string port) =>
             RunDriverSetupAsync(dir, $"INSTALL NET \"{driver?.Replace("\"", "")}\" \"{printer?.Replace("\"", "")}\" \"{printer?.Replace("\"", "")} TCP/IP Port\" {ip} {port}");
         public Task UninstallDriverAsAdminAsync(string dir, string name) => RunDriverSetupAsync(dir, $"UNINSTALL \"{name?.Replace("\"", "")}\"");
 
         /// <summary>
-        /// Runs dir/DriverSetup.exe elevated (runas exists on Windows only) and waits for it to end.
-        /// The folder may be written with Windows separators.
+        /// Runs dir/DriverSetup.exe as admin and waits for it to end. The folder may be written with Windows separators.
         /// </summary>
         private static async Task RunDriverSetupAsync(string dir, string arguments)
         {
-            dir = dir.Replace('\\', Path.DirectorySeparatorChar);
-            using var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Path.Combine(dir, "DriverSetup.exe"), arguments)
-            {
-                UseShellExecute = true,
-                Verb = OperatingSystem.IsWindows() ? "runas" : "",
-                WorkingDirectory = dir,
-                WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden
-            });
-            await process!.WaitForExitAsync();
+            using var process = Start(Path.Combine(dir.Replace('\\', Path.DirectorySeparatorChar), "DriverSetup.exe"), arguments, true);
+            await process.WaitForExitAsync();
         }
     }
 }
