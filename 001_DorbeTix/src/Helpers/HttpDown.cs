@@ -116,13 +116,13 @@ namespace DorbeTix.Helpers
         /// </summary>
         private static string Download(string url)
         {
-            string dir = AppDomain.CurrentDomain.BaseDirectory + "Test";
-            Directory.CreateDirectory(dir);
-            string file = Path.Combine(dir, Path.GetFileName(new Uri(url).LocalPath));
-            using (var client = new HttpClient())
+            string dir = AppDomain.CurrentDomain.BaseDirectory + "Test" + Path.DirectorySeparatorChar;
+            string name = Task.Run(() => HttpDownloadAsync(GlobalData.ServerUrl(url), dir)).GetAwaiter().GetResult();
+            if (name == "")
             {
-                File.WriteAllBytes(file, client.GetByteArrayAsync(GlobalData.ServerUrl(url)).GetAwaiter().GetResult());
+                throw new HttpRequestException("download failed: " + url);
             }
+            string file = dir + name;
             if (!file.EndsWith(".zip", StringComparison.OrdinalIgnoreCase))
             {
                 return file;
