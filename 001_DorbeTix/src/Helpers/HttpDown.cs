@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.IO.Compression;
-using System.Text;
 
 namespace DorbeTix.Helpers
 {
@@ -20,10 +19,8 @@ namespace DorbeTix.Helpers
         /// </summary>
         public bool HttpDownloadSilent(string silentUrl, string model)
         {
-            var buffer = new byte[2000];
-            DALNERIXPrinter.GetUsbDescList(buffer, buffer.Length);
-            string port = Encoding.UTF8.GetString(buffer).Split('|').Select(r => r.Split(','))
-                .FirstOrDefault(r => r.Length > 2 && PublicHelper.DriverMatch(model) == PublicHelper.ModelMatch(r[0]))?[2] ?? "USB001";
+            string port = DALNERIXPrinter.UsbDevices()
+                .FirstOrDefault(r => PublicHelper.DriverMatch(model) == PublicHelper.ModelMatch(r[0]))?[2] ?? "USB001";
             return RunSetup(silentUrl, $"INSTALL USB \"{model}\" \"{model}\" {port}");
         }
 

@@ -76,22 +76,12 @@ namespace DorbeTix.ViewModels.Pages
                 if (row != null) row.IP = eth.IP;
                 else printers.Add(new PrinterManagementSingleViewModel { Model = eth.Model, IP = eth.IP });
             }
-            foreach (string[] device in UsbDevices())
+            foreach (string[] device in DALNERIXPrinter.UsbDevices())
             {
                 if (!printers.Any(p => string.Equals(p.USB, device[2], StringComparison.OrdinalIgnoreCase)))
                     printers.Add(new PrinterManagementSingleViewModel { Model = device[0], SN = device[1], USB = device[2] });
             }
             return printers;
-        }
-
-        /// <summary>
-        /// The plugged USB printers as name, serial and port, from the "Name,SN,USBnnn|" records.
-        /// </summary>
-        private static List<string[]> UsbDevices()
-        {
-            byte[] buffer = new byte[2000];
-            DALNERIXPrinter.GetUsbDescList(buffer, buffer.Length);
-            return Encoding.UTF8.GetString(buffer).TrimEnd('\0').Split('|').Select(r => r.Split(',')).Where(r => r.Length >= 3).ToList();
         }
 
         [RelayCommand]
@@ -146,7 +136,7 @@ namespace DorbeTix.ViewModels.Pages
                 bool connected = client.ConnectAsync(printer.IP, 9100).Wait(3000) && client.Connected;
                 return connected ? new StepResult(true, printer.IP + ":9100") : new StepResult(false, "Printer_Not_Found".GetLanguage(_globalVariable));
             }
-            string[]? device = UsbDevices().FirstOrDefault(d => printer.USB != null
+            string[]? device = DALNERIXPrinter.UsbDevices().FirstOrDefault(d => printer.USB != null
                 ? string.Equals(d[2], printer.USB, StringComparison.OrdinalIgnoreCase)
                 : PublicHelper.ModelMatch(d[0]) == PublicHelper.ModelMatch(printer.Model));
             return device != null ? new StepResult(true, device[2]) : new StepResult(false, "Not_Connected_USB".GetLanguage(_globalVariable));
