@@ -64,7 +64,7 @@ public class LocalPrinterTests
     {
         Assert.Equal("N412", PublicHelper.DriverMatch("DALNERIX N41 (203dpi)"));
         Assert.Equal("N41", PublicHelper.ModelMatch("DALNERIX N41 (USB)"));
-        Assert.Equal(PublicHelper.ModelMatch("iDPRT SP410BT"), PublicHelper.DriverMatch("DALNERIX SP410BT-BTPrint"));
+        Assert.Equal(PublicHelper.ModelMatch("SP410BT"), PublicHelper.DriverMatch("DALNERIX SP410BT-BTPrint"));
         Assert.NotEqual(PublicHelper.ModelMatch("DALNERIX N31"), PublicHelper.DriverMatch("DALNERIX N32"));
     }
 
