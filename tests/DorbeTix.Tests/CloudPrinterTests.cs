@@ -38,14 +38,7 @@ public class CloudPrinterTests
         return SignInPublic.userId;
     }
 
-    private static JsonElement Gateway(params (string Key, string Value)[] fields)
-    {
-        var form = new SortedDictionary<string, string>(StringComparer.Ordinal) { ["appId"] = GlobalData.AppConfig.AppId, ["requestType"] = "User" };
-        foreach (var (key, value) in fields) form[key] = value;
-        form["signature"] = SignInPublic.SHA(SignInPublic.GetSignContent(new SortedDictionary<string, string>(form, StringComparer.Ordinal) { ["appKey"] = GlobalData.AppConfig.AppKey }));
-        var answer = new HttpClient().PostAsync(StandIns.Server + "/api/apiservice/apiroute", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
-        return JsonDocument.Parse(answer).RootElement;
-    }
+    private static JsonElement Gateway(params (string Key, string Value)[] fields) => JsonDocument.Parse(Picking.Gateway(fields)).RootElement;
 
     private static async Task Until(Func<bool> done)
     {

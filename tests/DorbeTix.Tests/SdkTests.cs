@@ -158,7 +158,7 @@ internal static class Picking
     });
 
     /// <summary>A call of the signed account gateway, signed as the app signs it.</summary>
-    private static string Gateway(params (string Key, string Value)[] fields)
+    public static string Gateway(params (string Key, string Value)[] fields)
     {
         var form = new SortedDictionary<string, string>(StringComparer.Ordinal) { ["appId"] = GlobalData.AppConfig.AppId };
         foreach (var (key, value) in fields) form[key] = value;
