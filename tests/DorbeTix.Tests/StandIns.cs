@@ -90,7 +90,10 @@ public sealed class StandIns
 
     private static void Start(string dll, string[] args, string port)
     {
-        var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Work };
+        // The test host can be ended without its exit handlers running: a watcher ends the stand-in with it.
+        var info = new ProcessStartInfo("sh") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Work };
+        foreach (var a in new[] { "-c", $"dotnet \"$@\" & c=$!; while kill -0 {Environment.ProcessId} 2>/dev/null && kill -0 $c 2>/dev/null; do sleep 1; done; kill $c", "sh" })
+            info.ArgumentList.Add(a);
         info.ArgumentList.Add(Path.Combine(Root, dll));
         foreach (var a in args) info.ArgumentList.Add(a);
         var process = Process.Start(info)!;
