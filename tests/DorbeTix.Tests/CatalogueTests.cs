@@ -18,6 +18,10 @@ public class CatalogueTests
 
     private static async Task Keeping_the_catalogue(Func<Task> test)
     {
+        // The app itself is built first, as at its start, from the served catalogue: the shared pages a main window
+        // model made here builds must not be built first while the server is down.
+        Get<MainViewModel>();
+        for (int i = 0; i < 100 && Get<AutoInstallViewModel>().CurrentContent == null; i++) await Task.Delay(50);
         var (models, seagull, server) = (GlobalData.AppConfig.DicModelInfo, GlobalData.AppConfig.DicModelInfoSeagull, StandIns.Server);
         try { await test(); }
         finally
