@@ -232,7 +232,6 @@ public class LocalPrinterTests
         await ShownList();
         Uninstall.UnInstallDriver("DALNERIX N41");
         var autoInstall = Get<AutoInstallViewModel>();
-        await autoInstall.InitTabItem();
         var tab = autoInstall.TabItems[3];
         autoInstall.SelectTabCommand.Execute(tab);
         var manual = Assert.IsType<ManualInstallViewModel>(autoInstall.CurrentContent);
@@ -242,6 +241,8 @@ public class LocalPrinterTests
         Assert.DoesNotContain(manual.InstalledResult, r => r.DriverName == "DALNERIX N41");
         await manual.DownloadInstallCommand.ExecuteAsync(n41);
         Assert.True(Installed("DALNERIX N41"));
+        Assert.Contains(manual.InstalledResult, r => r.DriverName == "DALNERIX N41");
+        Assert.DoesNotContain(manual.FindResult, r => r.Model == "DALNERIX N41");
         autoInstall.SelectTabCommand.Execute(autoInstall.TabItems[0]);
     }
 }

@@ -87,6 +87,9 @@ public partial class ManualInstallViewModel:ViewModelBase
             }
             CmbModelList.AddRange(list.ToArray());
         }
+        // Each time the tab is shown the lists are read again from the host, as the constructor does.
+        DriverInstallationInit();
+        Search(InputText);
     }
 
     [RelayCommand]
@@ -258,6 +261,9 @@ public partial class ManualInstallViewModel:ViewModelBase
                     await _httpDown.HttpDownloadExe(pmd.Url);
                 }
             }
+            // The installed driver moves to the installed list.
+            DriverInstallationInit();
+            Search(InputText);
         }
         catch (Exception ex)
         {
