@@ -1,6 +1,7 @@
 // Stand-in for the vendor's web services: the state they keep. Every store lives in memory under a
 // name; when a state folder is given (--state <dir>), each store is also written to <dir>/<name>.json
-// after every change, so tests can read it. GET /_state/<name> returns the same JSON.
+// after every change, so tests can read it, and a store whose file is there starts from it, so the
+// state outlives a restart. GET /_state/<name> returns the same JSON.
 using System.Text.Encodings.Web;
 using System.Text.Json;
 
@@ -24,17 +25,19 @@ public sealed class ServerState(string? folder, string dataFolder)
     public string DataFolder { get; } = dataFolder;
 
     /// <summary>
-    /// Runs <paramref name="work"/> on the store named <paramref name="name"/> (created empty the first
-    /// time) under one lock for all stores, then mirrors the store to the state folder.
+    /// Runs <paramref name="work"/> on the store named <paramref name="name"/> (read from the state folder,
+    /// or created empty, the first time) under one lock for all stores, then mirrors the store to the state folder.
     /// </summary>
     public T Use<TStore, T>(string name, Func<TStore, T> work) where TStore : new()
     {
         lock (_stores)
         {
-            if (!_stores.TryGetValue(name, out var store)) _stores[name] = store = new TStore();
+            var file = Folder == null ? null : Path.Combine(Folder, name + ".json");
+            if (!_stores.TryGetValue(name, out var store))
+                _stores[name] = store = File.Exists(file) ? JsonSerializer.Deserialize<TStore>(File.ReadAllText(file), Json)! : new TStore();
             var result = work((TStore)store);
-            if (Folder != null)
-                File.WriteAllText(Path.Combine(Folder, name + ".json"), JsonSerializer.Serialize(store, Json));
+            if (file != null)
+                File.WriteAllText(file, JsonSerializer.Serialize(store, Json));
             return result;
         }
     }
