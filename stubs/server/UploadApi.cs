@@ -67,8 +67,7 @@ public static class UploadApi
         var types = new FileExtensionContentTypeProvider();
         app.MapGet("/files/{**key}", (string key) =>
             state.Use<Dictionary<string, Upload>, Upload?>("uploads", uploads => uploads.GetValueOrDefault(key)) is { } upload
-                ? Results.Bytes(upload.Bytes.Length > 0 || state.Folder == null ? upload.Bytes // else read back after a restart
-                    : File.ReadAllBytes(Path.Combine(state.Folder, "files", key)), types.TryGetContentType(key, out var type) ? type : "application/octet-stream")
+                ? Results.Bytes(state.Folder == null ? upload.Bytes : File.ReadAllBytes(Path.Combine(state.Folder, "files", key)), types.TryGetContentType(key, out var type) ? type : "application/octet-stream")
                 : Results.NotFound());
     }
 }
