@@ -58,10 +58,20 @@ public class DiagnosisTests
             await page.StartDiagnosisCommand.ExecuteAsync(null);
             Assert.Equal([DiagnosisStepStateEnum.Failed, DiagnosisStepStateEnum.Wait, DiagnosisStepStateEnum.Wait, DiagnosisStepStateEnum.Wait], page.Steps.Select(s => s.State));
             Assert.Equal(Helpers.Localizer.Localizer.Instance["Not_Connected_USB"], page.Steps[0].Message);
+
+            // A network printer whose address refuses the connection on 9100.
+            Process.Start("DriverSetup.exe", "INSTALL NET \"DALNERIX DG2\" \"DG2 LAN\" \"DG2 LAN TCP/IP Port\" 127.0.0.1 9100").WaitForExit();
+            page.InitBinding();
+            for (int i = 0; i < 100 && page.Printers.All(p => p.Model != "DG2 LAN"); i++) await Task.Delay(50);
+            page.SelectedPrinter = page.Printers.Single(p => p.Model == "DG2 LAN");
+            await page.StartDiagnosisCommand.ExecuteAsync(null);
+            Assert.Equal([DiagnosisStepStateEnum.Failed, DiagnosisStepStateEnum.Wait, DiagnosisStepStateEnum.Wait, DiagnosisStepStateEnum.Wait], page.Steps.Select(s => s.State));
+            Assert.Equal(Helpers.Localizer.Localizer.Instance["Printer_Not_Found"], page.Steps[0].Message);
         }
         finally
         {
             Remove("DALNERIX DG2", "DG02");
+            Process.Start("DriverSetup.exe", "UNINSTALL \"DG2 LAN\"").WaitForExit();
         }
     }
 }

@@ -133,7 +133,9 @@ namespace DorbeTix.ViewModels.Pages
             if (printer.IP != null)
             {
                 using TcpClient client = new TcpClient();
-                bool connected = client.ConnectAsync(printer.IP, 9100).Wait(3000) && client.Connected;
+                bool connected;
+                try { connected = client.ConnectAsync(printer.IP, 9100).Wait(3000) && client.Connected; }
+                catch (Exception) { connected = false; }
                 return connected ? new StepResult(true, printer.IP + ":9100") : new StepResult(false, "Printer_Not_Found".GetLanguage(_globalVariable));
             }
             string[]? device = DALNERIXPrinter.UsbDevices().FirstOrDefault(d => printer.USB != null
