@@ -39,6 +39,11 @@ namespace PrinterStandIn
         public bool OtaMode;
         private int ackedPackets;
 
+        /// <summary>
+        /// End of the ota image written so far while it has no gap, -1 otherwise.
+        /// </summary>
+        private long imageEnd = -1;
+
         public Printer(Dictionary<string, string> options)
         {
             Model = options["model"];
@@ -103,7 +108,7 @@ namespace PrinterStandIn
             switch (name)
             {
                 case "printer_name": return Encoding.ASCII.GetBytes(Model);
-                case "printer_version": return Encoding.ASCII.GetBytes(Version);
+                case "printer_version": return Encoding.ASCII.GetBytes(values.GetValueOrDefault("printer_version", Version));
                 case "pack_length": return BitConverter.GetBytes(PackLength);
             }
 
@@ -140,6 +145,7 @@ namespace PrinterStandIn
             if (offset == 0)
             {
                 ackedPackets = 0;
+                imageEnd = 0;
             }
 
             if (stopAckAfter >= 0 && ackedPackets >= stopAckAfter)
@@ -162,6 +168,17 @@ namespace PrinterStandIn
                 }
             }
 
+            if (!font)
+            {
+                // Each packet starts within what was written before; one shorter than pack_length
+                // is the last.
+                imageEnd = offset <= imageEnd ? Math.Max(imageEnd, offset + data.Length) : -1;
+                if (imageEnd >= 0 && data.Length < PackLength)
+                {
+                    Flashed();
+                }
+            }
+
             ackedPackets++;
             return 0;
         }
@@ -172,6 +189,20 @@ namespace PrinterStandIn
         public void WriteImage(byte[] image)
         {
             File.WriteAllBytes(firmwareFile, image);
+            Flashed();
+        }
+
+        /// <summary>
+        /// A whole image whose first line is "<model> firmware <version>" makes that version the
+        /// printer's printer_version, kept in the state file; any other image leaves it.
+        /// </summary>
+        private void Flashed()
+        {
+            string[] words = (File.ReadLines(firmwareFile).FirstOrDefault() ?? string.Empty).Trim().Split(' ');
+            if (words.Length >= 3 && words[^2] == "firmware")
+            {
+                SetVal("printer_version", words[^1]);
+            }
         }
 
         /// <summary>
@@ -231,8 +262,8 @@ namespace PrinterStandIn
 
         /// <summary>
         /// State file: "key_XXXX=<hex>" for every key set (XXXX the key in hex), "val_<name>=<text>"
-        /// for every setval, and the network settings in plain text (ipaddr, subnetmask, gateway,
-        /// port) for readers. Only the key_ and val_ lines are read back.
+        /// for every setval and the flashed printer_version, and the network settings in plain text
+        /// (ipaddr, subnetmask, gateway, port) for readers. Only the key_ and val_ lines are read back.
         /// </summary>
         private void LoadState()
         {

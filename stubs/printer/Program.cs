@@ -6,8 +6,8 @@
 //     --machine-code <code> --version <firmware version> --firmware-file <path>
 //     [--state-file <path>] [--pack-length <bytes>] [--stop-ack-after <packets>]
 //     [--update-firmware] [--font-file <path>]
-// --state-file: keys and values it was set, read back at start. --pack-length: its getval
-// "pack_length" (default 1024). --stop-ack-after N: firmware packets after the first N of an image
+// --state-file: keys and values it was set and the version a whole image was flashed with, read
+// back at start. --pack-length: its getval "pack_length" (default 1024). --stop-ack-after N: firmware packets after the first N of an image
 // get a refusing ack. --update-firmware: it answers do "update_firmware" NAME,LEN with OK (block
 // upgrade; the image is cut to LEN).
 // --font-file: where font_download packets go.
