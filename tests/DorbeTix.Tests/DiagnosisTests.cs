@@ -14,6 +14,12 @@ public class DiagnosisTests
         var (tcp, _) = StandIns.StartPrinter(model, serial);
         string port = StandIns.Winhost("plug", model, serial, $"127.0.0.1:{tcp}");
         Process.Start("DriverSetup.exe", $"INSTALL USB \"{model}\" \"{model}\" {port}").WaitForExit();
+        return await Picked(model);
+    }
+
+    /// <summary>The page shown again, with the printer of that name picked once it is listed.</summary>
+    private static async Task<GeneralPrintDiagnosisViewModel> Picked(string model)
+    {
         var page = App.Host!.Services.GetRequiredService<GeneralPrintDiagnosisViewModel>();
         page.InitBinding();
         for (int i = 0; i < 100 && page.Printers.All(p => p.Model != model); i++) await Task.Delay(50);
@@ -61,9 +67,7 @@ public class DiagnosisTests
 
             // A network printer whose address refuses the connection on 9100.
             Process.Start("DriverSetup.exe", "INSTALL NET \"DALNERIX DG2\" \"DG2 LAN\" \"DG2 LAN TCP/IP Port\" 127.0.0.1 9100").WaitForExit();
-            page.InitBinding();
-            for (int i = 0; i < 100 && page.Printers.All(p => p.Model != "DG2 LAN"); i++) await Task.Delay(50);
-            page.SelectedPrinter = page.Printers.Single(p => p.Model == "DG2 LAN");
+            page = await Picked("DG2 LAN");
             await page.StartDiagnosisCommand.ExecuteAsync(null);
             Assert.Equal([DiagnosisStepStateEnum.Failed, DiagnosisStepStateEnum.Wait, DiagnosisStepStateEnum.Wait, DiagnosisStepStateEnum.Wait], page.Steps.Select(s => s.State));
             Assert.Equal(Helpers.Localizer.Localizer.Instance["Printer_Not_Found"], page.Steps[0].Message);
