@@ -16,7 +16,7 @@ namespace MelteVia.Interfaces
     public class ServerInterface
     {
         private readonly Log _logger;
-        private static readonly string _getCloudPrinterList = "http://developer.hprtcloud.com/apiAdmin/user/v1/equipment/list";
+        private static readonly string _getCloudPrinterList = "https://developer.hprtcloud.com/apiAdmin/user/v1/equipment/list";
 
         /// <summary>
         /// MELTEVIA_SERVER (environment or appsettings): when set, it replaces scheme and host of the
@@ -91,7 +91,7 @@ namespace MelteVia.Interfaces
                 {
                     httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
-                    var response = await httpClient.GetAsync(ServerUrl("http://developer.hprtcloud.com/apiAdmin/user/v1/equipment/getPushVerifyInfo"));
+                    var response = await httpClient.GetAsync(ServerUrl("https://developer.hprtcloud.com/apiAdmin/user/v1/equipment/getPushVerifyInfo"));
 
                     if (response.IsSuccessStatusCode)
                     {
