@@ -65,7 +65,8 @@ namespace MelteVia
 
         protected override async Task ExecuteAsync(CancellationToken stoppingToken)
         {
-            _listener = new TcpListener(IPAddress.Any, TcpPort);
+            // 数据来自本机打印队列的端口（127.0.0.1:9119），只监听本机
+            _listener = new TcpListener(IPAddress.Loopback, TcpPort);
             _listener.Start();
             _logger.LogHelper($"TCP服务已启动，监听端口：{TcpPort}");
 
