@@ -56,6 +56,8 @@ namespace MelteVia
         private const int TcpPort = 9119;
         private static readonly string StoragePath = Program.LocalPath(@"C:\MelteVia\CloudToken\CloudToken.txt");
         private TcpListener _listener;
+        // 多个连接同时处理时，串行写入同一个图像文件
+        private static readonly object ImageFileLock = new object();
 
         public Worker()
         {
@@ -214,7 +216,7 @@ namespace MelteVia
                     Directory.CreateDirectory(localDir);
 
                 string localImagePath = Path.Combine(localDir, "received_image.bmp");
-                await File.WriteAllBytesAsync(localImagePath, imageData);
+                lock (ImageFileLock) File.WriteAllBytes(localImagePath, imageData);
                 _logger.LogHelper($"图像已保存到: {localImagePath}");
 
                 // ------------------ 尝试从图片头解析宽高并换算为 mm ------------------

@@ -5,7 +5,10 @@ namespace MelteVia.Logs
 {
     public class Log
     {
-        private readonly string _logFileName;
+        // 每条日志写入当天的文件
+        private string _logFileName => Path.Combine(_logDirectoryPath, $"{DateTime.Now.ToString("yyyy-MM-dd")}.txt");
+        // 各实例、各连接的日志写入同一个文件，逐条写入
+        private static readonly object FileLock = new object();
         private readonly string _logDirectoryPath = Path.Combine(Program.LocalPath(@"C:\MelteVia\ServiceLogs"));
 
         public Log()
@@ -14,14 +17,12 @@ namespace MelteVia.Logs
             {
                 Directory.CreateDirectory(_logDirectoryPath);
             }
-
-            _logFileName = Path.Combine(_logDirectoryPath, $"{DateTime.Now.ToString("yyyy-MM-dd")}.txt");
         }
 
         public void LogHelper(string message)
         {
             string logMessage = $"{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")} - {message}";
-            File.AppendAllText(_logFileName, logMessage + Environment.NewLine);
+            lock (FileLock) File.AppendAllText(_logFileName, logMessage + Environment.NewLine);
         }
     }
 }
