@@ -230,7 +230,7 @@ namespace MelteVia
                         // DPI 注册表路径（容错）
                         string dpiRegistryPath = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Print\Printers\" + sn + @"\DsDriver";
                         // 读取 DPI（容错，读取失败返回默认 203）
-                        int dpiFromRegistry = ReadDpiFromPrinterRegistry(dpiRegistryPath, "printMaxResolution", 203);
+                        int dpiFromRegistry = ReadDpiFromPrinterRegistry(dpiRegistryPath, "printMaxResolutionSupported", 203);
 
                         var (wpx, hpx, wmm, hmm) = GetBmpDimensionsWithPhysicalSize(imageData, dpiFromRegistry);
                         labelWidth = wmm.ToString("F0");
