@@ -306,8 +306,9 @@ namespace PrinterStandIn
             if (end == 1)
             {
                 byte[] image = blocks.ToArray();
-                printer.WriteImage(imageLength >= 0 && imageLength <= image.Length ? image[..(int)imageLength] : image);
-                Log("^END: update_firmware image of " + Math.Min(imageLength >= 0 ? imageLength : image.Length, image.Length) + " bytes written");
+                long length = printer.WholeBlocks || imageLength < 0 ? image.Length : Math.Min(imageLength, image.Length);
+                printer.WriteImage(image[..(int)length]);
+                Log("^END: update_firmware image of " + length + " bytes written");
                 blocks = null;
                 return End.Length;
             }

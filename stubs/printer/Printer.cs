@@ -21,6 +21,7 @@ namespace PrinterStandIn
         public readonly int TcpPort;
         public readonly uint PackLength;
         public readonly bool AnswersUpdateFirmware;
+        public readonly bool WholeBlocks;
         private readonly string firmwareFile;
         private readonly string fontFile;
         private readonly string stateFile;
@@ -57,6 +58,7 @@ namespace PrinterStandIn
             PackLength = uint.Parse(options.GetValueOrDefault("pack-length", "1024"));
             stopAckAfter = int.Parse(options.GetValueOrDefault("stop-ack-after", "-1"));
             AnswersUpdateFirmware = options.ContainsKey("update-firmware");
+            WholeBlocks = options.ContainsKey("whole-blocks");
             LoadState();
         }
 

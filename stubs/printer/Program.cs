@@ -5,11 +5,12 @@
 // dotnet run --project stubs/printer -- --tcp <port> --udp <port> --model <model> --serial <sn>
 //     --machine-code <code> --version <firmware version> --firmware-file <path>
 //     [--state-file <path>] [--pack-length <bytes>] [--stop-ack-after <packets>]
-//     [--update-firmware] [--font-file <path>]
+//     [--update-firmware] [--whole-blocks] [--font-file <path>]
 // --state-file: keys and values it was set and the version a whole image was flashed with, read
 // back at start. --pack-length: its getval "pack_length" (default 1024). --stop-ack-after N: firmware packets after the first N of an image
 // get a refusing ack. --update-firmware: it answers do "update_firmware" NAME,LEN with OK (block
-// upgrade; the image is cut to LEN).
+// upgrade; the image is cut to LEN). --whole-blocks: the image is kept in whole 4096-byte blocks
+// as received, not cut to LEN.
 // --font-file: where font_download packets go.
 using System.Net;
 using System.Net.Sockets;
@@ -24,9 +25,9 @@ namespace PrinterStandIn
             Dictionary<string, string> options = new Dictionary<string, string>();
             for (int i = 0; i < args.Length; i++)
             {
-                if (args[i] == "--update-firmware")
+                if (args[i] == "--update-firmware" || args[i] == "--whole-blocks")
                 {
-                    options["update-firmware"] = "yes";
+                    options[args[i].Substring(2)] = "yes";
                 }
                 else if (args[i].StartsWith("--") && i + 1 < args.Length)
                 {

@@ -2,6 +2,7 @@ using System.Reflection;
 using Avalonia.Headless.XUnit;
 using DorbeTix.Helpers;
 using DorbeTix.Helpers.Extensions;
+using DorbeTix.Models.Enums;
 using DorbeTix.ViewModels;
 using DorbeTix.ViewModels.Controls;
 using DorbeTix.ViewModels.Pages;
@@ -123,5 +124,32 @@ public class FirmwareTests
         {
             StandIns.Winhost("unplug", "FW04");
         }
+    }
+
+    /// <summary>Sends a made-up file of the given length by one PrinterHandle transfer over TCP to a stand-in printer
+    /// started with the given switches; returns the file and the statuses the transfer reported.</summary>
+    private static (string File, List<DownloadStatusEnum> Statuses) Transfer(string serial, Action<PrinterHandle, string> run, int length, params string[] more)
+    {
+        var file = Path.Combine(StandIns.Work, serial + ".src");
+        File.WriteAllBytes(file, Enumerable.Range(0, length).Select(i => (byte)(i * 7)).ToArray());
+        var (tcp, _) = StandIns.StartPrinter("DALNERIX N41", serial, "V1.0", more);
+        var handle = new PrinterHandle();
+        var statuses = new List<DownloadStatusEnum>();
+        handle.DownloadAction += (status, _) => statuses.Add(status);
+        handle.SetPrinter(PrinterObject.CreatePrinterObject($"TCP,127.0.0.1,{tcp}"));
+        run(handle, file);
+        handle.Dispose();
+        return (file, statuses);
+    }
+
+    [Fact]
+    public async Task A_block_upgrade_pads_a_short_last_block_with_zeros()
+    {
+        // A printer that keeps whole blocks gets zeros after the image, not the first block's bytes again.
+        var (file, statuses) = Transfer("FW05", (h, f) => h.PrinterUpdate_Industry(f), 5000, "--update-firmware", "--whole-blocks");
+        Assert.Equal(DownloadStatusEnum.Success, statuses.Last());
+        var written = Path.Combine(StandIns.Work, "FW05.bin");
+        var padded = File.ReadAllBytes(file).Concat(new byte[8192 - 5000]);
+        Assert.True(await Until(() => File.Exists(written) && File.ReadAllBytes(written).SequenceEqual(padded), 5));
     }
 }

@@ -637,10 +637,12 @@ namespace DorbeTix.Helpers
 
 
                         int packageNo = 0;
-                        // Each write sends the whole 4096-byte buffer, whatever count the read
-                        // returned.
-                        while (fs.Read(dataSend, 0, dataSend.Length) > 0)
+                        int count;
+                        // Each write sends the whole 4096-byte buffer. Past the count the read
+                        // returned it is zeroed, so a short last block carries no bytes of the one before.
+                        while ((count = fs.Read(dataSend, 0, dataSend.Length)) > 0)
                         {
+                            Array.Clear(dataSend, count, dataSend.Length - count);
                             //发送数据
                             printer.WriteData(dataSend, 0, dataSend.Length);
                             // Progress counts the 1-based block number against the Start count.
