@@ -271,6 +271,14 @@ namespace PrinterStandIn
                         Array.Copy(V1, ack, 3);
                         BitConverter.GetBytes(offset).CopyTo(ack, 3);
                         ack[7] = status.Value;
+                        if (printer.SplitAcks > 0)
+                        {
+                            stream.Write(ack, 0, 3);
+                            Thread.Sleep(printer.SplitAcks);
+                            ack = ack[3..];
+                            what += ", ack split after 3 bytes";
+                        }
+
                         Reply(what + ", status " + status, ack);
                     }
 

@@ -22,6 +22,7 @@ namespace PrinterStandIn
         public readonly uint PackLength;
         public readonly bool AnswersUpdateFirmware;
         public readonly bool WholeBlocks;
+        public readonly int SplitAcks;
         private readonly string firmwareFile;
         private readonly string fontFile;
         private readonly string stateFile;
@@ -59,6 +60,7 @@ namespace PrinterStandIn
             stopAckAfter = int.Parse(options.GetValueOrDefault("stop-ack-after", "-1"));
             AnswersUpdateFirmware = options.ContainsKey("update-firmware");
             WholeBlocks = options.ContainsKey("whole-blocks");
+            SplitAcks = int.Parse(options.GetValueOrDefault("split-acks", "0"));
             LoadState();
         }
 

@@ -5,13 +5,14 @@
 // dotnet run --project stubs/printer -- --tcp <port> --udp <port> --model <model> --serial <sn>
 //     --machine-code <code> --version <firmware version> --firmware-file <path>
 //     [--state-file <path>] [--pack-length <bytes>] [--stop-ack-after <packets>]
-//     [--update-firmware] [--whole-blocks] [--font-file <path>]
+//     [--update-firmware] [--whole-blocks] [--font-file <path>] [--split-acks <ms>]
 // --state-file: keys and values it was set and the version a whole image was flashed with, read
 // back at start. --pack-length: its getval "pack_length" (default 1024). --stop-ack-after N: firmware packets after the first N of an image
 // get a refusing ack. --update-firmware: it answers do "update_firmware" NAME,LEN with OK (block
 // upgrade; the image is cut to LEN). --whole-blocks: the image is kept in whole 4096-byte blocks
 // as received, not cut to LEN.
-// --font-file: where font_download packets go.
+// --font-file: where font_download packets go. --split-acks MS: each ota and font_download ack goes
+// out as its first 3 bytes, then the rest MS milliseconds later.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;

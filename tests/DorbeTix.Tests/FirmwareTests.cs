@@ -152,4 +152,13 @@ public class FirmwareTests
         var padded = File.ReadAllBytes(file).Concat(new byte[8192 - 5000]);
         Assert.True(await Until(() => File.Exists(written) && File.ReadAllBytes(written).SequenceEqual(padded), 5));
     }
+
+    [Fact]
+    public void A_font_download_reads_each_ack_whole_when_it_comes_in_two_pieces()
+    {
+        var font = Path.Combine(StandIns.Work, "FN02.font");
+        var (file, statuses) = Transfer("FN02", (h, f) => h.DownloadFont(f), 3000, "--font-file", font, "--split-acks", "400");
+        Assert.Equal(DownloadStatusEnum.Success, statuses.Last());
+        Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(font));
+    }
 }

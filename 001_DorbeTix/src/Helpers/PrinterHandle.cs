@@ -260,10 +260,9 @@ namespace DorbeTix.Helpers
                                     try
                                     {
                                         willReadCount = 0;
-                                        // ReadData hands back a new array, so recvBuf always holds
-                                        // the latest read. The check below sees only that read,
-                                        // not bytes gathered over several reads.
-                                        recvBuf = printer.ReadData(8, out willReadCount);
+                                        // Each read is put after the bytes gathered so far, so a
+                                        // reply that arrives in pieces is checked whole.
+                                        Array.Copy(printer.ReadData(iWillRead, out willReadCount), 0, recvBuf, iread, willReadCount);
                                         iread += willReadCount;
                                         iWillRead -= willReadCount;
                                     }
@@ -1122,9 +1121,8 @@ namespace DorbeTix.Helpers
                                             {
                                                 //一次读响应数据
                                                 count = 0;
-                                                // recvBuf is replaced by each read, so the ack check
-                                                // looks only at the most recent read.
-                                                recvBuf = printer.ReadData(8, out count);
+                                                // Each read is put after the bytes gathered so far.
+                                                Array.Copy(printer.ReadData(n, out count), 0, recvBuf, x, count);
                                                 x += count;
                                                 n -= count;
                                                 if (n == 0)
@@ -1148,7 +1146,7 @@ namespace DorbeTix.Helpers
                                             {
                                                 //分段读取响应数据
                                                 count = 0;
-                                                recvBuf = printer.ReadData(8, out count);
+                                                Array.Copy(printer.ReadData(n, out count), 0, recvBuf, x, count);
                                                 x += count;
                                                 n -= count;
                                             }
