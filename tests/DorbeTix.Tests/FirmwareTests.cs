@@ -154,6 +154,16 @@ public class FirmwareTests
     }
 
     [Fact]
+    public void A_packet_never_acknowledged_fails_the_bluetooth_upgrade_and_the_font_download()
+    {
+        // The stand-in does not answer Bluetooth upgrade packets, and refuses font packets after the first.
+        var (_, bluetooth) = Transfer("BT01", (h, f) => h.PrinterUpdate_Bluetooth(f), 3000);
+        var (_, font) = Transfer("FN01", (h, f) => h.DownloadFont(f), 3000, "--font-file", Path.Combine(StandIns.Work, "FN01.font"), "--stop-ack-after", "1");
+        Assert.Equal(DownloadStatusEnum.SlaveResponseFailed, bluetooth.Last());
+        Assert.Equal(DownloadStatusEnum.SlaveResponseFailed, font.Last());
+    }
+
+    [Fact]
     public void A_font_download_reads_each_ack_whole_when_it_comes_in_two_pieces()
     {
         var font = Path.Combine(StandIns.Work, "FN02.font");

@@ -298,12 +298,12 @@ namespace DorbeTix.Helpers
                                 break;
                         } while (k++ < 3);
 
-                        // On this path an unacknowledged packet does not stop the transfer. The
-                        // next packet is sent and Success is still reported at the end.
+                        // A packet still unacknowledged after the retries ends the transfer, as in
+                        // PrinterUpdate_Bin.
                         if (!restartFlag)
                         {
                             this.DownloadAction(DownloadStatusEnum.SlaveResponseFailed, null);
-                            continue;
+                            return;
                         }
 
                         lngFinishedSize += (long)j;
@@ -1188,9 +1188,8 @@ namespace DorbeTix.Helpers
                             if (!restartFlag)
                             {
                                 this.DownloadAction(DownloadStatusEnum.SlaveResponseFailed, null);
-                                // An unacknowledged packet is skipped and the download carries on,
-                                // so Success can follow a reported failure.
-                                continue;
+                                // An unacknowledged packet ends the download: no Success and no reset.
+                                return;
                             }
 
 
