@@ -271,11 +271,11 @@ namespace DorbeTix.Helpers
                     else
                         Thread.Sleep(5);
                 }
-                // If CTS never rises, the loop stops silently and the remaining bytes are not
-                // sent; no exception reports the short write.
+                // If CTS never rises, the write fails with a timeout instead of leaving the
+                // remaining bytes unsent without a word.
                 if (blBuffFree)
                 {
-                    break;
+                    throw new TimeoutException("CTS not raised");
                 }
 
                 int nWriteLength;
@@ -365,7 +365,8 @@ namespace DorbeTix.Helpers
 
         public override void Dispose()
         {
-
+            if (tcpclient != null)
+                tcpclient.Close();
         }
 
         public override void ClearBuffer()
