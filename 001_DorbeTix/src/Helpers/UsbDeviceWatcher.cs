@@ -74,8 +74,8 @@ namespace DorbeTix.Helpers
         /// </summary>
         private void DeviceInsertedEvent(object sender, EventArrivedEventArgs e)
         {
-            // Any exception in this handler is swallowed, so a device that cannot be resolved
-            // simply raises no insert event.
+            // Any exception in this handler is swallowed, and then no insert event is raised. A
+            // serial missing from the printer list is named Unknown.
             try
             {
                 // 获取设备信息
@@ -87,7 +87,7 @@ namespace DorbeTix.Helpers
                 // 获取设备ID
                 string deviceSn = instance["DeviceID"]?.ToString().Split("\\")[2] ?? "Unknown";
                 //根据SN获取device名字
-                string deviceName = usbInfos.FirstOrDefault(r=>r.SN == deviceSn).Name ?? "Unknown";
+                string deviceName = usbInfos.FirstOrDefault(r=>r.SN == deviceSn)?.Name ?? "Unknown";
                 // 获取设备描述
                 string deviceDescription = instance["Description"]?.ToString();
                 // 创建事件参数
