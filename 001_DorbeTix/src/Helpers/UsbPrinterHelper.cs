@@ -210,7 +210,7 @@ namespace DorbeTix.Helpers
 
             if (hDeviceInfo.ToInt64() == INVALID_HANDLE_VALUE)
             {
-                uint lastError = GetLastError();
+                uint lastError = (uint)Marshal.GetLastWin32Error();
                 if (lastError != 0)
                 {
                     // Returns the positive Win32 error, distinguishable from the negative DALNERIX
@@ -320,13 +320,13 @@ namespace DorbeTix.Helpers
                             // case-insensitive.
                             if (serviceNameResult)
                             {
-                                string serviceStr = Marshal.PtrToStringAnsi(serviceName)?.ToUpper() ?? "";
+                                string serviceStr = Marshal.PtrToStringAuto(serviceName)?.ToUpper() ?? "";
 
                                 // 从硬件ID和InstanceID中获取更多信息
-                                string friendNameStr = friendNameResult ?  Marshal.PtrToStringAnsi(busNumber) ?? "" : "";                             
-                                string friendNameStr01 = friendNameResult01 ?  Marshal.PtrToStringAnsi(friendName) ?? "" : "";
-                                string friendNameStr02 = friendNameResult02 ? Marshal.PtrToStringAnsi(manufacturer) ?? "" : "";
-                                string locationStr = locationResult ? Marshal.PtrToStringAnsi(locationInformation)?.ToUpper() ?? "" : "";
+                                string friendNameStr = friendNameResult ?  Marshal.PtrToStringAuto(busNumber) ?? "" : "";                             
+                                string friendNameStr01 = friendNameResult01 ?  Marshal.PtrToStringAuto(friendName) ?? "" : "";
+                                string friendNameStr02 = friendNameResult02 ? Marshal.PtrToStringAuto(manufacturer) ?? "" : "";
+                                string locationStr = locationResult ? Marshal.PtrToStringAuto(locationInformation)?.ToUpper() ?? "" : "";
 
                                 // 只保留USB打印机
                                 if (serviceStr.Contains("USBPRINT"))
