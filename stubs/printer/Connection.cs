@@ -271,6 +271,14 @@ namespace PrinterStandIn
                         Array.Copy(V1, ack, 3);
                         BitConverter.GetBytes(offset).CopyTo(ack, 3);
                         ack[7] = status.Value;
+                        if (printer.SplitAcks > 0)
+                        {
+                            stream.Write(ack, 0, 3);
+                            Thread.Sleep(printer.SplitAcks);
+                            ack = ack[3..];
+                            what += ", ack split after 3 bytes";
+                        }
+
                         Reply(what + ", status " + status, ack);
                     }
 
@@ -306,8 +314,9 @@ namespace PrinterStandIn
             if (end == 1)
             {
                 byte[] image = blocks.ToArray();
-                printer.WriteImage(imageLength >= 0 && imageLength <= image.Length ? image[..(int)imageLength] : image);
-                Log("^END: update_firmware image of " + Math.Min(imageLength >= 0 ? imageLength : image.Length, image.Length) + " bytes written");
+                long length = printer.WholeBlocks || imageLength < 0 ? image.Length : Math.Min(imageLength, image.Length);
+                printer.WriteImage(image[..(int)length]);
+                Log("^END: update_firmware image of " + length + " bytes written");
                 blocks = null;
                 return End.Length;
             }

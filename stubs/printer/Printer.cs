@@ -21,6 +21,8 @@ namespace PrinterStandIn
         public readonly int TcpPort;
         public readonly uint PackLength;
         public readonly bool AnswersUpdateFirmware;
+        public readonly bool WholeBlocks;
+        public readonly int SplitAcks;
         private readonly string firmwareFile;
         private readonly string fontFile;
         private readonly string stateFile;
@@ -57,6 +59,8 @@ namespace PrinterStandIn
             PackLength = uint.Parse(options.GetValueOrDefault("pack-length", "1024"));
             stopAckAfter = int.Parse(options.GetValueOrDefault("stop-ack-after", "-1"));
             AnswersUpdateFirmware = options.ContainsKey("update-firmware");
+            WholeBlocks = options.ContainsKey("whole-blocks");
+            SplitAcks = int.Parse(options.GetValueOrDefault("split-acks", "0"));
             LoadState();
         }
 

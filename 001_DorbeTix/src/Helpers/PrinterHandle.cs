@@ -260,10 +260,9 @@ namespace DorbeTix.Helpers
                                     try
                                     {
                                         willReadCount = 0;
-                                        // ReadData hands back a new array, so recvBuf always holds
-                                        // the latest read. The check below sees only that read,
-                                        // not bytes gathered over several reads.
-                                        recvBuf = printer.ReadData(8, out willReadCount);
+                                        // Each read is put after the bytes gathered so far, so a
+                                        // reply that arrives in pieces is checked whole.
+                                        Array.Copy(printer.ReadData(iWillRead, out willReadCount), 0, recvBuf, iread, willReadCount);
                                         iread += willReadCount;
                                         iWillRead -= willReadCount;
                                     }
@@ -299,12 +298,12 @@ namespace DorbeTix.Helpers
                                 break;
                         } while (k++ < 3);
 
-                        // On this path an unacknowledged packet does not stop the transfer. The
-                        // next packet is sent and Success is still reported at the end.
+                        // A packet still unacknowledged after the retries ends the transfer, as in
+                        // PrinterUpdate_Bin.
                         if (!restartFlag)
                         {
                             this.DownloadAction(DownloadStatusEnum.SlaveResponseFailed, null);
-                            continue;
+                            return;
                         }
 
                         lngFinishedSize += (long)j;
@@ -637,10 +636,12 @@ namespace DorbeTix.Helpers
 
 
                         int packageNo = 0;
-                        // Each write sends the whole 4096-byte buffer, whatever count the read
-                        // returned.
-                        while (fs.Read(dataSend, 0, dataSend.Length) > 0)
+                        int count;
+                        // Each write sends the whole 4096-byte buffer. Past the count the read
+                        // returned it is zeroed, so a short last block carries no bytes of the one before.
+                        while ((count = fs.Read(dataSend, 0, dataSend.Length)) > 0)
                         {
+                            Array.Clear(dataSend, count, dataSend.Length - count);
                             //发送数据
                             printer.WriteData(dataSend, 0, dataSend.Length);
                             // Progress counts the 1-based block number against the Start count.
@@ -1120,9 +1121,8 @@ namespace DorbeTix.Helpers
                                             {
                                                 //一次读响应数据
                                                 count = 0;
-                                                // recvBuf is replaced by each read, so the ack check
-                                                // looks only at the most recent read.
-                                                recvBuf = printer.ReadData(8, out count);
+                                                // Each read is put after the bytes gathered so far.
+                                                Array.Copy(printer.ReadData(n, out count), 0, recvBuf, x, count);
                                                 x += count;
                                                 n -= count;
                                                 if (n == 0)
@@ -1146,7 +1146,7 @@ namespace DorbeTix.Helpers
                                             {
                                                 //分段读取响应数据
                                                 count = 0;
-                                                recvBuf = printer.ReadData(8, out count);
+                                                Array.Copy(printer.ReadData(n, out count), 0, recvBuf, x, count);
                                                 x += count;
                                                 n -= count;
                                             }
@@ -1188,9 +1188,8 @@ namespace DorbeTix.Helpers
                             if (!restartFlag)
                             {
                                 this.DownloadAction(DownloadStatusEnum.SlaveResponseFailed, null);
-                                // An unacknowledged packet is skipped and the download carries on,
-                                // so Success can follow a reported failure.
-                                continue;
+                                // An unacknowledged packet ends the download: no Success and no reset.
+                                return;
                             }
 
 
