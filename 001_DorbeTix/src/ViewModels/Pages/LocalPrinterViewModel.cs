@@ -310,9 +310,8 @@ public partial class LocalPrinterViewModel : ViewModelBase
                         Model = printer,
                     };
 
-                    // Any culture other than en-US falls to the Chinese texts. This switch differs
-                    // from the one in DriverInstallationInit, which leaves the fields unset for
-                    // unknown cultures.
+                    // Any culture other than en-US falls to the Chinese texts, as in the other
+                    // switches of this page.
                     switch (_globalVariable.LanguageTypeDefault.Name)
                     {
                         case "en-US":
@@ -500,7 +499,7 @@ public partial class LocalPrinterViewModel : ViewModelBase
                                 _publicHelper.Tipsshow("UnpluggingUSB".GetLanguage(_globalVariable));
                             }
                         }
-                        else if (printerInfo?.Url.Substring(printerInfo.Url.Length - 3, 3) == "zip")
+                        else if (printerInfo?.Url?.EndsWith("zip") == true)
                         {
                             result = await _httpDown.HttpDownload(printerInfo.Url);
                         }
@@ -623,7 +622,7 @@ public partial class LocalPrinterViewModel : ViewModelBase
                                             _publicHelper.Tipsshow("UnpluggingUSB".GetLanguage(_globalVariable));
                                         }
                                     }
-                                    else if (updateStatus?.Url.Substring(updateStatus.Url.Length - 3, 3) == "zip")
+                                    else if (updateStatus?.Url?.EndsWith("zip") == true)
                                     {
                                         var result = await _httpDown.HttpDownload(updateStatus.Url);
                                     }
@@ -708,8 +707,8 @@ public partial class LocalPrinterViewModel : ViewModelBase
                                 ConnectStatusEnum = ConnectStatusEnum.Disconnected
                             };
 
-                            // Unlike the other switches, unknown or null cultures leave
-                            // Description, Version and Url unset here.
+                            // Unknown or null cultures fall to the Chinese texts, so Url is set
+                            // for every language.
                             switch (_globalVariable.LanguageTypeDefault?.Name)
                             {
                                 case "en-US":
@@ -718,6 +717,7 @@ public partial class LocalPrinterViewModel : ViewModelBase
                                     printerInfo.Url = item.Value.en_annex_url;
                                     break;
                                 case "zh-CN":
+                                default:
                                     printerInfo.Description = item.Value.cn_desc;
                                     printerInfo.Version = item.Value.cn_version;
                                     printerInfo.Url = item.Value.cn_annex_url;
@@ -790,6 +790,7 @@ public partial class LocalPrinterViewModel : ViewModelBase
                                 pms.Url = findDic.Value.en_annex_url;
                                 break;
                             case "zh-CN":
+                            default:
                                 pms.Description = findDic.Value.cn_desc;
                                 pms.Version = findDic.Value.cn_version;
                                 pms.Url = findDic.Value.cn_annex_url;
@@ -913,6 +914,7 @@ public partial class LocalPrinterViewModel : ViewModelBase
                         item.Url = r.Value.en_annex_url;
                         break;
                     case "zh-CN":
+                    default:
                         item.SN = r.Value.cn_desc;
                         item.Version = r.Value.cn_version;
                         item.Url = r.Value.cn_annex_url;
@@ -952,6 +954,7 @@ public partial class LocalPrinterViewModel : ViewModelBase
                                 item.Url = r.Value.en_annex_url;
                                 break;
                             case "zh-CN":
+                            default:
                                 item.SN = r.Value.cn_desc;
                                 item.Version = r.Value.cn_version;
                                 item.Url = r.Value.cn_annex_url;
@@ -1039,7 +1042,7 @@ public partial class LocalPrinterViewModel : ViewModelBase
                         result = _httpDown.HttpDownloadSilent(pmd.SilentUrl, pmd.Model);
                     }
                 }
-                else if (pmd.Url.Substring(pmd.Url.Length - 3, 3) == "zip")
+                else if (pmd.Url?.EndsWith("zip") == true)
                 {
                     result = await _httpDown.HttpDownload(pmd.Url);
                 }
@@ -1135,7 +1138,7 @@ public partial class LocalPrinterViewModel : ViewModelBase
                         _publicHelper.Tipsshow("UnpluggingUSB".GetLanguage(_globalVariable));
                     }
                 }
-                else if (pms?.Url.Substring(pms.Url.Length - 3, 3) == "zip")
+                else if (pms?.Url?.EndsWith("zip") == true)
                 {
                     result = await _httpDown.HttpDownload(pms.Url);
                 }
@@ -1216,7 +1219,7 @@ public partial class LocalPrinterViewModel : ViewModelBase
                 // any other value falls through to checking whether the driver is still listed.
                 unResult = Helpers.Lib.Win.Uninstall.UnInstallDriver(pms.DriverName);
             }
-            else if (pms.Url.Substring(pms.Url.Length - 3, 3) == "zip")
+            else if (pms.Url?.EndsWith("zip") == true)
             {
                 unResult = Helpers.Lib.Win.Uninstall.UnInstallDriver(pms.DriverName);
             }
