@@ -97,7 +97,7 @@ namespace DorbeTix.ViewModels.Forms
                     {
                         Find = true;
                         PrinterManagementSingleViewModel vm = new PrinterManagementSingleViewModel() { Model = model };
-                        // Any other language name leaves Description, Version and Url unset.
+                        // Any other language name takes the Chinese description, version and Url.
                         switch (_globalVariable.LanguageTypeDefault.Name)
                         {
                             case "en-US":
@@ -106,6 +106,7 @@ namespace DorbeTix.ViewModels.Forms
                                 vm.Url = item.Value.en_annex_url;
                                 break;
                             case "zh-CN":
+                            default:
                                 vm.Description = item.Value.cn_desc;
                                 vm.Version = item.Value.cn_version;
                                 vm.Url = item.Value.cn_annex_url;

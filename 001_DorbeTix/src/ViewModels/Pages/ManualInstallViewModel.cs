@@ -128,9 +128,8 @@ public partial class ManualInstallViewModel:ViewModelBase
                         InstalledSingleViewModel installSingleViewModel = new InstalledSingleViewModel();
                         installSingleViewModel.Model = pmsvmModels[i].DriverName.Replace("(203dpi)", "2").Replace("(300dpi)", "3");
                         installSingleViewModel.DriverName = pmsvmModels[i].DriverName;
-                        // Only "en-US" and "zh-CN" fill description, version and URL; any other
-                        // language leaves them unset, and Url then stays empty for
-                        // DownloadInstall.
+                        // Any language other than "en-US" takes the Chinese description, version
+                        // and URL, so DownloadInstall has a URL in every language.
                         switch (_globalVariable.LanguageTypeDefault.Name)
                         {
                             case "en-US":
@@ -139,6 +138,7 @@ public partial class ManualInstallViewModel:ViewModelBase
                                 installSingleViewModel.Url = item.Value.en_annex_url;
                                 break;
                             case "zh-CN":
+                            default:
                                 installSingleViewModel.SN = item.Value.cn_desc;
                                 installSingleViewModel.Version = item.Value.cn_version;
                                 installSingleViewModel.Url = item.Value.cn_annex_url;
@@ -205,6 +205,7 @@ public partial class ManualInstallViewModel:ViewModelBase
                         installSingleViewModel.Url = r.Value.en_annex_url;
                         break;
                     case "zh-CN":
+                    default:
                         installSingleViewModel.SN = r.Value.cn_desc;
                         installSingleViewModel.Version = r.Value.cn_version;
                         installSingleViewModel.Url = r.Value.cn_annex_url;
@@ -252,7 +253,7 @@ public partial class ManualInstallViewModel:ViewModelBase
             {
                 // Without a silent package, a "zip" URL goes to the archive download and anything
                 // else is treated as an installer.
-                if (pmd.Url.Substring(pmd.Url.Length - 3, 3) == "zip")
+                if (pmd.Url?.EndsWith("zip") == true)
                 {
                     await _httpDown.HttpDownload(pmd.Url);
                 }
