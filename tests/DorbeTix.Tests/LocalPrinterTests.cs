@@ -3,6 +3,7 @@ using Avalonia.Headless.XUnit;
 using DorbeTix.Helpers;
 using DorbeTix.Helpers.Extensions;
 using DorbeTix.Helpers.Lib.Win;
+using DorbeTix.Model;
 using DorbeTix.Models.Enums;
 using DorbeTix.ViewModels;
 using DorbeTix.ViewModels.Controls;
@@ -117,6 +118,45 @@ public class LocalPrinterTests
         Assert.True(await Until(() => found.InstallStatus == InstallStatusEnum.Installed));
         Assert.True(Installed("DALNERIX D45"));
         Assert.True(await Until(() => Row(list, "DALNERIX D45") is { InstallStatus: InstallStatusEnum.Installed }));
+    }
+
+    [AvaloniaFact]
+    public async Task In_a_language_the_catalogue_has_no_texts_for_search_and_manual_install_take_the_Chinese_package()
+    {
+        var list = await ShownList();
+        var global = Get<GlobalVariable>();
+        var language = global.LanguageTypeDefault;
+        var autoInstall = Get<AutoInstallViewModel>();
+        global.LanguageTypeDefault = new LanguageType { Name = "ja-JP" };
+        try
+        {
+            Uninstall.UnInstallDriver("DALNERIX D45");
+            await list.SearchCommand.ExecuteAsync("d45");
+            var found = Assert.Single(list.FindResult);
+            await list.DownloadInstallCommand.ExecuteAsync(found);
+            Assert.True(await Until(() => found.InstallStatus == InstallStatusEnum.Installed));
+            Assert.True(Installed("DALNERIX D45"));
+
+            Uninstall.UnInstallDriver("DALNERIX D45");
+            autoInstall.SelectTabCommand.Execute(autoInstall.TabItems[3]);
+            var manual = Assert.IsType<ManualInstallViewModel>(autoInstall.CurrentContent);
+            await manual.DownloadInstallCommand.ExecuteAsync(manual.FindResult.Single(r => r.Model == "DALNERIX D45"));
+            Assert.True(Installed("DALNERIX D45"));
+        }
+        finally
+        {
+            global.LanguageTypeDefault = language;
+            autoInstall.SelectTabCommand.Execute(autoInstall.TabItems[0]);
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task Upgrading_a_driver_whose_catalogue_entry_has_no_package_URL_fails_instead_of_ending_the_app()
+    {
+        var list = await ShownList();
+        var row = new PrinterManagementSingleViewModel { Model = "DALNERIX D45", DriverName = "DALNERIX D45", Url = "", InstallStatus = InstallStatusEnum.Installed };
+        list.DownloadUpdateCommand.Execute(row);
+        Assert.True(await Until(() => row.InstallStatus == InstallStatusEnum.NotInstalled));
     }
 
     [AvaloniaFact]
