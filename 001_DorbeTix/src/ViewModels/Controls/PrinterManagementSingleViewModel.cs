@@ -101,16 +101,12 @@ public class PrinterManagementSingleViewModel : ViewModelBase
         set { SetProperty(ref _installStatus, value); }
     }
 
-    /// <summary>
-    /// connectType is static, so ConnectType is one value shared by every instance. Setting it on
-    /// one row changes it for all rows, and its setter raises no change notification.
-    /// </summary>
-    private static int connectType;
+    private int _connectType;
 
     public int ConnectType
     {
-        get { return connectType; }
-        set { connectType = value; }
+        get { return _connectType; }
+        set { SetProperty(ref _connectType, value); }
     }
 
     private string _sn;
