@@ -8,6 +8,7 @@ using DorbeTix.Models.Enums;
 using DorbeTix.ViewModels.Controls;
 using DorbeTix.ViewModels.Forms;
 using Microsoft.Extensions.DependencyInjection;
+using Nito.AsyncEx;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -47,6 +48,7 @@ public partial class NetworkPrinterViewModel : ViewModelBase
     private readonly LogHelper _logHelper;
     private readonly PrinterHelper _printerHelper;
     private readonly PublicHelper _publicHelper;
+    private readonly AsyncLock _asyncLock = new AsyncLock();
 
     #endregion Private Members
 
@@ -108,7 +110,9 @@ public partial class NetworkPrinterViewModel : ViewModelBase
         {
             // The list is cleared before the delay, so the page shows no rows while the scan runs.
             // This method runs again after the add-printer check completes and after an uninstall,
-            // and is not awaited in either place, so two runs can overlap and add rows twice.
+            // and is not awaited in either place, so runs take the lock one at a time and never
+            // interleave their rows.
+            using var refresh = await _asyncLock.LockAsync();
             PrinterManagements.Clear();
             await Task.Delay(1000);
             // Printers whose model matches no key in _dicModelInfo are left out of the page
