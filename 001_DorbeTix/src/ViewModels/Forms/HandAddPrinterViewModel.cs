@@ -139,7 +139,7 @@ namespace DorbeTix.ViewModels.Forms
                                     // The reported model serves as driver name, printer name and
                                     // port-name prefix. For example, "N41" gives port "N41 TCP/IP
                                     // Port".
-                                    RunDriverSetupAsAdmin(HttpDown.GetPosFilePath(AppDomain.CurrentDomain.BaseDirectory + "Test"), model, model, model, IpAddress, Port);
+                                    downstate = RunDriverSetupAsAdmin(HttpDown.GetPosFilePath(AppDomain.CurrentDomain.BaseDirectory + "Test"), model, model, model, IpAddress, Port);
                                 }
                             }
                             //驱动包是zip类型 无安装程序运行
@@ -190,10 +190,10 @@ namespace DorbeTix.ViewModels.Forms
 
         /// <summary>
         /// Starts DriverSetup.exe (elevated on Windows) and waits for it to finish, so the printer is
-        /// there when the list is refreshed. A declined elevation prompt throws, and that exception is
-        /// caught below.
+        /// there when the list is refreshed. A declined elevation prompt or a missing DriverSetup.exe
+        /// throws, and that exception is caught below: false, so the caller reports a failed install.
         /// </summary>
-        public static void RunDriverSetupAsAdmin(string exeDirectory, string driverName, string printerName, string portName, string ipAddress, string port)
+        public static bool RunDriverSetupAsAdmin(string exeDirectory, string driverName, string printerName, string portName, string ipAddress, string port)
         {
             // 构建DriverSetup.exe的完整路径
             string driverFilePath = System.IO.Path.Combine(exeDirectory, "DriverSetup.exe");
@@ -213,10 +213,11 @@ namespace DorbeTix.ViewModels.Forms
             {
                 // 使用Process.Start来执行文件
                 Process.Start(startInfo)?.WaitForExit();
+                return true;
             }
             catch (Exception ex)
             {
-
+                return false;
             }
         }
 
