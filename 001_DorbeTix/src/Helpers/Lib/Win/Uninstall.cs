@@ -28,8 +28,10 @@ namespace DorbeTix.Helpers.Lib.Win
 
             string registryKey = "SOFTWARE\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall";
 
-            // Opening for write needs write permission under HKLM.
-            RegistryKey key = Registry.LocalMachine.OpenSubKey(registryKey, true);
+            // Opening for write needs write permission under HKLM. A 32-bit Windows has no
+            // Wow6432Node: its 32-bit entries are under the plain key.
+            RegistryKey key = Registry.LocalMachine.OpenSubKey(registryKey, true)
+                ?? Registry.LocalMachine.OpenSubKey(registryKey.Replace("Wow6432Node\\", ""), true);
 
             foreach (string subkeyName in key.GetSubKeyNames())
             {
@@ -42,9 +44,9 @@ namespace DorbeTix.Helpers.Lib.Win
                     names += name;
                     if (name.Contains(displayName))
                     {
-                        // Only the text before the first '{' is kept; a string without braces is
-                        // returned whole.
-                        uninstallString = subkey.GetValue("UninstallString").ToString().Split(new char[] { '{', '}' })[0];
+                        // Returned whole, with the product code in braces that an installer's
+                        // string carries, e.g. MsiExec.exe /X{...}.
+                        uninstallString = subkey.GetValue("UninstallString").ToString();
                         return uninstallString;
                     }
                 }
@@ -57,7 +59,10 @@ namespace DorbeTix.Helpers.Lib.Win
 
         public static void UninstallByProductCode(string productCode)
         {
-            Process.Start(productCode);
+            // The uninstall string is a program, in quotes when its path has spaces, then its
+            // arguments: they are started apart, not the whole string as a file name.
+            string[] parts = productCode.StartsWith('"') ? productCode[1..].Split('"', 2) : productCode.Split(' ', 2);
+            Process.Start(parts[0], parts.Length > 1 ? parts[1].Trim() : "");
         }
     }
 }
