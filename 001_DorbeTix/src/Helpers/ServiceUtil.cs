@@ -56,6 +56,8 @@ namespace DorbeTix.Helpers
                 // Start the service if the current status is stopped or stopping.
                 if ((service.Status == ServiceControllerStatus.Stopped) || (service.Status == ServiceControllerStatus.StopPending))
                 {
+                    // A stopping service cannot be started until it has stopped.
+                    service.WaitForStatus(ServiceControllerStatus.Stopped, new TimeSpan(0, 0, 10));
                     service.Start();
 
                     // Waits up to 10 s; a timeout throws System.ServiceProcess.TimeoutException
