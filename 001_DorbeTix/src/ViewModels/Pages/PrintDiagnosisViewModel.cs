@@ -50,12 +50,12 @@ public class PrintDiagnosisViewModel : ViewModelBase
         }
 
         // Only pick the first tab when no content is set, so a reinitialisation keeps the user's
-        // current tab.
+        // current tab; the rebuilt tab that holds it is marked selected.
         if (TabItems.Count > 0 && CurrentContent == null)
         {
-            TabItems[0].IsSelected = true;
             CurrentContent = TabItems[0].Content;
         }
+        foreach (var item in TabItems) item.IsSelected = item.Content == CurrentContent;
     }
 
     public override void InitBinding()
