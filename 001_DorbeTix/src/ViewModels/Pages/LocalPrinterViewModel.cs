@@ -1244,9 +1244,9 @@ public partial class LocalPrinterViewModel : ViewModelBase
                 else
                 {
                     // Non-Seagull exe packages are uninstalled by running the downloaded
-                    // installer, and its bool result is mapped to 0 or -1.
-                    var result = await _httpDown.HttpDownloadExe(pms?.Url);
-                    unResult = result ? 0 : -1;
+                    // installer. An installer that ran is no proof that the driver went, so
+                    // unResult stays -1 and the installed printers are checked below.
+                    await _httpDown.HttpDownloadExe(pms?.Url);
                 }
             }
 
