@@ -103,7 +103,7 @@ public class LocalPrinterTests
     }
 
     [AvaloniaFact]
-    public async Task Searching_a_model_and_installing_it_installs_its_driver()
+    public async Task Searching_a_model_installs_its_driver_and_uninstalling_it_says_whether_it_went()
     {
         var list = await ShownList();
         Uninstall.UnInstallDriver("DALNERIX D45");
@@ -118,6 +118,11 @@ public class LocalPrinterTests
         Assert.True(await Until(() => found.InstallStatus == InstallStatusEnum.Installed));
         Assert.True(Installed("DALNERIX D45"));
         Assert.True(await Until(() => Row(list, "DALNERIX D45") is { InstallStatus: InstallStatusEnum.Installed }));
+
+        // Its exe package is uninstalled by running its installer, which here installs it again: the driver stays.
+        await list.UnloadDriverCommand.ExecuteAsync(Row(list, "DALNERIX D45"));
+        Assert.True(Installed("DALNERIX D45"));
+        Assert.Equal("Driver_Uninstall_Failed".GetLanguage(Get<GlobalVariable>()), Get<PromptViewModel>().Message);
     }
 
     [AvaloniaFact]
