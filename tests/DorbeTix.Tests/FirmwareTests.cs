@@ -77,6 +77,27 @@ public class FirmwareTests
     }
 
     [AvaloniaFact]
+    public async Task Upgrade_after_a_new_check_finding_nothing_writes_no_earlier_firmware()
+    {
+        try
+        {
+            var cloud = await ReadPluggedPrinter("FW05", "V1.9");
+            Assert.True(await Until(() => cloud.CanUpdated));
+            StandIns.Winhost("unplug", "FW05");
+
+            cloud = await ReadPluggedPrinter("FW06", "V1.10");
+            Assert.Equal(Text("Already_Latest_Version"), Prompt);
+            await cloud.UpdateFirmwareCommand.ExecuteAsync(null);
+            Assert.False(await Until(() => File.Exists(Path.Combine(StandIns.Work, "FW06.bin")), 5));
+        }
+        finally
+        {
+            StandIns.Winhost("unplug", "FW05");
+            StandIns.Winhost("unplug", "FW06");
+        }
+    }
+
+    [AvaloniaFact]
     public async Task A_printer_that_stops_acking_fails_the_upgrade()
     {
         try

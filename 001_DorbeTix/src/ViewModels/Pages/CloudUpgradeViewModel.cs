@@ -106,6 +106,10 @@ namespace DorbeTix.ViewModels.Pages
             CurrenVersion = "";
             OnlineVersion = "";
             CanUpdated = false;
+            // The previous check's firmware file and method go too, so Upgrade after a new check
+            // writes only what that check downloaded.
+            _strFilePath = "";
+            updateType = 0;
             if (UpdateItem != null) UpdateItem.Progress = 0;
         }
         #endregion
