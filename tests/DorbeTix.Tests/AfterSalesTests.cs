@@ -1,4 +1,5 @@
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
 using DorbeTix.Helpers;
 using DorbeTix.ViewModels.Pages;
 using Newtonsoft.Json.Linq;
@@ -47,10 +48,13 @@ public class AfterSalesTests
         await vm.SelectAttachmentoCommand.ExecuteAsync(null);
         (vm.Name, vm.PhoneNumber, vm.CompanyName, vm.ProjectCount, vm.ContentDescription) = ("Li Lei", "13800138000", "ACME", "12", "Paper jams " + Guid.NewGuid());
         var content = vm.ContentDescription;
+        var offUiThread = new List<string?>();
+        vm.PropertyChanged += (_, e) => { if (!Dispatcher.UIThread.CheckAccess()) offUiThread.Add(e.PropertyName); };
 
         await vm.SubmitCommand.ExecuteAsync(null);
         Assert.Equal(Picking.Text("Submit_Success"), await Picking.Prompt());
         Assert.Equal("", vm.Name);
+        Assert.Empty(offUiThread);
         var posted = JArray.Parse(StandIns.ServerState("suggestions")).Single(s => (string)s["content"]! == content);
         Assert.Equal(("Li Lei", "13800138000", "ACME", "12"), ((string)posted["name"]!, (string)posted["phone"]!, (string)posted["company_name"]!, (string)posted["project_count"]!));
         var urls = new[] { (string)posted["image_url"]!, (string)posted["video_url"]!, (string)posted["attachment_url"]! };

@@ -404,56 +404,60 @@ public partial class FeedbackViewModel : ViewModelBase
                 var response = await HttpHelper.AddSuggestion(Name, PhoneNumber, CompanyName, cc, ContentDescription, imageUrl, videoUrl, attachmentUrl);
 
                 // A null response means success; any text returned is treated as an error message.
-                if (response == null)
+                // Either is shown, and the form reset, on the UI thread that owns the bound properties.
+                await Dispatcher.UIThread.InvokeAsync(() =>
                 {
-                    _publicHelper.Tipsshow("Submit_Success".GetLanguage(_globalVariable));
+                    if (response == null)
+                    {
+                        _publicHelper.Tipsshow("Submit_Success".GetLanguage(_globalVariable));
 
-                    // 清空输入
-                    Name = string.Empty;
-                    PhoneNumber = string.Empty;
-                    CompanyName = string.Empty;
-                    ProjectCount = string.Empty;
-                    ContentDescription = string.Empty;
-                    SelfCheckPageImage = null;
-                    HasSelfCheckPageImage = false;
-                    SelfCheckPageImagePath = null;
-                    SelfCheckPageImageName = string.Empty;
-                    FaultVideoThumbnail = null;
-                    HasFaultVideo = false;
-                    FaultVideoPath = null;
-                    FaultVideoName = string.Empty;
-                    AttachmentImage = null;
-                    HasAttachment = false;
-                    AttachmentPath = null;
-                    AttachmentName = string.Empty;
-                }
-                else if (response.Contains("The value is not a phone number or telephone type."))
-                {
-                    _publicHelper.Tipsshow("Please_Enter_Valid_Phone".GetLanguage(_globalVariable));
-                    // 清空输入
-                    Name = string.Empty;
-                    PhoneNumber = string.Empty;
-                    CompanyName = string.Empty;
-                    ProjectCount = string.Empty;
-                    ContentDescription = string.Empty;
-                    SelfCheckPageImage = null;
-                    HasSelfCheckPageImage = false;
-                    SelfCheckPageImagePath = null;
-                    SelfCheckPageImageName = string.Empty;
-                    FaultVideoThumbnail = null;
-                    HasFaultVideo = false;
-                    FaultVideoPath = null;
-                    FaultVideoName = string.Empty;
-                    AttachmentImage = null;
-                    HasAttachment = false;
-                    AttachmentPath = null;
-                    AttachmentName = string.Empty;
-                }
-                else
-                {
-                    // On any other failure the inputs are kept so the user can retry.
-                    _publicHelper.Tipsshow("Submit_Fail".GetLanguage(_globalVariable));
-                }
+                        // 清空输入
+                        Name = string.Empty;
+                        PhoneNumber = string.Empty;
+                        CompanyName = string.Empty;
+                        ProjectCount = string.Empty;
+                        ContentDescription = string.Empty;
+                        SelfCheckPageImage = null;
+                        HasSelfCheckPageImage = false;
+                        SelfCheckPageImagePath = null;
+                        SelfCheckPageImageName = string.Empty;
+                        FaultVideoThumbnail = null;
+                        HasFaultVideo = false;
+                        FaultVideoPath = null;
+                        FaultVideoName = string.Empty;
+                        AttachmentImage = null;
+                        HasAttachment = false;
+                        AttachmentPath = null;
+                        AttachmentName = string.Empty;
+                    }
+                    else if (response.Contains("The value is not a phone number or telephone type."))
+                    {
+                        _publicHelper.Tipsshow("Please_Enter_Valid_Phone".GetLanguage(_globalVariable));
+                        // 清空输入
+                        Name = string.Empty;
+                        PhoneNumber = string.Empty;
+                        CompanyName = string.Empty;
+                        ProjectCount = string.Empty;
+                        ContentDescription = string.Empty;
+                        SelfCheckPageImage = null;
+                        HasSelfCheckPageImage = false;
+                        SelfCheckPageImagePath = null;
+                        SelfCheckPageImageName = string.Empty;
+                        FaultVideoThumbnail = null;
+                        HasFaultVideo = false;
+                        FaultVideoPath = null;
+                        FaultVideoName = string.Empty;
+                        AttachmentImage = null;
+                        HasAttachment = false;
+                        AttachmentPath = null;
+                        AttachmentName = string.Empty;
+                    }
+                    else
+                    {
+                        // On any other failure the inputs are kept so the user can retry.
+                        _publicHelper.Tipsshow("Submit_Fail".GetLanguage(_globalVariable));
+                    }
+                });
             });
             IsUpdating = false;
         }
