@@ -66,7 +66,7 @@ public class AfterSalesTests
     }
 
     [AvaloniaFact]
-    public async Task Feedback_says_what_is_missing_or_wrong_and_keeps_nothing()
+    public async Task Feedback_says_what_is_missing_or_wrong_and_sends_nothing()
     {
         var vm = Picking.New<FeedbackViewModel>();
         vm.InitBinding();
@@ -81,6 +81,8 @@ public class AfterSalesTests
         vm.PhoneNumber = "12345";
         await vm.SubmitCommand.ExecuteAsync(null);
         Assert.Equal(Picking.Text("Please_Enter_Valid_Phone"), await Picking.Prompt());
+        Assert.Equal(("Han Meimei", ""), (vm.Name, vm.PhoneNumber));
+        Assert.StartsWith("No phone ", vm.ContentDescription);
         Assert.DoesNotContain("Han Meimei", StandIns.ServerState("suggestions"));
     }
 

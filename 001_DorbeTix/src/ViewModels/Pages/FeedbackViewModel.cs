@@ -433,24 +433,8 @@ public partial class FeedbackViewModel : ViewModelBase
                     else if (response.Contains("The value is not a phone number or telephone type."))
                     {
                         _publicHelper.Tipsshow("Please_Enter_Valid_Phone".GetLanguage(_globalVariable));
-                        // 清空输入
-                        Name = string.Empty;
+                        // Only the rejected phone number is cleared; the rest is kept for the retry.
                         PhoneNumber = string.Empty;
-                        CompanyName = string.Empty;
-                        ProjectCount = string.Empty;
-                        ContentDescription = string.Empty;
-                        SelfCheckPageImage = null;
-                        HasSelfCheckPageImage = false;
-                        SelfCheckPageImagePath = null;
-                        SelfCheckPageImageName = string.Empty;
-                        FaultVideoThumbnail = null;
-                        HasFaultVideo = false;
-                        FaultVideoPath = null;
-                        FaultVideoName = string.Empty;
-                        AttachmentImage = null;
-                        HasAttachment = false;
-                        AttachmentPath = null;
-                        AttachmentName = string.Empty;
                     }
                     else
                     {
