@@ -283,7 +283,7 @@ public partial class FeedbackViewModel : ViewModelBase
                     case ".xlsx":
                         bitmap = new Bitmap(AssetLoader.Open(new Uri("avares://DorbeTix/Assets/Images/excel_file.png")));
                         break;
-                    case ".ppt":
+                    case ".pdf":
                         bitmap = new Bitmap(AssetLoader.Open(new Uri("avares://DorbeTix/Assets/Images/pdf_file.png")));
                         break;
                     default:
