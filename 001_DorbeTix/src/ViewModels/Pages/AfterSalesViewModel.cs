@@ -45,11 +45,16 @@ namespace DorbeTix.ViewModels.Pages
             }
 
             // The first tab is picked only while nothing is shown, so a rebuild after a language
-            // switch keeps the current page.
+            // switch keeps the current page, and marks the rebuilt tab of that page selected.
             if (TabItems.Count > 0 && CurrentContent == null)
             {
                 TabItems[0].IsSelected = true;
                 CurrentContent = TabItems[0].Content;
+            }
+            else
+            {
+                var shown = TabItems.FirstOrDefault(t => t.Content == CurrentContent);
+                if (shown != null) shown.IsSelected = true;
             }
         }
 
