@@ -44,7 +44,7 @@ namespace DorbeTix.ViewModels.Pages
             {
                 new TabItemViewModel
                 {
-                    Header = "Local_Printer".GetLanguage(_globalVariable),
+                    Header = "Fill_Certification_Info".GetLanguage(_globalVariable),
                     Content = App.Host.Services.GetRequiredService<AuthorizeCertificationViewModel>()
                 },
                 new TabItemViewModel
