@@ -174,7 +174,7 @@ public partial class LocalUpgradeViewModel : ViewModelBase
             _printerhandle.WriteData(readBackMiByte);
             // Each query writes, waits 100 ms and reads once, so the reply has to arrive within
             // that wait.
-            Thread.Sleep(100);
+            await Task.Delay(100);
             byte[] retDataBack = _printerhandle.ReadData();
             // NUL padding is trimmed from both ends so it does not end up in the logged text.
             string backMi = System.Text.Encoding.ASCII.GetString(retDataBack).Trim('\0');
@@ -186,7 +186,7 @@ public partial class LocalUpgradeViewModel : ViewModelBase
                 // does, Model stays empty after the last command.
                 byte[] getModelByte = CommonCommand.getPrintModelCommand[i];
                 _printerhandle.WriteData(getModelByte);
-                Thread.Sleep(100);
+                await Task.Delay(100);
                 byte[] retModelByte = _printerhandle.ReadData();
                 Model = System.Text.Encoding.ASCII.GetString(retModelByte).Trim('\0');
                 if (!string.IsNullOrEmpty(Model))
@@ -201,7 +201,7 @@ public partial class LocalUpgradeViewModel : ViewModelBase
             byte[] getVersionByte = new byte[] { 0x1b, 0x1c, 0x26, 0x20, 0x56, 0x31, 0x20, 0x67, 0x65, 0x74, 0x76, 0x61, 0x6c, 0x20, 0x22, 0x70, 0x72,
                 0x69, 0x6e, 0x74, 0x65, 0x72, 0x5f, 0x76, 0x65, 0x72, 0x73, 0x69, 0x6f, 0x6e, 0x22, 0x0d, 0x0a};
             _printerhandle.WriteData(getVersionByte);
-            Thread.Sleep(100);
+            await Task.Delay(100);
             byte[] retVersionByte = _printerhandle.ReadData();
             string version = System.Text.Encoding.ASCII.GetString(retVersionByte).Trim('\0');
             CurrentVersion = version;
