@@ -98,13 +98,20 @@ public partial class VersionUpdatePromptViewModel : ViewModelBase
                     var processes = localizedProcesses.Concat(englishProcesses).Append(Process.GetCurrentProcess()).ToArray();
                     foreach (var process in processes)
                     {
-                        process.Kill();
+                        // A copy that has exited or refuses is logged and passed over, so the
+                        // remaining ones are still closed.
+                        try
+                        {
+                            process.Kill();
+                        }
+                        catch (Exception ex)
+                        {
+                            _logHelper.WriteError(nameof(MainViewModel), ex);
+                        }
                     }
                 }
                 catch (Exception ex)
                 {
-                    // A failure to kill one process stops the loop, leaving the remaining ones
-                    // running.
                     _logHelper.WriteError(nameof(MainViewModel), ex);
                 }
             }
