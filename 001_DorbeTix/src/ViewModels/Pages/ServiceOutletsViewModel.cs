@@ -44,8 +44,8 @@ namespace DorbeTix.ViewModels.Pages
                 if (value != null && SetProperty(ref _selectedModel, value))
                 {
                     SearchText = value;
-                    // The search is not awaited, so quick changes can start overlapping searches
-                    // that all clear and refill ServiceOutlets.
+                    // The search is not awaited, so quick changes can start overlapping searches;
+                    // only the newest one fills ServiceOutlets.
                     SearchByModelsAsync();
                 }
             }
