@@ -521,7 +521,16 @@ public partial class MainViewModel : ViewModelBase
             var processes2 = Process.GetProcessesByName("DorbeTix");
             foreach (var process in processes.Concat(processes2).Append(Process.GetCurrentProcess()).ToArray())
             {
-                process.Kill();
+                // A copy that has exited or refuses is logged and passed over, so this process,
+                // last in the list, still ends.
+                try
+                {
+                    process.Kill();
+                }
+                catch (Exception ex)
+                {
+                    _logHelper.WriteError(nameof(MainViewModel), ex);
+                }
             }
         }
         catch (Exception ex)

@@ -148,7 +148,16 @@ namespace DorbeTix.ViewModels.Pages
                             var list = Process.GetProcessesByName("汉印管家").Concat(Process.GetProcessesByName("DorbeTix")).Append(Process.GetCurrentProcess());
                             foreach (Process process in list.ToArray())
                             {
-                                process.Kill();
+                                // A copy that has exited or refuses is logged and passed over, so the
+                                // remaining ones, this process last, are still closed.
+                                try
+                                {
+                                    process.Kill();
+                                }
+                                catch (Exception ex)
+                                {
+                                    _logHelper.WriteError("MainViewModel", ex);
+                                }
                             }
                         }
                         catch (Exception ex)
