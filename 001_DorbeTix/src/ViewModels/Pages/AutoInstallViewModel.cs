@@ -109,6 +109,12 @@ public partial class AutoInstallViewModel : ViewModelBase
             CurrentFunctionButton = (ViewModelBase)TabItems[0].FunctionButton;
             CurrentContent?.InitBinding();
         }
+        else
+        {
+            // A rebuild keeps the content on screen; its rebuilt tab is marked selected.
+            var shown = TabItems.FirstOrDefault(t => t.Content == CurrentContent);
+            if (shown != null) shown.IsSelected = true;
+        }
     }
 
     public override void InitBinding()

@@ -58,6 +58,12 @@ public class FirmwareUpgradeViewModel : ViewModelBase
             CurrentFunctionButton = TabItems[0].FunctionButton;
             CurrentContent?.InitBinding();
         }
+        else
+        {
+            // A rebuild keeps the content on screen; its rebuilt tab is marked selected.
+            var shown = TabItems.FirstOrDefault(t => t.Content == CurrentContent);
+            if (shown != null) shown.IsSelected = true;
+        }
     }
 
     /// <summary>

@@ -53,9 +53,14 @@ public class PrintDiagnosisViewModel : ViewModelBase
         // current tab; the rebuilt tab that holds it is marked selected.
         if (TabItems.Count > 0 && CurrentContent == null)
         {
+            TabItems[0].IsSelected = true;
             CurrentContent = TabItems[0].Content;
         }
-        foreach (var item in TabItems) item.IsSelected = item.Content == CurrentContent;
+        else
+        {
+            var shown = TabItems.FirstOrDefault(t => t.Content == CurrentContent);
+            if (shown != null) shown.IsSelected = true;
+        }
     }
 
     public override void InitBinding()

@@ -60,6 +60,12 @@ public class RenvoroLabelViewModel : ViewModelBase
             TabItems[0].IsSelected = true;
             CurrentContent = TabItems[0].Content;
         }
+        else
+        {
+            // A rebuild keeps the content on screen; its rebuilt tab is marked selected.
+            var shown = TabItems.FirstOrDefault(t => t.Content == CurrentContent);
+            if (shown != null) shown.IsSelected = true;
+        }
     }
 
     /// <summary>
