@@ -30,6 +30,13 @@ public class SignInTests
         for (int i = 0; i < 200 && !done(); i++) await Task.Delay(50);
     }
 
+    /// <summary>A command that posts to the server: it hands the UI thread back while the request is out.</summary>
+    private static Task Posting(Task command)
+    {
+        Assert.False(command.IsCompleted);
+        return command;
+    }
+
     /// <summary>The main view model, signed out, with the stand-in server set and the tabs built.</summary>
     private static async Task<MainViewModel> SignedOut()
     {
@@ -93,7 +100,7 @@ public class SignInTests
             Assert.Equal("wrong password", Prompt);
             Assert.Equal(Text("Not_Logged_In"), main.UserName);
 
-            await LogIn(account, "secret1");
+            await Posting(LogIn(account, "secret1"));
             Assert.Equal(account, main.UserName);
             Assert.Null(main.SigninContent);
 

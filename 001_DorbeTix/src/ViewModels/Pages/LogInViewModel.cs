@@ -165,10 +165,10 @@ namespace DorbeTix.ViewModels.Pages
                                 postVars.Add(info.Name, info.GetValue(signInEmail).ToString());
                             }
                             //发送
-                            WebClient myWebClient = new WebClient();
+                            using WebClient myWebClient = new WebClient();
                             var aa = myWebClient.Headers;
                             aa.Add("language", SignInLanguageAdmin.LanguageMappingTable(SignInLanguageAdmin._DefaultLanguage));
-                            byte[] responseArray = myWebClient.UploadValues(GeturlRegister, "POST", postVars);
+                            byte[] responseArray = await myWebClient.UploadValuesTaskAsync(GeturlRegister, "POST", postVars);
                             RegistrationReturn1 tt = JsonConvert.DeserializeObject<RegistrationReturn1>(Encoding.UTF8.GetString(responseArray));
                             if (tt.Success.ToLower() == "true")
                             {
@@ -191,7 +191,7 @@ namespace DorbeTix.ViewModels.Pages
                                 //保存自动登录
                                 _signInLanguageAdmin.updateinfo(AccountPassword, $"/AccountPassword/AutoLogon", "", RememberPassword.ToString());
                                 SignInStruct.accountNumber = signInEmail.email;
-                                GetUserInfo();
+                                await GetUserInfo();
                                 IsLogin = true;
                                 _globalEvent.Exec_ViewSwitch(null, $"MainViewModel");
                                 _globalEvent.Exec_SigninCheck();
@@ -243,7 +243,7 @@ namespace DorbeTix.ViewModels.Pages
                                 postVars.Add(info.Name, info.GetValue(signInPhone).ToString());
                             }
                             //发送
-                            WebClient myWebClient = new WebClient();
+                            using WebClient myWebClient = new WebClient();
 
                             // 设置为true将强制HttpWebRequest实例调用Microsoft.Net.HttpContinueDelegate的值
                             // 在Expect-Continue头的接收端
@@ -253,7 +253,7 @@ namespace DorbeTix.ViewModels.Pages
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                             myWebClient.Headers.Add("language", SignInLanguageAdmin.LanguageMappingTable(SignInLanguageAdmin._DefaultLanguage));
-                            byte[] responseArray = myWebClient.UploadValues(GeturlRegister, "POST", postVars);
+                            byte[] responseArray = await myWebClient.UploadValuesTaskAsync(GeturlRegister, "POST", postVars);
                             RegistrationReturn1 tt = JsonConvert.DeserializeObject<RegistrationReturn1>(Encoding.UTF8.GetString(responseArray));
                             if (tt.Success.ToLower() == "true")
                             {
@@ -276,7 +276,7 @@ namespace DorbeTix.ViewModels.Pages
                                 //保存自动登录
                                 _signInLanguageAdmin.updateinfo(AccountPassword, $"/AccountPassword/AutoLogon", "", RememberPassword.ToString());
                                 SignInStruct.accountNumber = signInPhone.phone;
-                                GetUserInfo();
+                                await GetUserInfo();
                                 IsLogin = true;
                                 _globalEvent.Exec_ViewSwitch(null,$"MainViewModel");//执行跳转
                                 _globalEvent.Exec_SigninCheck();
@@ -310,7 +310,7 @@ namespace DorbeTix.ViewModels.Pages
                     else
                     {
                         IShttp = true;
-                        SignIn();
+                        await SignIn();
                     }
                 }
 
@@ -324,7 +324,7 @@ namespace DorbeTix.ViewModels.Pages
             _signInLanguageAdmin.updateinfo(AccountPassword, $"/AccountPassword/Password", "", Password);
         }
 
-        private void GetUserInfo()
+        private async Task GetUserInfo()
         {
             try
             {
@@ -361,9 +361,9 @@ namespace DorbeTix.ViewModels.Pages
                     postVars.Add(info.Name, info.GetValue(getUserInfo).ToString());
                 }
                 //发送
-                WebClient myWebClient = new WebClient();
+                using WebClient myWebClient = new WebClient();
                 //的responseArray包含从服务器返回的数据
-                byte[] responseArray = myWebClient.UploadValues(_urlLogin, "POST", postVars);
+                byte[] responseArray = await myWebClient.UploadValuesTaskAsync(_urlLogin, "POST", postVars);
                 RegistrationReturn1 tt = JsonConvert.DeserializeObject<RegistrationReturn1>(Encoding.UTF8.GetString(responseArray));
                 if (tt.Success.ToLower() == "true")
                 {
