@@ -55,7 +55,7 @@ public class SignInTests
         var register = Get<RegisterViewModel>();
         register.TxtPhoneNumber = account;
         register.IsGetVerificationCodeButtonEnabled = true; // the 60 s of an earlier code are over
-        await register.GetVerificationCodeCommand.ExecuteAsync(null);
+        await Posting(register.GetVerificationCodeCommand.ExecuteAsync(null));
         register.VerificationCode = await Code("register", account);
         register.Password = password;
         register.ConfirmPassword = password + "x";
@@ -63,7 +63,7 @@ public class SignInTests
         Assert.Equal(Text("PasswordsDiffer"), Prompt);
 
         register.ConfirmPassword = password;
-        await register.RegisterCommand.ExecuteAsync(null);
+        await Posting(register.RegisterCommand.ExecuteAsync(null));
         Assert.Equal("registered", Prompt);
         Assert.Same(Get<LogInViewModel>(), Get<SigninViewModel>().CurrentContent);
     }
@@ -122,10 +122,10 @@ public class SignInTests
         Get<SigninViewModel>().ForgotPassword();
         var reset = Get<ResetPasswordViewModel>();
         reset.TxtPhoneNumber = phone;
-        await reset.GetVerificationCodeCommand.ExecuteAsync(null);
+        await Posting(reset.GetVerificationCodeCommand.ExecuteAsync(null));
         reset.VerificationCode = await Code("reset", phone);
         reset.Password = reset.ConfirmPassword = "newpass1";
-        await reset.ResetPasswordCommand.ExecuteAsync(null);
+        await Posting(reset.ResetPasswordCommand.ExecuteAsync(null));
         Assert.Equal("password changed", Prompt);
         Assert.Same(Get<LogInViewModel>(), Get<SigninViewModel>().CurrentContent);
 

@@ -204,7 +204,7 @@ public partial class RegisterViewModel : ViewModelBase
                 {
                     verificationCodeEmail.email = TxtPhoneNumber.Replace(" ", "");
 
-                    WebClient wc = new WebClient();
+                    using WebClient wc = new WebClient();
                     ServicePointManager.Expect100Continue = true;
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                     wc.Headers.Add("language", SignInLanguageAdmin.LanguageMappingTable(SignInLanguageAdmin._DefaultLanguage));
@@ -254,7 +254,7 @@ public partial class RegisterViewModel : ViewModelBase
                         postData.Add(item.Name, item.GetValue(verificationCodeEmail).ToString());
                     }
 
-                    byte[] responseData = wc.UploadValues(SignInPublic.GeturlRegister, "POST", postData);
+                    byte[] responseData = await wc.UploadValuesTaskAsync(SignInPublic.GeturlRegister, "POST", postData);
                     returnJson = Encoding.UTF8.GetString(responseData);
                 }
                 else if (_signInPublic.IsPhoneNumber(TxtPhoneNumber?.Replace(" ", "") ?? ""))
@@ -262,7 +262,7 @@ public partial class RegisterViewModel : ViewModelBase
                     verificationCodePhone.phone = TxtPhoneNumber?.Replace(" ", "")??"";
                     string url = SignInPublic.GeturlRegister;
 
-                    WebClient wc = new WebClient();
+                    using WebClient wc = new WebClient();
                     ServicePointManager.Expect100Continue = true;
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                     wc.Headers.Add("language", SignInLanguageAdmin.LanguageMappingTable(SignInLanguageAdmin._DefaultLanguage));
@@ -288,7 +288,7 @@ public partial class RegisterViewModel : ViewModelBase
                     {
                         postData.Add(item.Name, item.GetValue(verificationCodePhone).ToString());
                     }
-                    byte[] responseData = wc.UploadValues(url, "POST", postData);
+                    byte[] responseData = await wc.UploadValuesTaskAsync(url, "POST", postData);
                     returnJson = Encoding.UTF8.GetString(responseData);
                 }
                 else
@@ -338,9 +338,8 @@ public partial class RegisterViewModel : ViewModelBase
                 else
                 {
                     SignInPublic.IShttp = true;
-                    // This call is not awaited, so the current call returns before the retry
-                    // completes.
-                    GetVerificationCode();
+                    // Awaited, so the current call returns only after the retry completes.
+                    await GetVerificationCode();
                 }
             }
         }
@@ -433,7 +432,7 @@ public partial class RegisterViewModel : ViewModelBase
             register.code = VerificationCode;
 
 
-            WebClient wc = new WebClient();
+            using WebClient wc = new WebClient();
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             wc.Headers.Add("language", SignInLanguageAdmin.LanguageMappingTable(SignInLanguageAdmin._DefaultLanguage));
@@ -458,7 +457,7 @@ public partial class RegisterViewModel : ViewModelBase
                 postData.Add(item.Name, item.GetValue(register).ToString());
             }
 
-            byte[] responseData = wc.UploadValues(SignInPublic.GeturlRegister, "POST", postData);//得到返回字符流  
+            byte[] responseData = await wc.UploadValuesTaskAsync(SignInPublic.GeturlRegister, "POST", postData);//得到返回字符流  
 
             SignInJson.RegistrationReturn signInJson = JsonConvert.DeserializeObject<SignInJson.RegistrationReturn>(Encoding.UTF8.GetString(responseData));
 

@@ -192,13 +192,13 @@ namespace DorbeTix.ViewModels.Pages
                             }
                             postVal.Add(item.Name, item.GetValue(verificationCodeEmail).ToString());
                         }
-                        WebClient myWebClient = new WebClient();
+                        using WebClient myWebClient = new WebClient();
                         // ServicePointManager settings are process-wide and also affect other
                         // WebClient requests.
                         ServicePointManager.Expect100Continue = true;
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                         myWebClient.Headers.Add("language", SignInLanguageAdmin.LanguageMappingTable(SignInLanguageAdmin._DefaultLanguage));
-                        byte[] responseArray = myWebClient.UploadValues(SignInPublic.GeturlRegister, "POST", postVal);
+                        byte[] responseArray = await myWebClient.UploadValuesTaskAsync(SignInPublic.GeturlRegister, "POST", postVal);
                         replyString = Encoding.UTF8.GetString(responseArray);
                     }
                     else if (_signInPublic.IsPhoneNumber(TxtPhoneNumber.Replace(" ", "")))
@@ -221,11 +221,11 @@ namespace DorbeTix.ViewModels.Pages
                         {
                             postVal.Add(item.Name, item.GetValue(verificationCodePhone).ToString());
                         }
-                        WebClient myWebClient = new WebClient();
+                        using WebClient myWebClient = new WebClient();
                         ServicePointManager.Expect100Continue = true;
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                         myWebClient.Headers.Add("language", SignInLanguageAdmin.LanguageMappingTable(SignInLanguageAdmin._DefaultLanguage));
-                        byte[] responseArray = myWebClient.UploadValues(SignInPublic.GeturlRegister, "POST", postVal);
+                        byte[] responseArray = await myWebClient.UploadValuesTaskAsync(SignInPublic.GeturlRegister, "POST", postVal);
                         replyString = Encoding.UTF8.GetString(responseArray);
                     }
                     else
@@ -271,7 +271,7 @@ namespace DorbeTix.ViewModels.Pages
                     else
                     {
                         SignInPublic.IShttp = true;
-                        GetVerificationCode();
+                        await GetVerificationCode();
                     }
                 }
 
@@ -367,9 +367,9 @@ namespace DorbeTix.ViewModels.Pages
                     {
                         postVal.Add(item.Name, item.GetValue(resetPassword).ToString());
                     }
-                    WebClient myWebClient = new WebClient();
+                    using WebClient myWebClient = new WebClient();
                     myWebClient.Headers.Add("language", SignInLanguageAdmin.LanguageMappingTable(SignInLanguageAdmin._DefaultLanguage));
-                    byte[] responseArray = myWebClient.UploadValues(SignInPublic.GeturlRegister, "POST", postVal);
+                    byte[] responseArray = await myWebClient.UploadValuesTaskAsync(SignInPublic.GeturlRegister, "POST", postVal);
                     replyString = Encoding.UTF8.GetString(responseArray);
                 }
                 else if (_signInPublic.IsPhoneNumber(TxtPhoneNumber.Replace(" ", "")))
@@ -394,11 +394,11 @@ namespace DorbeTix.ViewModels.Pages
                     {
                         postVal.Add(item.Name, item.GetValue(resetPassword).ToString());
                     }
-                    WebClient myWebClient = new WebClient();
+                    using WebClient myWebClient = new WebClient();
                     ServicePointManager.Expect100Continue = true;
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                     myWebClient.Headers.Add("language", SignInLanguageAdmin.LanguageMappingTable(SignInLanguageAdmin._DefaultLanguage));
-                    byte[] responseArray = myWebClient.UploadValues(SignInPublic.GeturlRegister, "POST", postVal);
+                    byte[] responseArray = await myWebClient.UploadValuesTaskAsync(SignInPublic.GeturlRegister, "POST", postVal);
                     replyString = Encoding.UTF8.GetString(responseArray);
                 }
                 else
