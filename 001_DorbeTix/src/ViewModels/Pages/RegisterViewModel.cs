@@ -304,7 +304,7 @@ public partial class RegisterViewModel : ViewModelBase
                 if (signInJson.Success.ToLower() == "true")
                 {
                     // The countdown runs on its own thread because it sleeps for a minute. UI
-                    // properties are changed only through Dispatcher.UIThread.Post.
+                    // properties are changed only through Dispatcher.UIThread.
                     Thread thread = new Thread(Timer);
                     // Boxed to object because the thread start delegate takes object, and Timer
                     // unboxes it with (int). Passing a long or string would throw
@@ -354,7 +354,7 @@ public partial class RegisterViewModel : ViewModelBase
         try
         {
             var seconds = (int)time;
-            IsGetVerificationCodeButtonEnabled = false;
+            Dispatcher.UIThread.Invoke(() => IsGetVerificationCodeButtonEnabled = false);
             while (seconds > 0)
             {
                 // Decrementing before display means that with 60 the label shows 59 first and 0

@@ -292,7 +292,7 @@ namespace DorbeTix.ViewModels.Pages
                 int waitTime = (int)time;
                 // The button is disabled before the first sleep, so clicks during the countdown
                 // fail the check in GetVerificationCode.
-                IsGetVerificationCodeButtonEnabled = false;
+                Dispatcher.UIThread.Invoke(() => IsGetVerificationCodeButtonEnabled = false);
                 while (waitTime > 0)
                 {
                     waitTime--;
