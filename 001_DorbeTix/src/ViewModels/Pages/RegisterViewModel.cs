@@ -391,6 +391,7 @@ public partial class RegisterViewModel : ViewModelBase
             if (SignInPublic.IsEmail(TxtPhoneNumber?.Replace(" ", "")))
             {
                 register.email = TxtPhoneNumber.Replace(" ", "");
+                register.phone = "";
                 // accountType 2 marks an e-mail account and 1 a phone account. The account itself
                 // also becomes the userName.
                 register.accountType = 2;
@@ -399,6 +400,7 @@ public partial class RegisterViewModel : ViewModelBase
             else if (_signInPublic.IsPhoneNumber(TxtPhoneNumber.Replace(" ", "")))
             {
                 register.phone = TxtPhoneNumber.Replace(" ", "");
+                register.email = "";
                 register.accountType = 1;
                 register.userName = register.phone;
             }
