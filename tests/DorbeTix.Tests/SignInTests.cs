@@ -181,6 +181,17 @@ public class SignInTests
         Assert.False(rules.IsPhoneNumber("1380013800") || rules.IsPhoneNumber("12800138000") || rules.IsPhoneNumber("a@b.cn"));
     }
 
+    [Fact]
+    public void A_log_name_with_a_dot_can_be_set_up_again()
+    {
+        var name = $"SignIn.{Guid.NewGuid():N}";
+        var log = new Logs.LogHelper();
+        log.Init(StandIns.Work, name);
+        log.Init(StandIns.Work, name);
+        log.WriteDebug(name, "written");
+        Assert.Contains("written", File.ReadAllText(Path.Combine(StandIns.Work, name.Replace(".", "_") + ".log")));
+    }
+
     [AvaloniaFact]
     public async Task Cloud_tab_gate_and_enterprise_certification()
     {

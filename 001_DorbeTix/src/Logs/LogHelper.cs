@@ -42,11 +42,14 @@ namespace DorbeTix.Logs
                 // An empty name falls back to "Default".
                 filename = "Default";
             }
-            if (!logDic.ContainsKey(filename))
+            lock (_isLock)
             {
-                // Dots become underscores, as in the Write methods, so "app.main" logs to
-                // app_main.log.
-                CreateLogerInstance(filesavepath, filename.Replace(".", "_"), logsuffix);
+                if (!logDic.ContainsKey(filename.Replace(".", "_")))
+                {
+                    // Dots become underscores, as in the Write methods, so "app.main" logs to
+                    // app_main.log.
+                    CreateLogerInstance(filesavepath, filename.Replace(".", "_"), logsuffix);
+                }
             }
         }
 
@@ -116,8 +119,8 @@ namespace DorbeTix.Logs
                         // repository, whose output depends on that repository's configuration.
                         logDic.Add(name, LogManager.GetLogger(name));
                     }
+                    return logDic[name];
                 }
-                return logDic[name];
             }
             catch
             {
