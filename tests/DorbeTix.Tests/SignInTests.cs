@@ -192,6 +192,14 @@ public class SignInTests
         Assert.Contains("written", File.ReadAllText(Path.Combine(StandIns.Work, name.Replace(".", "_") + ".log")));
     }
 
+    [Fact]
+    public void A_region_file_reads_its_cities_and_districts()
+    {
+        var xml = "<RegionItemModel id=\"11\" name=\"P1\" level=\"1\"><children id=\"1101\" name=\"C1\" level=\"2\"><children id=\"110101\" name=\"D1\" level=\"3\" /></children></RegionItemModel>";
+        var province = new XmlDataService(null!).XmlDeserialize<Models.RegionItemModel>(new StreamReader(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml))));
+        Assert.Equal("D1", province.Children[0].Children[0].Name);
+    }
+
     [AvaloniaFact]
     public async Task Cloud_tab_gate_and_enterprise_certification()
     {

@@ -3,8 +3,8 @@ using System.Xml.Serialization;
 namespace DorbeTix.Models;
 
 /// <summary>
-/// One region node read from XML attributes. When an attribute is missing, Level and ParentId read
-/// as 0.
+/// One region node read from XML attributes, its children from nested children elements. When an
+/// attribute is missing, Level and ParentId read as 0.
 /// </summary>
 public class RegionItemModel
 {
@@ -23,6 +23,6 @@ public class RegionItemModel
     [XmlAttribute("level")]
     public int Level { get; set; }
 
-    [XmlAttribute("children")]
+    [XmlElement("children")]
     public List<RegionItemModel> Children { get; set; }
 }
