@@ -44,7 +44,8 @@ namespace DorbeTix.Helpers
         public T Deserialize<T>(Uri uri)
         {
             var xmlSerializer = new XmlSerializer(typeof(T));
-            object o = xmlSerializer.Deserialize(AssetLoader.Open(uri));
+            using var stream = AssetLoader.Open(uri);
+            object o = xmlSerializer.Deserialize(stream);
             return (T)o;
         }
 
