@@ -153,7 +153,7 @@ namespace DorbeTix.Helpers.HttpHelpers
                 {
                     return null;
                 }
-                var webClient = new WebClient();
+                using var webClient = new WebClient();
                 var registration = new Register
                 {
                     appId = GlobalData.AppConfig.AppId,
@@ -239,7 +239,7 @@ namespace DorbeTix.Helpers.HttpHelpers
                     return 0;
                 }
 
-                var httpClient = new HttpClient
+                using var httpClient = new HttpClient
                 {
                     DefaultRequestHeaders = { Authorization = new AuthenticationHeaderValue("Bearer", token) }
                 };
@@ -309,13 +309,14 @@ namespace DorbeTix.Helpers.HttpHelpers
         /// 获取区域数据
         /// </summary>
         /// <returns></returns>
-        public static List<RegionItemModel> GetRegions()
+        public static List<RegionItemModel> GetRegions(string token = null)
         {
             // Unlike the async version this does not catch errors, so network or parse failures
             // reach the caller.
             var webClient = new WebClient();
             //增加token信息
-            webClient.Headers.Add("Authorization", "Bearer token");
+            if (!string.IsNullOrWhiteSpace(token))
+                webClient.Headers.Add("Authorization", token.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? token : "Bearer " + token);
             //请求参数
             var nvc = new NameValueCollection();
             var response = webClient.UploadValues(_getRegions, "POST", nvc);
@@ -573,8 +574,8 @@ namespace DorbeTix.Helpers.HttpHelpers
             }
         }
         /// <summary>
-        /// Sends the token as given, with no Bearer prefix added, and does not catch errors. A null
-        /// response or a missing msg both return null, which looks the same as success.
+        /// Sends the token as given, with no Bearer prefix added, and does not catch errors. Returns
+        /// null on success (code 200), otherwise the server message or a fallback text.
         /// </summary>
         public static string UpdateAuthentication(int attest_type, IndividualModel individualModel, EnterpriseModel enterpriseModel, string token)
         {
@@ -607,7 +608,7 @@ namespace DorbeTix.Helpers.HttpHelpers
             var apiResult = webClient.UploadValues(_updateAuthentication, "POST", nvc);
             var responseData = JsonConvert.DeserializeObject<UpdateAuthenticationRegistrationReturn>(Encoding.UTF8.GetString(apiResult));
 
-            return responseData?.code == 200 ? null : responseData?.msg;
+            return responseData?.code == 200 ? null : (responseData?.msg ?? "未知返回");
         }
 
         /// <summary>
