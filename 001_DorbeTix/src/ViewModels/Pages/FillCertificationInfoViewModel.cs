@@ -466,7 +466,8 @@ public partial class FillCertificationInfoViewModel : ViewModelBase
         catch (Exception e)
         {
             // A decode failure is shown to the user with the exception text. The image property
-            // and the flag are left as they were.
+            // and the flag are left as they were, and the path is cleared, so all three stay empty.
+            IdCardEmblemImagePath = null;
             _publicHelper.Tipsshow(string.Format("Load_Image_Failed_WithMsg".
                 GetLanguage(_globalVariable), e.Message));
             return;
@@ -478,6 +479,7 @@ public partial class FillCertificationInfoViewModel : ViewModelBase
     {
         // Clearing the flag reopens the slot for a new selection. The chosen file name is not
         // reset here.
+        IdCardEmblemImage?.Dispose();
         IdCardEmblemImage = null;
         HasIdCardEmblemImage = false;
         IdCardEmblemImagePath = null;
@@ -522,6 +524,7 @@ public partial class FillCertificationInfoViewModel : ViewModelBase
         }
         catch (Exception e)
         {
+            IdCardPortraitImagePath = null;
             _publicHelper.Tipsshow(string.Format("Load_Image_Failed_WithMsg"
                 .GetLanguage(_globalVariable), e.Message));
             return;
@@ -531,6 +534,7 @@ public partial class FillCertificationInfoViewModel : ViewModelBase
     [RelayCommand]
     private void RemoveIdCardPortraitImage()
     {
+        IdCardPortraitImage?.Dispose();
         IdCardPortraitImage = null;
         HasIdCardPortraitImage = false;
         IdCardPortraitImagePath = null;
@@ -575,6 +579,7 @@ public partial class FillCertificationInfoViewModel : ViewModelBase
         }
         catch (Exception e)
         {
+            BusinessLicenseImagePath = null;
             _publicHelper.Tipsshow(string.Format("Load_Image_Failed_WithMsg".
                 GetLanguage(_globalVariable), e.Message));
             return;
@@ -586,6 +591,7 @@ public partial class FillCertificationInfoViewModel : ViewModelBase
     {
         // Dropping the bitmap and the flag together keeps HasBusinessLicenseImage equal to
         // BusinessLicenseImage being non-null.
+        BusinessLicenseImage?.Dispose();
         BusinessLicenseImage = null;
         HasBusinessLicenseImage = false;
         BusinessLicenseImagePath = null;
