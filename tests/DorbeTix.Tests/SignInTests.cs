@@ -30,6 +30,13 @@ public class SignInTests
         for (int i = 0; i < 200 && !done(); i++) await Task.Delay(50);
     }
 
+    /// <summary>A command that posts to the server: it hands the UI thread back while the request is out.</summary>
+    private static Task Posting(Task command)
+    {
+        Assert.False(command.IsCompleted);
+        return command;
+    }
+
     /// <summary>The main view model, signed out, with the stand-in server set and the tabs built.</summary>
     private static async Task<MainViewModel> SignedOut()
     {
@@ -48,7 +55,7 @@ public class SignInTests
         var register = Get<RegisterViewModel>();
         register.TxtPhoneNumber = account;
         register.IsGetVerificationCodeButtonEnabled = true; // the 60 s of an earlier code are over
-        await register.GetVerificationCodeCommand.ExecuteAsync(null);
+        await Posting(register.GetVerificationCodeCommand.ExecuteAsync(null));
         register.VerificationCode = await Code("register", account);
         register.Password = password;
         register.ConfirmPassword = password + "x";
@@ -56,7 +63,7 @@ public class SignInTests
         Assert.Equal(Text("PasswordsDiffer"), Prompt);
 
         register.ConfirmPassword = password;
-        await register.RegisterCommand.ExecuteAsync(null);
+        await Posting(register.RegisterCommand.ExecuteAsync(null));
         Assert.Equal("registered", Prompt);
         Assert.Same(Get<LogInViewModel>(), Get<SigninViewModel>().CurrentContent);
     }
@@ -93,7 +100,7 @@ public class SignInTests
             Assert.Equal("wrong password", Prompt);
             Assert.Equal(Text("Not_Logged_In"), main.UserName);
 
-            await LogIn(account, "secret1");
+            await Posting(LogIn(account, "secret1"));
             Assert.Equal(account, main.UserName);
             Assert.Null(main.SigninContent);
 
@@ -115,10 +122,10 @@ public class SignInTests
         Get<SigninViewModel>().ForgotPassword();
         var reset = Get<ResetPasswordViewModel>();
         reset.TxtPhoneNumber = phone;
-        await reset.GetVerificationCodeCommand.ExecuteAsync(null);
+        await Posting(reset.GetVerificationCodeCommand.ExecuteAsync(null));
         reset.VerificationCode = await Code("reset", phone);
         reset.Password = reset.ConfirmPassword = "newpass1";
-        await reset.ResetPasswordCommand.ExecuteAsync(null);
+        await Posting(reset.ResetPasswordCommand.ExecuteAsync(null));
         Assert.Equal("password changed", Prompt);
         Assert.Same(Get<LogInViewModel>(), Get<SigninViewModel>().CurrentContent);
 
@@ -172,6 +179,25 @@ public class SignInTests
         var rules = new SignInPublic();
         Assert.True(rules.IsPhoneNumber("13800138000"));
         Assert.False(rules.IsPhoneNumber("1380013800") || rules.IsPhoneNumber("12800138000") || rules.IsPhoneNumber("a@b.cn"));
+    }
+
+    [Fact]
+    public void A_log_name_with_a_dot_can_be_set_up_again()
+    {
+        var name = $"SignIn.{Guid.NewGuid():N}";
+        var log = new Logs.LogHelper();
+        log.Init(StandIns.Work, name);
+        log.Init(StandIns.Work, name);
+        log.WriteDebug(name, "written");
+        Assert.Contains("written", File.ReadAllText(Path.Combine(StandIns.Work, name.Replace(".", "_") + ".log")));
+    }
+
+    [Fact]
+    public void A_region_file_reads_its_cities_and_districts()
+    {
+        var xml = "<RegionItemModel id=\"11\" name=\"P1\" level=\"1\"><children id=\"1101\" name=\"C1\" level=\"2\"><children id=\"110101\" name=\"D1\" level=\"3\" /></children></RegionItemModel>";
+        var province = new XmlDataService(null!).XmlDeserialize<Models.RegionItemModel>(new StreamReader(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml))));
+        Assert.Equal("D1", province.Children[0].Children[0].Name);
     }
 
     [AvaloniaFact]

@@ -204,7 +204,7 @@ public partial class RegisterViewModel : ViewModelBase
                 {
                     verificationCodeEmail.email = TxtPhoneNumber.Replace(" ", "");
 
-                    WebClient wc = new WebClient();
+                    using WebClient wc = new WebClient();
                     ServicePointManager.Expect100Continue = true;
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                     wc.Headers.Add("language", SignInLanguageAdmin.LanguageMappingTable(SignInLanguageAdmin._DefaultLanguage));
@@ -254,7 +254,7 @@ public partial class RegisterViewModel : ViewModelBase
                         postData.Add(item.Name, item.GetValue(verificationCodeEmail).ToString());
                     }
 
-                    byte[] responseData = wc.UploadValues(SignInPublic.GeturlRegister, "POST", postData);
+                    byte[] responseData = await wc.UploadValuesTaskAsync(SignInPublic.GeturlRegister, "POST", postData);
                     returnJson = Encoding.UTF8.GetString(responseData);
                 }
                 else if (_signInPublic.IsPhoneNumber(TxtPhoneNumber?.Replace(" ", "") ?? ""))
@@ -262,7 +262,7 @@ public partial class RegisterViewModel : ViewModelBase
                     verificationCodePhone.phone = TxtPhoneNumber?.Replace(" ", "")??"";
                     string url = SignInPublic.GeturlRegister;
 
-                    WebClient wc = new WebClient();
+                    using WebClient wc = new WebClient();
                     ServicePointManager.Expect100Continue = true;
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                     wc.Headers.Add("language", SignInLanguageAdmin.LanguageMappingTable(SignInLanguageAdmin._DefaultLanguage));
@@ -288,7 +288,7 @@ public partial class RegisterViewModel : ViewModelBase
                     {
                         postData.Add(item.Name, item.GetValue(verificationCodePhone).ToString());
                     }
-                    byte[] responseData = wc.UploadValues(url, "POST", postData);
+                    byte[] responseData = await wc.UploadValuesTaskAsync(url, "POST", postData);
                     returnJson = Encoding.UTF8.GetString(responseData);
                 }
                 else
@@ -304,7 +304,7 @@ public partial class RegisterViewModel : ViewModelBase
                 if (signInJson.Success.ToLower() == "true")
                 {
                     // The countdown runs on its own thread because it sleeps for a minute. UI
-                    // properties are changed only through Dispatcher.UIThread.Post.
+                    // properties are changed only through Dispatcher.UIThread.
                     Thread thread = new Thread(Timer);
                     // Boxed to object because the thread start delegate takes object, and Timer
                     // unboxes it with (int). Passing a long or string would throw
@@ -338,9 +338,8 @@ public partial class RegisterViewModel : ViewModelBase
                 else
                 {
                     SignInPublic.IShttp = true;
-                    // This call is not awaited, so the current call returns before the retry
-                    // completes.
-                    GetVerificationCode();
+                    // Awaited, so the current call returns only after the retry completes.
+                    await GetVerificationCode();
                 }
             }
         }
@@ -355,7 +354,7 @@ public partial class RegisterViewModel : ViewModelBase
         try
         {
             var seconds = (int)time;
-            IsGetVerificationCodeButtonEnabled = false;
+            Dispatcher.UIThread.Invoke(() => IsGetVerificationCodeButtonEnabled = false);
             while (seconds > 0)
             {
                 // Decrementing before display means that with 60 the label shows 59 first and 0
@@ -392,6 +391,7 @@ public partial class RegisterViewModel : ViewModelBase
             if (SignInPublic.IsEmail(TxtPhoneNumber?.Replace(" ", "")))
             {
                 register.email = TxtPhoneNumber.Replace(" ", "");
+                register.phone = "";
                 // accountType 2 marks an e-mail account and 1 a phone account. The account itself
                 // also becomes the userName.
                 register.accountType = 2;
@@ -400,6 +400,7 @@ public partial class RegisterViewModel : ViewModelBase
             else if (_signInPublic.IsPhoneNumber(TxtPhoneNumber.Replace(" ", "")))
             {
                 register.phone = TxtPhoneNumber.Replace(" ", "");
+                register.email = "";
                 register.accountType = 1;
                 register.userName = register.phone;
             }
@@ -433,7 +434,7 @@ public partial class RegisterViewModel : ViewModelBase
             register.code = VerificationCode;
 
 
-            WebClient wc = new WebClient();
+            using WebClient wc = new WebClient();
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             wc.Headers.Add("language", SignInLanguageAdmin.LanguageMappingTable(SignInLanguageAdmin._DefaultLanguage));
@@ -458,7 +459,7 @@ public partial class RegisterViewModel : ViewModelBase
                 postData.Add(item.Name, item.GetValue(register).ToString());
             }
 
-            byte[] responseData = wc.UploadValues(SignInPublic.GeturlRegister, "POST", postData);//得到返回字符流  
+            byte[] responseData = await wc.UploadValuesTaskAsync(SignInPublic.GeturlRegister, "POST", postData);//得到返回字符流  
 
             SignInJson.RegistrationReturn signInJson = JsonConvert.DeserializeObject<SignInJson.RegistrationReturn>(Encoding.UTF8.GetString(responseData));
 
