@@ -167,9 +167,9 @@ public class FirmwareTests
     public async Task A_block_upgrade_pads_a_short_last_block_with_zeros()
     {
         // A printer that keeps whole blocks gets zeros after the image, not the first block's bytes again.
-        var (file, statuses) = Transfer("FW05", (h, f) => h.PrinterUpdate_Industry(f), 5000, "--update-firmware", "--whole-blocks");
+        var (file, statuses) = Transfer("FW07", (h, f) => h.PrinterUpdate_Industry(f), 5000, "--update-firmware", "--whole-blocks");
         Assert.Equal(DownloadStatusEnum.Success, statuses.Last());
-        var written = Path.Combine(StandIns.Work, "FW05.bin");
+        var written = Path.Combine(StandIns.Work, "FW07.bin");
         var padded = File.ReadAllBytes(file).Concat(new byte[8192 - 5000]);
         Assert.True(await Until(() => File.Exists(written) && File.ReadAllBytes(written).SequenceEqual(padded), 5));
     }
