@@ -41,6 +41,16 @@ namespace DorbeTix.ViewModels
         }
 
         /// <summary>
+        /// After TabItems is rebuilt (e.g. by a language switch) while a page is shown, marks the
+        /// rebuilt tab holding that page as selected.
+        /// </summary>
+        protected void SelectShownTab()
+        {
+            var shown = TabItems?.FirstOrDefault(t => t.Content == CurrentContent);
+            if (shown != null) shown.IsSelected = true;
+        }
+
+        /// <summary>
         /// 较定UI画布，在最后执行
         /// </summary>
         public virtual void InitBinding()

@@ -53,8 +53,7 @@ namespace DorbeTix.ViewModels.Pages
             }
             else
             {
-                var shown = TabItems.FirstOrDefault(t => t.Content == CurrentContent);
-                if (shown != null) shown.IsSelected = true;
+                SelectShownTab();
             }
         }
 

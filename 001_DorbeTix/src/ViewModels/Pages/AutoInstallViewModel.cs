@@ -111,9 +111,7 @@ public partial class AutoInstallViewModel : ViewModelBase
         }
         else
         {
-            // A rebuild keeps the content on screen; its rebuilt tab is marked selected.
-            var shown = TabItems.FirstOrDefault(t => t.Content == CurrentContent);
-            if (shown != null) shown.IsSelected = true;
+            SelectShownTab();
         }
     }
 

@@ -70,9 +70,7 @@ namespace DorbeTix.ViewModels.Pages
             }
             else
             {
-                // A rebuild keeps the content on screen; its rebuilt tab is marked selected.
-                var shown = TabItems.FirstOrDefault(t => t.Content == CurrentContent);
-                if (shown != null) shown.IsSelected = true;
+                SelectShownTab();
             }
         }
 

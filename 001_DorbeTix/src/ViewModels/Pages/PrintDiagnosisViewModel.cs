@@ -58,8 +58,7 @@ public class PrintDiagnosisViewModel : ViewModelBase
         }
         else
         {
-            var shown = TabItems.FirstOrDefault(t => t.Content == CurrentContent);
-            if (shown != null) shown.IsSelected = true;
+            SelectShownTab();
         }
     }
 

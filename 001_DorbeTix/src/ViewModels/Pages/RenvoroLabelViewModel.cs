@@ -62,9 +62,7 @@ public class RenvoroLabelViewModel : ViewModelBase
         }
         else
         {
-            // A rebuild keeps the content on screen; its rebuilt tab is marked selected.
-            var shown = TabItems.FirstOrDefault(t => t.Content == CurrentContent);
-            if (shown != null) shown.IsSelected = true;
+            SelectShownTab();
         }
     }
 
