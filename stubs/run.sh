@@ -21,7 +21,7 @@ printer=$!
 trap 'kill $server $printer 2>/dev/null' EXIT
 # The app asks the server for the model catalogue as it starts: wait until the server answers.
 until curl -s -o /dev/null "http://127.0.0.1:$port/"; do sleep 0.5; done
-app="$root/003_DorbeTixDesktop/bin/Debug/net10.0"
+app="$root/DorbeTix.Desktop/bin/Debug/net10.0"
 python3 - "$app/Configs/AppConfig.json" "http://127.0.0.1:$port" "127.0.0.1:${PRINTER_UDP:-3290}" <<'PY'
 import json, sys
 path, server, target = sys.argv[1], sys.argv[2], sys.argv[3]

@@ -39,7 +39,7 @@ public class AfterSalesTests
         var vm = Picking.New<FeedbackViewModel>();
         vm.InitBinding();
         var dir = Directory.CreateTempSubdirectory("feedback").FullName;
-        var files = new[] { Path.Combine(StandIns.Root, "001_DorbeTix/src/Assets/Images/ok.png"), Path.Combine(dir, "fault.mp4"), Path.Combine(dir, "log.txt") };
+        var files = new[] { Path.Combine(StandIns.Root, "DorbeTix/Assets/Images/ok.png"), Path.Combine(dir, "fault.mp4"), Path.Combine(dir, "log.txt") };
         File.WriteAllBytes(files[1], [0, 0, 0, 24, 102, 116, 121, 112, 109, 112, 52, 50]);
         File.WriteAllText(files[2], "printer log " + Guid.NewGuid());
         foreach (var file in files) Picking.Next.Enqueue(file);

@@ -39,7 +39,7 @@ public sealed class StandIns
         var config = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Models.BaseConfigs.AppConfig.SavePath));
         (config["Server"], config["Language"]) = (LazyServer.Value, "zh-CN");
         File.WriteAllText(Models.BaseConfigs.AppConfig.SavePath, config.ToString());
-        File.Copy(Path.Combine(Root, "001_DorbeTix/src/AccountPassword.xml"), "AccountPassword.xml", true);
+        File.Copy(Path.Combine(Root, "DorbeTix/AccountPassword.xml"), "AccountPassword.xml", true);
         return AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
     }
 
