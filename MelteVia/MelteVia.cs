@@ -155,8 +155,8 @@ namespace MelteVia
             try
             {
                 // 提取分隔符
-                byte[] separator1 = new byte[] { (byte)';' };
-                int separator1Length = separator1.Length;
+                byte[] separator = new byte[] { (byte)';' };
+                int separatorLength = separator.Length;
 
                 // 固定分隔符索引
                 List<int> separatorIndices = new List<int>();
@@ -165,7 +165,7 @@ namespace MelteVia
                 // 查找最后两个 ';'
                 for (int i = 0; i < 2; i++)
                 {
-                    int sep = FindLastIndexOf(allData, separator1, searchStart);
+                    int sep = FindLastIndexOf(allData, separator, searchStart);
                     if (sep == -1)
                     {
                         _logger.LogHelper($"未找到第{i + 1}个分隔符，数据格式不正确。");
@@ -181,7 +181,7 @@ namespace MelteVia
                 Array.Copy(allData, 0, imageData, 0, imageLength);
 
                 // 提取图像大小字符串
-                int startSize = separatorIndices[0] + separator1Length;
+                int startSize = separatorIndices[0] + separatorLength;
                 int endSize = separatorIndices[1];
                 byte[] sizeBytes = new byte[endSize - startSize];
                 Array.Copy(allData, startSize, sizeBytes, 0, endSize - startSize);
@@ -201,7 +201,7 @@ namespace MelteVia
                 }
 
                 // 提取 SN
-                int startSN = separatorIndices[1] + separator1Length;
+                int startSN = separatorIndices[1] + separatorLength;
                 int totalLength = allData.Length;
                 byte[] snBytes = new byte[totalLength - startSN];
                 Array.Copy(allData, startSN, snBytes, 0, totalLength - startSN);
@@ -247,11 +247,10 @@ namespace MelteVia
                 // ----------------------------------------------------------------------
 
                 // 查询设备命令并转发
-                string equipment_sn = sn;
-                string command = GetCommandBySN(devices, equipment_sn) ?? "ESC";
+                string command = GetCommandBySN(devices, sn) ?? "ESC";
 
                 // 转发图像到服务器
-                bool result = await _serverInterface.ForwardImageToServerHelper(imageData, userKey, userSecret, equipment_sn, command, "", labelWidth, labelHeight);
+                bool result = await _serverInterface.ForwardImageToServerHelper(imageData, userKey, userSecret, sn, command, "", labelWidth, labelHeight);
                 if (result)
                 {
                     _logger.LogHelper("图像已成功转发到服务器");
