@@ -228,7 +228,7 @@ namespace DorbeTix.Helpers
                         Int32ToByteArray(j, bytesSend, 11);
                         // The checksum covers only the j data bytes that start at index 19, not
                         // the header.
-                        Int32ToByteArray((int)CheckCrc.GetCrc32_1(bytesSend, 19, (uint)j), bytesSend, 15);
+                        Int32ToByteArray((int)CheckCrc.GetCrc32_1(bytesSend, isendLen, (uint)j), bytesSend, 15);
 
                         int k = 0;
                         do
