@@ -331,8 +331,8 @@ namespace DorbeTix.Helpers
             if (arrCommSetting.Length < 3)
                 throw new Exception("Invalid param:" + strPortSetting);
 
-            IPAddress ipUSB = IPAddress.Parse(arrCommSetting[1].Trim());
-            ipepServer = new IPEndPoint(ipUSB, int.Parse(arrCommSetting[2].Trim()));
+            IPAddress ipAddress = IPAddress.Parse(arrCommSetting[1].Trim());
+            ipepServer = new IPEndPoint(ipAddress, int.Parse(arrCommSetting[2].Trim()));
             PortType = PrinterPortEnum.NET;
         }
 

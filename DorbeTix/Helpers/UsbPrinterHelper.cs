@@ -234,9 +234,9 @@ namespace DorbeTix.Helpers
                 while (SetupDiEnumDeviceInfo(hDeviceInfo, devIdx++, ref deviceInfoData))
                 {
                     // 获取设备属性
-                    byte[] busNumberProperty = new byte[512];
+                    byte[] busRelationsProperty = new byte[512];
                     byte[] productIDProperty = new byte[512];
-                    byte[] serialNumberProperty = new byte[512];
+                    byte[] locationInfoProperty = new byte[512];
 
                     // 使用 SetupDiGetDevicePropertyW 获取属性
                     DEVPROPTYPE propType;
@@ -259,8 +259,8 @@ namespace DorbeTix.Helpers
                         ref deviceInfoData,
                         ref DEVPKEY_Device_BusRelations,
                         out propType,
-                        busNumberProperty,
-                        (uint)busNumberProperty.Length,
+                        busRelationsProperty,
+                        (uint)busRelationsProperty.Length,
                         IntPtr.Zero,
                         0);
 
@@ -269,8 +269,8 @@ namespace DorbeTix.Helpers
                         ref deviceInfoData,
                         ref DEVPKEY_Device_LocationInfo,
                         out propType,
-                        serialNumberProperty,
-                        (uint)serialNumberProperty.Length,
+                        locationInfoProperty,
+                        (uint)locationInfoProperty.Length,
                         IntPtr.Zero,
                         0);
 
@@ -278,17 +278,17 @@ namespace DorbeTix.Helpers
                     string productIDString = result1 ? Encoding.Unicode.GetString(productIDProperty).TrimEnd('\0') : "";
                     // TrimEnd removes only trailing padding. BusRelations is a multi-string list,
                     // so separators between entries stay in the text.
-                    string busNumberString = result2 ? Encoding.Unicode.GetString(busNumberProperty).TrimEnd('\0') : "";
-                    string serialNumberString = result3 ? Encoding.Unicode.GetString(serialNumberProperty).TrimEnd('\0') : "";
+                    string busRelationsString = result2 ? Encoding.Unicode.GetString(busRelationsProperty).TrimEnd('\0') : "";
+                    string locationInfoString = result3 ? Encoding.Unicode.GetString(locationInfoProperty).TrimEnd('\0') : "";
 
                     // 检查是否是TP808打印机
                     if (productIDString.Contains("TP808"))
                     {
                         // 获取更多设备详细信息
-                        IntPtr serviceName = Marshal.AllocHGlobal(512);
+                        IntPtr hardwareId = Marshal.AllocHGlobal(512);
                         // Five unmanaged buffers are allocated per matching device and always
                         // freed in the finally below, even when a property read fails.
-                        IntPtr busNumber = Marshal.AllocHGlobal(256);
+                        IntPtr deviceDesc = Marshal.AllocHGlobal(256);
                         IntPtr friendName = Marshal.AllocHGlobal(256);
                         IntPtr manufacturer = Marshal.AllocHGlobal(256);
                         IntPtr locationInformation = Marshal.AllocHGlobal(256);
@@ -296,19 +296,19 @@ namespace DorbeTix.Helpers
                         try
                         {
                             // 获取硬件ID
-                            bool serviceNameResult = SetupDiGetDeviceRegistryProperty(
-                                hDeviceInfo, ref deviceInfoData, SPDRP_HARDWAREID, IntPtr.Zero, serviceName, (uint)512, IntPtr.Zero);
+                            bool hardwareIdResult = SetupDiGetDeviceRegistryProperty(
+                                hDeviceInfo, ref deviceInfoData, SPDRP_HARDWAREID, IntPtr.Zero, hardwareId, (uint)512, IntPtr.Zero);
                                 
                             // 获取设备描述
-                            bool friendNameResult = SetupDiGetDeviceRegistryProperty(
-                                hDeviceInfo, ref deviceInfoData, SPDRP_DEVICEDESC, IntPtr.Zero, busNumber, (uint)256, IntPtr.Zero);
+                            bool deviceDescResult = SetupDiGetDeviceRegistryProperty(
+                                hDeviceInfo, ref deviceInfoData, SPDRP_DEVICEDESC, IntPtr.Zero, deviceDesc, (uint)256, IntPtr.Zero);
 
                             // 获取设备友好名称
-                            bool friendNameResult01 = SetupDiGetDeviceRegistryProperty(
+                            bool friendNameResult = SetupDiGetDeviceRegistryProperty(
                                 hDeviceInfo, ref deviceInfoData, SPDRP_FRIENDLYNAME, IntPtr.Zero, friendName, (uint)256, IntPtr.Zero);
 
                             // 获取制造商名称
-                            bool friendNameResult02 = SetupDiGetDeviceRegistryProperty(
+                            bool manufacturerResult = SetupDiGetDeviceRegistryProperty(
                                 hDeviceInfo, ref deviceInfoData, SPDRP_MFG, IntPtr.Zero, manufacturer, (uint)256, IntPtr.Zero);
 
                             // 位置信息
@@ -318,18 +318,18 @@ namespace DorbeTix.Helpers
                             // Only devices whose hardware ID could be read are considered. The
                             // uppercase copy makes the "USBPRINT", "VID_" and "PID_" checks
                             // case-insensitive.
-                            if (serviceNameResult)
+                            if (hardwareIdResult)
                             {
-                                string serviceStr = Marshal.PtrToStringAuto(serviceName)?.ToUpper() ?? "";
+                                string hardwareIdStr = Marshal.PtrToStringAuto(hardwareId)?.ToUpper() ?? "";
 
                                 // 从硬件ID和InstanceID中获取更多信息
-                                string friendNameStr = friendNameResult ?  Marshal.PtrToStringAuto(busNumber) ?? "" : "";                             
-                                string friendNameStr01 = friendNameResult01 ?  Marshal.PtrToStringAuto(friendName) ?? "" : "";
-                                string friendNameStr02 = friendNameResult02 ? Marshal.PtrToStringAuto(manufacturer) ?? "" : "";
+                                string deviceDescStr = deviceDescResult ?  Marshal.PtrToStringAuto(deviceDesc) ?? "" : "";                             
+                                string friendNameStr = friendNameResult ?  Marshal.PtrToStringAuto(friendName) ?? "" : "";
+                                string manufacturerStr = manufacturerResult ? Marshal.PtrToStringAuto(manufacturer) ?? "" : "";
                                 string locationStr = locationResult ? Marshal.PtrToStringAuto(locationInformation)?.ToUpper() ?? "" : "";
 
                                 // 只保留USB打印机
-                                if (serviceStr.Contains("USBPRINT"))
+                                if (hardwareIdStr.Contains("USBPRINT"))
                                 {
                                     bFound = true;
 
@@ -362,17 +362,17 @@ namespace DorbeTix.Helpers
                                     }
 
                                     // 获取设备名称 - 优先使用友好名称，其次设备描述，最后制造商名称
-                                    if (!string.IsNullOrEmpty(friendNameStr01))
-                                    {
-                                        usbDevName = friendNameStr01;
-                                    }
-                                    else if (!string.IsNullOrEmpty(friendNameStr))
+                                    if (!string.IsNullOrEmpty(friendNameStr))
                                     {
                                         usbDevName = friendNameStr;
                                     }
+                                    else if (!string.IsNullOrEmpty(deviceDescStr))
+                                    {
+                                        usbDevName = deviceDescStr;
+                                    }
                                     else
                                     {
-                                        usbDevName = friendNameStr02;
+                                        usbDevName = manufacturerStr;
                                     }
                                     // Falls back to the text between the first and second
                                     // backslash of the bus relations, e.g. "USBPRINT\NAME\7&X"
@@ -380,14 +380,14 @@ namespace DorbeTix.Helpers
                                     if (string.IsNullOrEmpty(usbDevName))
                                     {
                                         // 尝试从总线关系中提取设备名
-                                        int nextSlashIndex = busNumberString.IndexOf('\\');
+                                        int nextSlashIndex = busRelationsString.IndexOf('\\');
                                         if (nextSlashIndex >= 0)
                                         {
                                             nextSlashIndex += 1;
-                                            int nextNextSlashIndex = busNumberString.IndexOf('\\', nextSlashIndex);
+                                            int nextNextSlashIndex = busRelationsString.IndexOf('\\', nextSlashIndex);
                                             if (nextNextSlashIndex > nextSlashIndex)
                                             {
-                                                usbDevName = busNumberString.Substring(nextSlashIndex, nextNextSlashIndex - nextSlashIndex);
+                                                usbDevName = busRelationsString.Substring(nextSlashIndex, nextNextSlashIndex - nextSlashIndex);
                                             }
                                         }
                                     }
@@ -401,20 +401,20 @@ namespace DorbeTix.Helpers
                                     // 从硬件ID中提取厂商ID和产品ID
                                     string vid = " ";
                                     string pid = " ";
-                                    int vidIndex = serviceStr.IndexOf("VID_");
-                                    int pidIndex = serviceStr.IndexOf("PID_");
+                                    int vidIndex = hardwareIdStr.IndexOf("VID_");
+                                    int pidIndex = hardwareIdStr.IndexOf("PID_");
 
                                     // Requires four characters after "VID_": with "VID_" at index
                                     // 0, the string must be at least 8 long. Otherwise vid stays a
                                     // single space.
-                                    if (vidIndex >= 0 && vidIndex + 8 <= serviceStr.Length)
+                                    if (vidIndex >= 0 && vidIndex + 8 <= hardwareIdStr.Length)
                                     {
-                                        vid = serviceStr.Substring(vidIndex + 4, 4);
+                                        vid = hardwareIdStr.Substring(vidIndex + 4, 4);
                                     }
 
-                                    if (pidIndex >= 0 && pidIndex + 8 <= serviceStr.Length)
+                                    if (pidIndex >= 0 && pidIndex + 8 <= hardwareIdStr.Length)
                                     {
-                                        pid = serviceStr.Substring(pidIndex + 4, 4);
+                                        pid = hardwareIdStr.Substring(pidIndex + 4, 4);
                                     }
 
                                     string usbDevVidPid = $"VID_{vid}&PID_{pid}";
@@ -424,10 +424,10 @@ namespace DorbeTix.Helpers
                                     // Split always returns at least one element, so the Length
                                     // check never skips the loop. The first '&' part containing
                                     // "USB" is taken.
-                                    string[] parts01 = busNumberString.Split('&');
-                                    if (parts01.Length > 0)
+                                    string[] busRelationsParts = busRelationsString.Split('&');
+                                    if (busRelationsParts.Length > 0)
                                     {
-                                        foreach (string part in parts01)
+                                        foreach (string part in busRelationsParts)
                                         {
                                             if (part.Contains("USB"))
                                             {
@@ -464,8 +464,8 @@ namespace DorbeTix.Helpers
                         finally
                         {
                             // 确保内存被正确释放
-                            Marshal.FreeHGlobal(serviceName);
-                            Marshal.FreeHGlobal(busNumber);
+                            Marshal.FreeHGlobal(hardwareId);
+                            Marshal.FreeHGlobal(deviceDesc);
                             Marshal.FreeHGlobal(friendName);
                             Marshal.FreeHGlobal(manufacturer);
                             Marshal.FreeHGlobal(locationInformation);
