@@ -206,10 +206,9 @@ namespace DorbeTix.Helpers.HttpHelpers
             {
                 if (string.IsNullOrEmpty(token)) return 0;
                 using var request = new HttpRequestMessage(HttpMethod.Get, _userInformation);
-                var raw = token;
                 // Adds the Bearer scheme only if it is missing. For example, "abc" becomes "Bearer
                 // abc", and "bearer abc" is left as it is.
-                string auth = raw.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? raw : "Bearer " + raw;
+                string auth = token.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? token : "Bearer " + token;
                 request.Headers.Authorization = AuthenticationHeaderValue.Parse(auth);
                 var resp = await _sharedHttpClient.SendAsync(request).ConfigureAwait(false);
                 if (resp.IsSuccessStatusCode)
@@ -288,8 +287,7 @@ namespace DorbeTix.Helpers.HttpHelpers
 
                 if (!string.IsNullOrWhiteSpace(token))
                 {
-                    var raw = token;
-                    string auth = raw.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? raw : "Bearer " + raw;
+                    string auth = token.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? token : "Bearer " + token;
                     request.Headers.Authorization = AuthenticationHeaderValue.Parse(auth);
                 }
 
@@ -556,8 +554,7 @@ namespace DorbeTix.Helpers.HttpHelpers
                 };
                 if (!string.IsNullOrWhiteSpace(token))
                 {
-                    var raw = token;
-                    string auth = raw.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? raw : "Bearer " + raw;
+                    string auth = token.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? token : "Bearer " + token;
                     request.Headers.Authorization = AuthenticationHeaderValue.Parse(auth);
                 }
 
