@@ -126,11 +126,9 @@ namespace DorbeTix.Helpers.HttpHelpers
                 var responseItem = JsonConvert.DeserializeObject<ResponseItem<Data>>(apiResult);
                 if (responseItem?.data != null)
                 {
-                    var authData = responseItem.data;
                     // A second request is made with the returned cloud token, so a login takes two
                     // round trips.
-                    int status = await GetUserInfoAsync(responseItem.data.cloud_token).ConfigureAwait(false);
-                    authData.status = status;
+                    responseItem.data.status = await GetUserInfoAsync(responseItem.data.cloud_token).ConfigureAwait(false);
                 }
 
                 return responseItem?.data;
