@@ -105,8 +105,7 @@ public partial class AutoInstallViewModel : ViewModelBase
         {
             TabItems[0].IsSelected = true;
             CurrentContent = TabItems[0].Content;
-            // The cast throws if a tab's FunctionButton is not a ViewModelBase.
-            CurrentFunctionButton = (ViewModelBase)TabItems[0].FunctionButton;
+            CurrentFunctionButton = TabItems[0].FunctionButton;
             CurrentContent?.InitBinding();
         }
         else
