@@ -115,13 +115,12 @@ public partial class FeedbackViewModel : ViewModelBase
     {
         // Only one image is held at a time; it must be removed before another can be picked.
         if (HasSelfCheckPageImage) return;
-        var fileResult = await FileHelpers.SelectFile(
+        var files = await FileHelpers.SelectFile(
         "Select_Image".GetLanguage(_globalVariable),
         "Image_File".GetLanguage(_globalVariable),
         new[] { "*.jpg", "*.jpeg", "*.png", "*.bmp" },
         new[] { "image/jpeg", "image/png", "image/bmp" }
         );
-        var files = fileResult;
         // A cancelled picker gives a null result, which leaves the name empty and skips loading.
         SelfCheckPageImageName = files?[0].Name ?? string.Empty;
         if (!string.IsNullOrEmpty(files?[0].Path.LocalPath))
@@ -171,13 +170,12 @@ public partial class FeedbackViewModel : ViewModelBase
         // Only one video is held at a time; it must be removed before another can be picked.
         if (HasFaultVideo) return;
 
-        var fileResult = await FileHelpers.SelectFile(
+        var files = await FileHelpers.SelectFile(
             "Select_Video".GetLanguage(_globalVariable),
             "Video_File".GetLanguage(_globalVariable),
             new[] { "*.mp4", "*.avi", "*.mov", "*.wmv", "*.mkv" },
             new[] { "video/mp4", "video/avi", "video/mov", "video/wmv", "video/mkv" }
         );
-        var files = fileResult;
         FaultVideoName = files?[0].Name ?? string.Empty;
         if (!string.IsNullOrEmpty(files?[0].Path.LocalPath))
         {
@@ -239,13 +237,12 @@ public partial class FeedbackViewModel : ViewModelBase
     {
         // Only one attachment is held at a time; it must be removed before another can be picked.
         if (HasAttachment) return;
-        var fileResult = await FileHelpers.SelectFile(
+        var files = await FileHelpers.SelectFile(
             "Select_Attachment".GetLanguage(_globalVariable),
             "Attachment".GetLanguage(_globalVariable),
             new[] { "*" },
             new[] { "Attachmento/*" }
         );
-        var files = fileResult;
         AttachmentName = files?[0].Name ?? string.Empty;
         if (!string.IsNullOrEmpty(files?[0].Path.LocalPath))
         {
