@@ -3,8 +3,8 @@ using System.Runtime.CompilerServices;
 namespace DorbeTix.Helpers.HttpHelpers;
 
 /// <summary>
-/// The property names follow the JSON keys of the user-info response. Only status is read in the
-/// code shown; renaming a property breaks its binding.
+/// The property names follow the JSON keys of the user-info response. Only status is read;
+/// renaming a property breaks its binding.
 /// </summary>
 public class userInfoData
 {
