@@ -126,11 +126,9 @@ namespace DorbeTix.Helpers.HttpHelpers
                 var responseItem = JsonConvert.DeserializeObject<ResponseItem<Data>>(apiResult);
                 if (responseItem?.data != null)
                 {
-                    var authData = responseItem.data;
                     // A second request is made with the returned cloud token, so a login takes two
                     // round trips.
-                    int status = await GetUserInfoAsync(responseItem.data.cloud_token).ConfigureAwait(false);
-                    authData.status = status;
+                    responseItem.data.status = await GetUserInfoAsync(responseItem.data.cloud_token).ConfigureAwait(false);
                 }
 
                 return responseItem?.data;
@@ -206,10 +204,9 @@ namespace DorbeTix.Helpers.HttpHelpers
             {
                 if (string.IsNullOrEmpty(token)) return 0;
                 using var request = new HttpRequestMessage(HttpMethod.Get, _userInformation);
-                var raw = token;
                 // Adds the Bearer scheme only if it is missing. For example, "abc" becomes "Bearer
                 // abc", and "bearer abc" is left as it is.
-                string auth = raw.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? raw : "Bearer " + raw;
+                string auth = token.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? token : "Bearer " + token;
                 request.Headers.Authorization = AuthenticationHeaderValue.Parse(auth);
                 var resp = await _sharedHttpClient.SendAsync(request).ConfigureAwait(false);
                 if (resp.IsSuccessStatusCode)
@@ -288,8 +285,7 @@ namespace DorbeTix.Helpers.HttpHelpers
 
                 if (!string.IsNullOrWhiteSpace(token))
                 {
-                    var raw = token;
-                    string auth = raw.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? raw : "Bearer " + raw;
+                    string auth = token.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? token : "Bearer " + token;
                     request.Headers.Authorization = AuthenticationHeaderValue.Parse(auth);
                 }
 
@@ -556,8 +552,7 @@ namespace DorbeTix.Helpers.HttpHelpers
                 };
                 if (!string.IsNullOrWhiteSpace(token))
                 {
-                    var raw = token;
-                    string auth = raw.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? raw : "Bearer " + raw;
+                    string auth = token.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? token : "Bearer " + token;
                     request.Headers.Authorization = AuthenticationHeaderValue.Parse(auth);
                 }
 
