@@ -538,12 +538,12 @@ public partial class MainViewModel : ViewModelBase
             _logHelper.WriteError(nameof(MainViewModel), ex);
         }
     }
-    public Task ShowPrompt(bool viewModelBase, string? viewModelName)
+    public Task ShowPrompt(bool show, string? message)
     {
         NativeMethods.SimulateFocusReset();
         PromptContent?.InitBinding();
-        PromptContent.Message = viewModelName;
-        HasPromptContent = viewModelBase;
+        PromptContent.Message = message;
+        HasPromptContent = show;
         return Task.CompletedTask;
     }
     private bool _hasSigninContent;
