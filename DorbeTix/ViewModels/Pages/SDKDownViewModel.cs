@@ -324,7 +324,7 @@ namespace DorbeTix.ViewModels.Pages
             {
                 // The id is looked up in Products, which holds only the filtered list; if the
                 // selected name is no longer in it, productId is null and is still passed on.
-                var productId = (int?)Products.FirstOrDefault(r => r.product_name == SelectedProduct)?.id;
+                var productId = Products.FirstOrDefault(r => r.product_name == SelectedProduct)?.id;
                 SDKAnnexInfo = await GetPlatformList(SignInPublic.token, SelectedCategory?.id, productId);
 
                 if (SDKAnnexInfo != null)
