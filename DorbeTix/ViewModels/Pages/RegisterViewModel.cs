@@ -260,7 +260,6 @@ public partial class RegisterViewModel : ViewModelBase
                 else if (_signInPublic.IsPhoneNumber(TxtPhoneNumber?.Replace(" ", "") ?? ""))
                 {
                     verificationCodePhone.phone = TxtPhoneNumber?.Replace(" ", "")??"";
-                    string url = SignInPublic.GeturlRegister;
 
                     using WebClient wc = new WebClient();
                     ServicePointManager.Expect100Continue = true;
@@ -288,7 +287,7 @@ public partial class RegisterViewModel : ViewModelBase
                     {
                         postData.Add(item.Name, item.GetValue(verificationCodePhone).ToString());
                     }
-                    byte[] responseData = await wc.UploadValuesTaskAsync(url, "POST", postData);
+                    byte[] responseData = await wc.UploadValuesTaskAsync(SignInPublic.GeturlRegister, "POST", postData);
                     returnJson = Encoding.UTF8.GetString(responseData);
                 }
                 else
@@ -309,7 +308,7 @@ public partial class RegisterViewModel : ViewModelBase
                     // Boxed to object because the thread start delegate takes object, and Timer
                     // unboxes it with (int). Passing a long or string would throw
                     // InvalidCastException there.
-                    thread.Start((object)60);
+                    thread.Start(60);
                 }
                 else
                 {
