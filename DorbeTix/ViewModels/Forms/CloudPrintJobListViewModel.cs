@@ -75,7 +75,7 @@ namespace DorbeTix.ViewModels.Forms
                 {
                     data.ForEach(r =>
                     {
-                        // Print time is set only for status 1; all other statuses leave it null.
+                        // Print time is set only for printed jobs; all other statuses leave it null.
                         PrintTaskList.Add(new CloudPrintTaskSingleViewModel
                         {
                             Id = r.id,
@@ -83,7 +83,7 @@ namespace DorbeTix.ViewModels.Forms
                             DocumentName = r.content,
                             StatusMessage = (CloudPrintTaskStatusEnum)r.status,
                             SubmitTime = TimestampToDateTime(r.create_time),
-                            PrintTime = r.status == 1 ? TimestampToDateTime(r.print_time) : null
+                            PrintTime = r.status == (int)CloudPrintTaskStatusEnum.Printed ? TimestampToDateTime(r.print_time) : null
                         });
                     });
                     OnPropertyChanged(nameof(PrintJobCount));
