@@ -210,7 +210,7 @@ public partial class RegisterViewModel : ViewModelBase
                     wc.Headers.Add("language", SignInLanguageAdmin.LanguageMappingTable(SignInLanguageAdmin._DefaultLanguage));
 
                     // The timestamp is set before signing because it is one of the signed fields.
-                    // Changing it after line 229 would make the signature stale.
+                    // Changing it after the signing below would make the signature stale.
                     verificationCodeEmail.timestamp = SignInPublic.GettimeStamp(DateTime.Now);
                     // SortedDictionary keeps the keys ordered, so the signed string does not
                     // depend on field declaration order. Add throws on a duplicate key, so no
