@@ -210,7 +210,7 @@ public partial class RegisterViewModel : ViewModelBase
                     wc.Headers.Add("language", SignInLanguageAdmin.LanguageMappingTable(SignInLanguageAdmin._DefaultLanguage));
 
                     // The timestamp is set before signing because it is one of the signed fields.
-                    // Changing it after line 229 would make the signature stale.
+                    // Changing it after the signing below would make the signature stale.
                     verificationCodeEmail.timestamp = SignInPublic.GettimeStamp(DateTime.Now);
                     // SortedDictionary keeps the keys ordered, so the signed string does not
                     // depend on field declaration order. Add throws on a duplicate key, so no
@@ -260,7 +260,6 @@ public partial class RegisterViewModel : ViewModelBase
                 else if (_signInPublic.IsPhoneNumber(TxtPhoneNumber?.Replace(" ", "") ?? ""))
                 {
                     verificationCodePhone.phone = TxtPhoneNumber?.Replace(" ", "")??"";
-                    string url = SignInPublic.GeturlRegister;
 
                     using WebClient wc = new WebClient();
                     ServicePointManager.Expect100Continue = true;
@@ -288,7 +287,7 @@ public partial class RegisterViewModel : ViewModelBase
                     {
                         postData.Add(item.Name, item.GetValue(verificationCodePhone).ToString());
                     }
-                    byte[] responseData = await wc.UploadValuesTaskAsync(url, "POST", postData);
+                    byte[] responseData = await wc.UploadValuesTaskAsync(SignInPublic.GeturlRegister, "POST", postData);
                     returnJson = Encoding.UTF8.GetString(responseData);
                 }
                 else
@@ -309,7 +308,7 @@ public partial class RegisterViewModel : ViewModelBase
                     // Boxed to object because the thread start delegate takes object, and Timer
                     // unboxes it with (int). Passing a long or string would throw
                     // InvalidCastException there.
-                    thread.Start((object)60);
+                    thread.Start(60);
                 }
                 else
                 {
