@@ -493,7 +493,7 @@ public partial class SDKDownView : UserControl
         {
             Name = "PART_EditableTextBox",
             BorderThickness = new Thickness(0),
-            Background = new ImmutableSolidColorBrush(0x00FFFFFFu),
+            Background = new ImmutableSolidColorBrush(TransparentWhite),
             VerticalContentAlignment = VerticalAlignment.Center,
             HorizontalAlignment = HorizontalAlignment.Stretch,
             TextAlignment = TextAlignment.Center,
@@ -520,7 +520,7 @@ public partial class SDKDownView : UserControl
 
         var dropDownIcon = new Border
         {
-            Background = new ImmutableSolidColorBrush(0x00FFFFFFu),
+            Background = new ImmutableSolidColorBrush(TransparentWhite),
             VerticalAlignment = VerticalAlignment.Center,
             HorizontalAlignment = HorizontalAlignment.Right,
             Margin = new Thickness(0, 13, 18, 14),
