@@ -29,7 +29,7 @@ namespace DorbeTix.Views.Controls
     private readonly IGlobalEvent _globalEvent;
     public LocalPrinterFunctionView()
     {
-      _globalEvent = _globalEvent = App.Host.Services.GetRequiredService<IGlobalEvent>();
+      _globalEvent = App.Host.Services.GetRequiredService<IGlobalEvent>();
 
       InitializeComponent();
       // This runs after InitializeComponent because named controls exist only once the XAML is

@@ -18,7 +18,7 @@ namespace DorbeTix.Views.Pages
         private readonly IGlobalEvent _globalEvent;
         public ManualInstallView()
         {
-            _globalEvent = _globalEvent = App.Host.Services.GetRequiredService<IGlobalEvent>();
+            _globalEvent = App.Host.Services.GetRequiredService<IGlobalEvent>();
             InitializeComponent();
             // May be null; the handler checks before use.
             _searchPopup = this.FindControl<Popup>("SearchPopup");
