@@ -42,14 +42,14 @@ namespace DorbeTix.Views.Pages
         }
 
         private const string NameFontFamily = "Arial,Microsoft YaHei,Segoe UI";
-        private const string FirstNameFontFamily = "Arial,Microsoft YaHei,Segoe UI,Microsoft YaHei,Segoe UI";
+        private const string ProvinceNameFontFamily = "Arial,Microsoft YaHei,Segoe UI,Microsoft YaHei,Segoe UI";
 
         /// <summary>
         /// Static and shared by every list; the lambda ignores its arguments and builds a new item
         /// control each time it is called.
         /// </summary>
-        private static readonly FuncDataTemplate<object> FirstNameItemTemplate =
-            new FuncDataTemplate<object>((_, _) => BuildNameItem(FirstNameFontFamily));
+        private static readonly FuncDataTemplate<object> ProvinceNameItemTemplate =
+            new FuncDataTemplate<object>((_, _) => BuildNameItem(ProvinceNameFontFamily));
 
         private static readonly FuncDataTemplate<object> NameItemTemplate =
             new FuncDataTemplate<object>((_, _) => BuildNameItem(NameFontFamily));
@@ -87,10 +87,10 @@ namespace DorbeTix.Views.Pages
         }
 
         // Region ComboBox items: a new name item per call (province in the first font list).
-        private static Control BuildIndividualProvinceItem() => BuildNameItem(FirstNameFontFamily);
+        private static Control BuildIndividualProvinceItem() => BuildNameItem(ProvinceNameFontFamily);
         private static Control BuildIndividualCityItem() => BuildNameItem(NameFontFamily);
         private static Control BuildIndividualDistrictItem() => BuildNameItem(NameFontFamily);
-        private static Control BuildEnterpriseProvinceItem() => BuildNameItem(FirstNameFontFamily);
+        private static Control BuildEnterpriseProvinceItem() => BuildNameItem(ProvinceNameFontFamily);
         private static Control BuildEnterpriseCityItem() => BuildNameItem(NameFontFamily);
         private static Control BuildEnterpriseDistrictItem() => BuildNameItem(NameFontFamily);
 
